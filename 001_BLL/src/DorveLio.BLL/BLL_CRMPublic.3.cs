@@ -5,6 +5,7 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
+using System.Configuration;
 using DorveLio.Module;
 using DorveLio.Help;
 using Newtonsoft.Json;
@@ -32,7 +33,7 @@ namespace DorveLio.BLL
             result.Code = "showMessage";
 
             byte[] bs = System.Text.Encoding.UTF8.GetBytes("{\"content\":" + JsonConvert.ToString(Str) + "}");
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(string.Format("https://api.weixin.qq.com/wxa/msg_sec_check?access_token={0}", result.Result));
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(string.Format(ConfigurationManager.AppSettings["WxApiUrl"] + "wxa/msg_sec_check?access_token={0}", result.Result));
             req.Method = "POST";
             req.ContentType = "application/json";
             req.ContentLength = bs.Length;
@@ -90,7 +91,7 @@ namespace DorveLio.BLL
             result.Code = "showMessage";
 
             byte[] bs = System.Text.Encoding.UTF8.GetBytes("{\"content\":\"" + file + "\"}");
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(string.Format("https://api.weixin.qq.com/wxa/msg_sec_check?access_token={0}", result.Result));
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(string.Format(ConfigurationManager.AppSettings["WxApiUrl"] + "wxa/msg_sec_check?access_token={0}", result.Result));
             req.Method = "POST";
             req.ContentType = "application/json";
             req.ContentLength = bs.Length;

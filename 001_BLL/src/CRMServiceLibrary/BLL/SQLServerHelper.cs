@@ -112,7 +112,7 @@ namespace DorveLio.BLL
                 this.OutConn();
             }
         }
-        public int ExecuteScalar(string cmdText, SqlParameter[] SqlPara)
+        public int ExecuteScalar(string cmdText, SqlParameter[] SqlPara = null)
         {
             try
             {
@@ -134,7 +134,7 @@ namespace DorveLio.BLL
             }
         }
         //让方法带参数化
-        public int ExecuteNonQuery(string cmdText, SqlParameter[] paras, CommandType ct)//CommandType 参数选择StoredProcedure执行存储过程，选择Text执行sql语句,带参数化
+        public int ExecuteNonQuery(string cmdText, SqlParameter[] paras, CommandType ct = CommandType.Text)//CommandType 参数选择StoredProcedure执行存储过程，选择Text执行sql语句,带参数化
         {
             try
             {
@@ -168,7 +168,7 @@ namespace DorveLio.BLL
             return dy1;
         }
         //返回DataTable带参数，支持SQL，存储过
-        public DataTable ExecuteQuery(string cmdText, SqlParameter[] paras, CommandType ct)
+        public DataTable ExecuteQuery(string cmdText, SqlParameter[] paras = null, CommandType ct = CommandType.Text)
         {
             DataTable dy1 = new DataTable();
             using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, GetConn()))
@@ -186,7 +186,7 @@ namespace DorveLio.BLL
         }
 
         //返回DataSet
-        public DataSet GetDataSet(string cmdText, SqlParameter[] paras, CommandType ct)
+        public DataSet GetDataSet(string cmdText, SqlParameter[] paras = null, CommandType ct = CommandType.Text)
         {
             DataSet ds = new DataSet();
             using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, GetConn()))

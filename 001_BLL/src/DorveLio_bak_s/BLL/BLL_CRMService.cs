@@ -418,7 +418,7 @@ namespace DorveLio.BLL
 			drop table #strutable";
             return sqlHelper.GetDataSet(strSql, parameters, CommandType.Text);
         }
-        private Object SqlNull(Object sender)
+        internal static Object SqlNull(Object sender)
         {
             // 判断sender是否等于null
             if (sender == null)

@@ -383,20 +383,5 @@ namespace DorveLio.BLL
                 return ex.Message;
             }            
         }
-
-        /// <summary>
-        /// 判断是否为逗号分隔的整数编号列表
-        /// </summary>
-        /// <param name="FID"></param>
-        /// <returns></returns>
-        private static bool IsIdList(string FID)
-        {
-            if (string.IsNullOrEmpty(FID))
-            {
-                return false;
-            }
-            int id;
-            return FID.Split(',').All(s => int.TryParse(s, out id));
-        }
     }
 }
