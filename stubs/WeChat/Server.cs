@@ -22,7 +22,7 @@ namespace WeChatStub
     public class Server
     {
         readonly string token = Guid.NewGuid().ToString("N");
-        readonly JObject data = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "data.json")));
+        readonly JObject data = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json")));
         TcpListener listener;
         string basePath;
 
