@@ -231,12 +231,12 @@ namespace System.Data.SqlClient
             else SelectInto(table, s.Into.BaseIdentifier.Value, sc);
         }
 
-        /// <summary>Types of the leading select-list expressions (up to the first *), from the first SELECT of a UNION.</summary>
+        /// <summary>Types of the select-list expressions (first SELECT of a UNION); null stands for one * (any number of columns).</summary>
         static List<Type> Hints(QueryExpression q)
         {
             while (!(q is QuerySpecification))
                 q = q is BinaryQueryExpression b ? b.FirstQueryExpression : ((QueryParenthesisExpression)q).QueryExpression;
-            return ((QuerySpecification)q).SelectElements.TakeWhile(e => e is SelectScalarExpression).Select(e => TSqlTranslator.Hint(((SelectScalarExpression)e).Expression)).ToList();
+            return ((QuerySpecification)q).SelectElements.Select(e => e is SelectScalarExpression s ? TSqlTranslator.Hint(s.Expression) ?? typeof(object) : null).ToList();
         }
 
         /// <summary>SELECT ... INTO: a new table typed like the result, filled in result order.</summary>
@@ -419,7 +419,13 @@ namespace System.Data.SqlClient
                 int n = r.FieldCount;
                 var names = new string[n];
                 var types = new Type[n];
-                for (int i = 0; i < n; i++) { names[i] = r.GetName(i); types[i] = TSqlTranslator.ClrType(r.GetDataTypeName(i)) ?? (i < hints.Count ? hints[i] : null); }
+                int star = hints.IndexOf(null), after = hints.Count - star - 1;
+                for (int i = 0; i < n; i++)
+                {
+                    names[i] = r.GetName(i);
+                    Type hint = star < 0 ? (i < hints.Count ? hints[i] : null) : i < star ? hints[i] : i >= n - after && hints.LastIndexOf(null) == star ? hints[i - n + hints.Count] : null;
+                    types[i] = TSqlTranslator.ClrType(r.GetDataTypeName(i)) ?? (hint == typeof(object) ? null : hint);
+                }
                 var rows = new List<object[]>();
                 while (r.Read())
                 {

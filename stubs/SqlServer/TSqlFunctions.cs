@@ -239,8 +239,11 @@ namespace System.Data.SqlClient
         [SqliteFunction(Name = "tsql_dt", Arguments = 2, FuncType = FunctionType.Scalar)]
         class NormDateFn : SqliteFunction
         {
-            public override object Invoke(object[] a) =>
-                a[0] is string && TryDate(a[0], out DateTime d) ? ((string)a[1] == "date" ? d.ToString("yyyy-MM-dd", Inv) : FormatDate(d)) : a[0];
+            public override object Invoke(object[] a)
+            {
+                object v = a[0] is long l && l >= 17530101 && l <= 99991231 ? l.ToString(Inv) : a[0];   // 'yyyyMMdd' made a number by the column's affinity
+                return v is string && TryDate(v, out DateTime d) ? ((string)a[1] == "date" ? d.ToString("yyyy-MM-dd", Inv) : FormatDate(d)) : a[0];
+            }
         }
 
         [SqliteFunction(Name = "tsql_bit", Arguments = 1, FuncType = FunctionType.Scalar)]
