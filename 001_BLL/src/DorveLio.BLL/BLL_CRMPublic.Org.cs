@@ -20,7 +20,7 @@ namespace DorveLio.BLL
                     inner join crm_OrgStructure t2 on t1.FID=t2.FID
                     inner join crm_OrgStructure t3 on t2.FCreateOrgID=t3.FCreateOrgID and t3.FParentID=0
                     where t3.FID=@FCompany) for xml path('')),1,1,'')";
-                ExcludeUser = (ExcludeUser + "," + sqlHelper.ExecuteQuery(sql, new SqlParameter[] { new SqlParameter("@FCompany", FCompany) }).Rows[0][0]).Trim(',');
+                ExcludeUser = ((new BLL_CRMService().TestIsInt(ExcludeUser) ? ExcludeUser : "") + "," + sqlHelper.ExecuteQuery(sql, new SqlParameter[] { new SqlParameter("@FCompany", FCompany) }).Rows[0][0]).Trim(',');
             }
             return new BLL_CRMService().QueryUsersList(Page, Limit, Filter, Search, ExcludeUser);
         }
