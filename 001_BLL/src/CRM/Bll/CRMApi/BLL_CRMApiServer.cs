@@ -285,7 +285,7 @@ select FCodeID id,FName[name],FParentID parentid from t_Area where FParentID in(
             string StrWhere = " 1=1 ";
             if (Search != null && Search.Trim() != "")
             {
-                StrWhere = " t1.FName like @Search or t1.FNumber like @Search or t1.FBillerDate like @Search or t1.FModifierDate like @Search or  t3.FName like @Search or  t4.FName like @Search or t6.FName like @Search ";
+                StrWhere = " t1.FName like @Search or t1.FNumber like @Search or t1.FBillerDate like @Search or t1.FModifierDate like @Search ";
             }
             string strSql = @"if object_id('tempdb..#table') is not null Begin " + Environment.NewLine + @" 
                     drop table #table " + Environment.NewLine + @" 

@@ -256,7 +256,7 @@ namespace DorveLio.BLL
                 select t2.FName from crm_OperationLog t1
                 left join " + Table + " t2 on t1.FBillID=" + (FBillID == 59 ? 53 : (FBillID == 58 ? 56 : FBillID)) + @" and t1.FObjID=t2.FID
                 left join " + SeaTable + @" t3 on t2.FToSeaID=t3.FID 
-                where t1.FOperType like '%领取%' and t1.FObjID in(" + FIDs + @") and t3.FGetRule!=0 and dateadd(day,t3.FGetRule,t1.FDate)<GETDATE()
+                where t1.FOperType like '%领取%' and t1.FObjID in(" + FIDs + @") and t3.FGetRule!=0 and dateadd(day,t3.FGetRule,t1.FDate)>GETDATE()
             )xx FOR XML PATH('')), 1, 1, '')
             ";
 
@@ -615,6 +615,7 @@ namespace DorveLio.BLL
         public string CheckCustSeaTran(int FBillID, string FIDs)
         {
             FIDs = NormalizeIdList(FIDs);
+            SetBillTableName(FBillID);
             string sql = @"select stuff((select ','+t1.FName from " + Table + " t1 "
             + @"left join " + SeaTable + " t2 on t1.FToSeaID=t2.FID"
             + @" where t1.FID in(" + FIDs + ") and t2.FTransferRule=0 for xml path('')),1,1,'') FName";

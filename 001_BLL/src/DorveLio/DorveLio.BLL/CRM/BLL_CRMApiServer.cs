@@ -149,7 +149,7 @@ insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDep
             string Where = " 1=1 ";
             if (Search != null && Search.Trim() != "")
             {
-                Where = " (t1.FName like @Search or t1.FNumber like @Search or t1.FBillerDate like @Search or t1.FModifierDate like @Search or t2.FName like @Search or  t3.FName like @Search or  t4.FName like @Search or t6.FName like @Search )";
+                Where = " (t1.FName like @Search or t1.FNumber like @Search or t1.FBillerDate like @Search or t1.FModifierDate like @Search )";
             }
 
             #endregion
@@ -180,7 +180,7 @@ where " + Where + "  order by t1.FID desc ";
             string where= " 1=1 ";
             if (Search != null && Search.Trim() != "")
             {
-                where = " (t1.FNumber like @Search or t1.FName like @Search or t1.FCompanyName like @Search or t1.FDeptName like @Search or t1.FPost like @Search or t1.FAddress like @Search or t1.FPhone like @Search \r\nor t1.FMobilePhone like @Search or t1.FEmail like @Search or t1.FWebSite like @Search  or t2.FName like @Search)  ";
+                where = " (t1.FNumber like @Search or t1.FName like @Search or t1.FCompanyName like @Search or t1.FDeptName like @Search or t1.FPost like @Search or t1.FAddress like @Search or t1.FPhone like @Search \r\nor t1.FMobilePhone like @Search or t1.FEmail like @Search or t1.FWebSite like @Search)  ";
 
             }
             if (Sea != -1)
@@ -334,7 +334,7 @@ update crm_SaleLead set FReturn=@Reason,FToUser=null,FModifierDate=GETDATE(),FMo
 
 
             string P_Reiust = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FUserID);
-            if (P_Back != null)
+            if (P_Reiust != null)
             {
                 return P_Reiust;
             }
@@ -383,7 +383,7 @@ End
 
 
             string P_Reiust = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FToUserID);
-            if (P_Back != null)
+            if (P_Reiust != null)
             {
                 return P_Reiust;
             }
