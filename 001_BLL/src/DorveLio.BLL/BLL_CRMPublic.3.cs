@@ -109,7 +109,6 @@ namespace DorveLio.BLL
                 {
                     case "0":
                         result.Code = "ok";
-                        result.Result = file;
                         break;
                     case "87014":
                         result.Result = "内容含有违法违规内容";

@@ -240,9 +240,9 @@ namespace DorveLio.BLL
 			case FUserID when " + FUserID + @" then 1 when (select FUserID from crm_WorkCircle where FID=t1.FWorkCircleID) then 1 else 0 end CanDelete
 			from crm_WorkCircleComment t1 
 			left join t_User t2 on t1.FUserID=t2.FID 
-			left join t_User t3 on t3.FID=t1.FUserID
+			left join t_User t3 on t3.FID=t1.FReplyUserID
 			left join crm_User t4 on t4.FID=t1.FUserID
-			left join crm_User t5 on t5.FID=t1.FUserID
+			left join crm_User t5 on t5.FID=t1.FReplyUserID
 			where t1.FWorkCircleID in 
             (select top " + limit + @"  FID from #res2 where num>" + limit * pageindex + @" order by num) and (FReplyID is not null and FReplyID<>0) " + Environment.NewLine + @" 
             --点赞的人

@@ -290,7 +290,7 @@ drop table #table ";
             begin transaction DeleteOneWorkCircle 
             declare @WorkCircleIsExistence int; 
             delete from crm_WorkCircle where FID=@FWorkCircleID and FUserID=@FUserID   
-            select @WorkCircleIsExistence=count(1) from crm_WorkCircle where FID=@FWorkCircleID  and FUserID=@FUserID  
+            select @WorkCircleIsExistence=count(1) from crm_WorkCircle where FID=@FWorkCircleID  
             if @WorkCircleIsExistence<1
             begin 
             	delete from crm_WorkCircleComment where FWorkCircleID=@FWorkCircleID  
