@@ -34,6 +34,8 @@ namespace DorveLio.Module
         public string FSaleleadName { get; set; }
         public string FForwardUserName { get; set; }
         public string FForwardContent { get; set; }
+        public string ForwardUserName { get; set; }
+        public string ForwardContent { get; set; }
         public int FIsLike { get; set; }
         public int IsCollection { get; set; }
         public int FCommentNum { get; set; }

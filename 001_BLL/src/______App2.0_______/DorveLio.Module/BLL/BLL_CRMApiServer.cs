@@ -579,7 +579,7 @@ else
                
             }
             //转发数加1
-            lists.Add(new object[] { Guid.NewGuid(), "update crm_WorkCircle set FForwardNum=FForwardNum+1 where FID={0}" },null);
+            lists.Add(new object[] { Guid.NewGuid(), "update crm_WorkCircle set FForwardNum=FForwardNum+1 where FID=@FForwardID" }, new[] { new SqlParameter("@FForwardID", FID) });
             try
             {
                 return JsonHelper.ToJson(new ApiResult { Code = Convert.ToInt32(sqlHelper.ActionSaveData(sql, prarms, lists)) > 0 ? "ok" : "fail" });
