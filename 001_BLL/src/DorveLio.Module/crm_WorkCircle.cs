@@ -34,6 +34,12 @@ namespace DorveLio.Module
         public string FSaleleadName { get; set; }
         public string FForwardUserName { get; set; }
         public string FForwardContent { get; set; }
+        public string FVisitTypeText { get; set; }
+        public string FOpenTypeName { get; set; }
+        public string FTypeName { get; set; }
+        public string FVisitNumber { get; set; }
+        public string FVisitName { get; set; }
+        public string FDeptName { get; set; }
         public string ForwardUserName { get; set; }
         public string ForwardContent { get; set; }
         public int FIsLike { get; set; }
@@ -62,6 +68,9 @@ namespace DorveLio.Module
         public int FReplyUserID { get; set; }
         public string FName { get; set; }
         public string FReplyUserName { get; set; }
+        public string FHeadPortraitUrlOne { get; set; }
+        public string FHeadPortraitUrlTwo { get; set; }
+        public int CanDelete { get; set; }
         public List<crm_WorkCircleComment> Reply { get; set; }
     }
 
