@@ -330,7 +330,7 @@ namespace System.Data.SqlClient
 
         static readonly string[] TextTypes = { "char", "varchar", "nchar", "nvarchar", "text", "ntext", "sysname", "uniqueidentifier", "xml" };
 
-        /// <summary>CREATE TABLE: declared type names kept (they type the result columns), identity keys as INTEGER PRIMARY KEY,
+        /// <summary>CREATE TABLE: declared type names kept (they type the result columns), identity keys as INTEGER PRIMARY KEY AUTOINCREMENT (never reused),
         /// text compared case-insensitively; returns the statements (table, then triggers normalising dates and bits).</summary>
         public List<string> CreateTable(CreateTableStatement s)
         {
@@ -347,7 +347,7 @@ namespace System.Data.SqlClient
                 string col = Ident(c.ColumnIdentifier.Value), type = c.DataType == null ? "" : TypeName(c.DataType), bare = type.Split('(')[0];
                 bool inlinePk = c.Constraints.OfType<UniqueConstraintDefinition>().Any(u => u.IsPrimaryKey);
                 bool key = c.IdentityOptions != null && !identityKey && (inlinePk || (pk == null && !otherPk) || c.ColumnIdentifier.Value.Equals(pkSingle, StringComparison.OrdinalIgnoreCase));
-                var sb = new StringBuilder(col).Append(" ").Append(key ? "INTEGER PRIMARY KEY" : type + (inlinePk ? " PRIMARY KEY" : ""));
+                var sb = new StringBuilder(col).Append(" ").Append(key ? "INTEGER PRIMARY KEY AUTOINCREMENT" : type + (inlinePk ? " PRIMARY KEY" : ""));
                 identityKey |= key;
                 if (c.Constraints.OfType<NullableConstraintDefinition>().Any(n => !n.Nullable)) sb.Append(" NOT NULL");
                 if (c.Constraints.OfType<UniqueConstraintDefinition>().Any(u => !u.IsPrimaryKey)) sb.Append(" UNIQUE");
