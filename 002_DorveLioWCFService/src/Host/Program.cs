@@ -54,7 +54,7 @@ namespace DorveLio.WCFService.Host
             api.AddServiceEndpoint(typeof(ICRMApi), new WebHttpBinding
             {
                 TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = int.MaxValue, ReaderQuotas = XmlDictionaryReaderQuotas.Max
-            }, "").Behaviors.Add(new WebHttpBehavior());
+            }, "").Behaviors.Add(new QueryBehavior());
             foreach (ServiceHost host in new[] { soap, api })
             {
                 host.Description.Behaviors.Add(new HttpContextBehavior());
@@ -96,6 +96,40 @@ namespace DorveLio.WCFService.Host
         public void AfterInvoke(object correlationState)
         {
             HttpContext.Current = null;
+        }
+    }
+
+    /// <summary>
+    /// Mono 的 UriTemplate 先把整个查询串反转义再按 '&'、'=' 切分，值里的 '='、'&'（如 Base64 的补位 '='）因此丢失；
+    /// IIS 上的 WCF 逐个值解码（'+' 为空格）。这里照 IIS 的做法重读查询串里的参数值
+    /// </summary>
+    class QueryBehavior : WebHttpBehavior
+    {
+        protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint)
+        {
+            return new QueryFormatter { Inner = base.GetRequestDispatchFormatter(operation, endpoint), Operation = operation, Converter = GetQueryStringConverter(operation) };
+        }
+    }
+
+    class QueryFormatter : IDispatchMessageFormatter
+    {
+        public IDispatchMessageFormatter Inner;
+        public OperationDescription Operation;
+        public QueryStringConverter Converter;
+
+        public void DeserializeRequest(System.ServiceModel.Channels.Message message, object[] parameters)
+        {
+            Inner.DeserializeRequest(message, parameters);
+            var query = HttpUtility.ParseQueryString(message.Headers.To.Query);
+            var parts = Operation.Messages[0].Body.Parts;
+            for (int i = 0; i < parameters.Length; i++)
+                if (query[parts[i].Name] != null)
+                    parameters[i] = Converter.ConvertStringToValue(query[parts[i].Name], parts[i].Type);
+        }
+
+        public System.ServiceModel.Channels.Message SerializeReply(MessageVersion version, object[] parameters, object result)
+        {
+            return Inner.SerializeReply(version, parameters, result);
         }
     }
 }
