@@ -96,7 +96,14 @@ namespace WeChatStub
                 Console.WriteLine(request[0] + " " + request[1]);
                 Uri url = new Uri(new Uri("http://127.0.0.1/"), request[1]);
                 string path = url.AbsolutePath.StartsWith(basePath) ? url.AbsolutePath.Substring(basePath.Length) : url.AbsolutePath;
-                byte[] answer = Encoding.UTF8.GetBytes(Answer(path.Trim('/'), HttpUtility.ParseQueryString(url.Query), Encoding.UTF8.GetString(body)));
+                // HttpUtility.ParseQueryString would, under Mono, swap the process's configuration for System.Web's (empty appSettings in the tests)
+                var query = new NameValueCollection();
+                foreach (string pair in url.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string[] kv = pair.Replace('+', ' ').Split(new[] { '=' }, 2);
+                    query.Add(Uri.UnescapeDataString(kv[0]), kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : "");
+                }
+                byte[] answer = Encoding.UTF8.GetBytes(Answer(path.Trim('/'), query, Encoding.UTF8.GetString(body)));
                 Write(stream, "HTTP/1.1 200 OK\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: " + answer.Length + "\r\nConnection: close\r\n\r\n");
                 stream.Write(answer, 0, answer.Length);
             }
