@@ -70,6 +70,12 @@ namespace System.Data.SqlClient
 
     public sealed class SqlParameterCollection : List<SqlParameter>
     {
+        /// <summary>Like SqlClient, refuses a null parameter (ArgumentNullException).</summary>
+        public new void AddRange(IEnumerable<SqlParameter> values)
+        {
+            foreach (var p in values ?? throw new ArgumentNullException(nameof(values))) if (p == null) throw new ArgumentNullException(nameof(values));
+            base.AddRange(values);
+        }
     }
 
     public sealed class SqlCommand : IDisposable
