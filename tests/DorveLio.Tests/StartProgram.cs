@@ -46,6 +46,9 @@ namespace DorveLio.Tests
             }
         }
 
+        /// <summary>What the program writes on its console (e.g. the SMS stand-in's codes).</summary>
+        public StreamReader Output => process.StandardOutput;
+
         public void Dispose()
         {
             process.Kill();
