@@ -20,6 +20,16 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void RoleWithTheCrmMenuGivesCrmUse()
+        {
+            int sales = AddUser("sales", "销售", "pw");
+            Sql("insert into t_RoleOrg(FID) values(5) insert into t_RoleUser(FID,FUserID) values(5,@p0) insert into t_RoleMenu(FID,FBillID) values(5,53)", sales);
+            Assert.False(Soap.IsPowerCrm(sales));
+            Sql("insert into t_RoleMenu(FID,FBillID) values(5,103)");
+            Assert.True(Soap.IsPowerCrm(sales));
+        }
+
+        [Fact]
         public void BannedUserCannotLogIn()
         {
             AddUser("gone", "离职", "pw");
