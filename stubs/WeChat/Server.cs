@@ -96,7 +96,14 @@ namespace WeChatStub
                 Console.WriteLine(request[0] + " " + request[1]);
                 Uri url = new Uri(new Uri("http://127.0.0.1/"), request[1]);
                 string path = url.AbsolutePath.StartsWith(basePath) ? url.AbsolutePath.Substring(basePath.Length) : url.AbsolutePath;
-                byte[] answer = Encoding.UTF8.GetBytes(Answer(path.Trim('/'), HttpUtility.ParseQueryString(url.Query), Encoding.UTF8.GetString(body)));
+                // 不用 HttpUtility.ParseQueryString：在测试进程里它会让 Mono 的 System.Web 接管配置（AppSettings 从此读不到）
+                var query = new NameValueCollection();
+                foreach (string pair in url.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string[] kv = pair.Split(new[] { '=' }, 2);
+                    query.Add(Uri.UnescapeDataString(kv[0].Replace('+', ' ')), kv.Length > 1 ? Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : "");
+                }
+                byte[] answer = Encoding.UTF8.GetBytes(Answer(path.Trim('/'), query, Encoding.UTF8.GetString(body)));
                 Write(stream, "HTTP/1.1 200 OK\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: " + answer.Length + "\r\nConnection: close\r\n\r\n");
                 stream.Write(answer, 0, answer.Length);
             }
