@@ -178,7 +178,8 @@ CREATE TABLE crm_WorkServiceReq_Entry (
     FGoodsModel nvarchar(100), FNotes nvarchar(max))
 CREATE TABLE crm_WorkServiceReq_User (FWorkServiceID int, FUserID int, FObjectID int)
 CREATE TABLE crm_WorkServiceImages (FWorkServiceID int, FType int, FUrl nvarchar(255))
-CREATE TABLE crm_WorkServiceDispatch (FEntryID int IDENTITY(1,1) PRIMARY KEY, FWorkServiceID int)
+CREATE TABLE crm_WorkServiceDispatch (FEntryID int IDENTITY(1,1) PRIMARY KEY, FWorkServiceID int,
+    FStartUserID int, FStartDate datetime, FStartContent nvarchar(max), FEndUserID int, FEndDate datetime, FEndContent nvarchar(max))
 CREATE TABLE crm_WorkServicePlan (
     FEntryID int IDENTITY(1,1) PRIMARY KEY,
     FWorkServiceID int, FPlanContent nvarchar(max), FStartDate datetime, FEndDate datetime, FStatus int DEFAULT(0),
