@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using DorveLio.BLL;
 using DorveLio.WCFService.api.crm;
 using DorveLio.WCFService.CRMService;
@@ -18,7 +19,7 @@ namespace DorveLio.Tests
     public abstract class ServiceTest
     {
         static readonly string Db = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test.db");
-        static readonly string Template = Db + ".schema";
+        static readonly string Template = Db + "." + Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "db")).Max(File.GetLastWriteTimeUtc).Ticks;
         static readonly WeChatStub.Server WeChat = StartWeChat();
 
         protected readonly DorveLioCRMService Soap;
