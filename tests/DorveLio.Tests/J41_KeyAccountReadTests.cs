@@ -16,25 +16,17 @@ namespace DorveLio.Tests
         void KeyAccounts()
         {
             boss = AddUser("boss", "部长", "1"); manager = AddUser("mgr", "经理", "1"); member = AddUser("m", "成员", "1"); stranger = AddUser("s", "路人", "1");
-            Sql(@"insert into crm_OrgStructure(FID,FParentID,FName) values(1,0,N'公司')
-                insert into crm_OrgStructure(FID,FParentID,FName) values(2,1,N'销售部')
-                insert into crm_OrgStructureEntry(FID,FUserID) values(1,@p0)
-                insert into crm_OrgStructureEntry(FID,FUserID) values(2,@p1)
+            Sql(@"insert into crm_OrgStructure(FID,FParentID,FName) values(1,0,N'公司'),(2,1,N'销售部')
+                insert into crm_OrgStructureEntry(FID,FUserID) values(1,@p0),(2,@p1)
                 insert into crm_bigcustomer_info(FCustomerID,uuid,uuid_show,name,levels,manager,manager_name,createuser,createtime) values(1,'U1','苏州-A-大客户-1',N'样例客户集团','A',@p1,N'经理',@p0,'2024-01-01')
                 insert into crm_bigcustomer_info(FCustomerID,uuid,name,levels,manager,status,createtime) values(2,'U2',N'已删除集团','B',@p1,2,'2024-02-01')
-                insert into crm_bigcustomer_StruGrid(uuid,groups,title,levels,panel) values('62213FF6-9743-4DEF-B10A-CA8D7057B7F8','all',N'全部',0,'')
-                insert into crm_bigcustomer_StruGrid(uuid,groups,title,levels,panel) values('g1','info',N'基本信息',1,'62213FF6-9743-4DEF-B10A-CA8D7057B7F8')
+                insert into crm_bigcustomer_StruGrid(uuid,groups,title,levels,panel) values('62213FF6-9743-4DEF-B10A-CA8D7057B7F8','all',N'全部',0,''),('g1','info',N'基本信息',1,'62213FF6-9743-4DEF-B10A-CA8D7057B7F8')
                 insert into crm_bigcustomer_Strupeople(FCustomerID,usercode,username,haverole,powers,createtime) values(1,@p2,N'成员','g1',N'修改','2024-01-02')
-                insert into crm_BigCustomerBasic_Rank(FBigCustomerID,FBrand,FProportion,FValue,FSupplie,updatetime) values(1,N'三菱',30,'50',N'代理B','2024-03-01')
-                insert into crm_BigCustomerBasic_Rank(FBigCustomerID,FBrand,FProportion,FValue,FSupplie,updatetime) values(1,N'西门子',60,'100',N'代理A','2024-03-01')
+                insert into crm_BigCustomerBasic_Rank(FBigCustomerID,FBrand,FProportion) values(1,N'三菱',30),(1,N'西门子',60)
                 insert into crm_bigcustomer_channel_record(FCustomerID,name,found_time) values(1,N'渠道甲','2020-06-01')
-                insert into crm_bigcustomer_follow(uuid,FCustomerID,follow,updatetime) values('F1',1,N'跟进一','2024-03-01')
-                insert into crm_bigcustomer_follow(uuid,FCustomerID,follow,status) values('F2',1,N'已删',2)
-                insert into crm_BigCustomer_WOT_Director(FCustomerID,name,StartTime) values(1,N'赵六','2024-01-01')
-                insert into crm_BigCustomer_WOT_Director(FCustomerID,name,StartTime) values(1,N'钱七','2024-05-01')
-                insert into crm_bigcustomer_complaintdetail(FCustomerID,title) values(1,N'质量')
-                insert into crm_bigcustomer_complaintdetail(FCustomerID,title) values(1,N'质量')
-                insert into crm_bigcustomer_complaintdetail(FCustomerID,title) values(1,N'交期')", boss, manager, member);
+                insert into crm_bigcustomer_follow(uuid,FCustomerID,follow,status) values('F1',1,N'跟进一',0),('F2',1,N'已删',2)
+                insert into crm_BigCustomer_WOT_Director(FCustomerID,name,StartTime) values(1,N'赵六','2024-01-01'),(1,N'钱七','2024-05-01')
+                insert into crm_bigcustomer_complaintdetail(FCustomerID,title) values(1,N'质量'),(1,N'质量'),(1,N'交期')", boss, manager, member);
         }
 
         [Fact]
