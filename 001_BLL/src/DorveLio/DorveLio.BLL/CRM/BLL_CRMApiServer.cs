@@ -445,7 +445,7 @@ else
 
 
             string P_Reiust = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FToUserID);
-            if (P_Back != null)
+            if (P_Reiust != null)
             {
                 return P_Reiust;
             }
