@@ -13,7 +13,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -96,7 +95,12 @@ namespace WeChatStub
                 Console.WriteLine(request[0] + " " + request[1]);
                 Uri url = new Uri(new Uri("http://127.0.0.1/"), request[1]);
                 string path = url.AbsolutePath.StartsWith(basePath) ? url.AbsolutePath.Substring(basePath.Length) : url.AbsolutePath;
-                byte[] answer = Encoding.UTF8.GetBytes(Answer(path.Trim('/'), HttpUtility.ParseQueryString(url.Query), Encoding.UTF8.GetString(body)));
+                // not HttpUtility.ParseQueryString: under Mono it swaps in System.Web's configuration, emptying the appSettings of
+                // the process that hosts this stand-in (the tests)
+                var query = new NameValueCollection();
+                foreach (string pair in url.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+                    query.Add(Uri.UnescapeDataString(pair.Split('=')[0]), Uri.UnescapeDataString(pair.Substring(pair.IndexOf('=') + 1).Replace('+', ' ')));
+                byte[] answer = Encoding.UTF8.GetBytes(Answer(path.Trim('/'), query, Encoding.UTF8.GetString(body)));
                 Write(stream, "HTTP/1.1 200 OK\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: " + answer.Length + "\r\nConnection: close\r\n\r\n");
                 stream.Write(answer, 0, answer.Length);
             }
