@@ -7,11 +7,11 @@ using Xunit;
 namespace DorveLio.Tests
 {
     /// <summary>Base of the J14-J25 tests: three sales users and records made through the SOAP entity operations.</summary>
-    public abstract class CrmTest : ServiceTest
+    public abstract class CustomerRecordsTest : ServiceTest
     {
         protected readonly int Owner, Other, Third;
 
-        protected CrmTest()
+        protected CustomerRecordsTest()
         {
             Owner = AddUser("s1", "销售一", "1");
             Other = AddUser("s2", "销售二", "1");
@@ -63,7 +63,7 @@ namespace DorveLio.Tests
         protected static string[] Col(DataTable t, string column) => t.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[column])).ToArray();
     }
 
-    public class J14_CustomerTests : CrmTest
+    public class J14_CustomerTests : CustomerRecordsTest
     {
         [Fact]
         public void SalesUserCreatesEditsListsAndViewsCustomers()

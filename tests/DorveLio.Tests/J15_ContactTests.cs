@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
-    public class J15_ContactTests : CrmTest
+    public class J15_ContactTests : CustomerRecordsTest
     {
         const string ApiKeys = "FCompanyID,FDeptID,customer,FName,FSex,FPost,FProvince,FCity,FCounty";
 

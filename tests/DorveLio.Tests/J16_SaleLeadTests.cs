@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
-    public class J16_SaleLeadTests : CrmTest
+    public class J16_SaleLeadTests : CustomerRecordsTest
     {
         const string ApiKeys = "FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FMobilePhone,FPost";
 

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
-    public class J17_LeadConversionTests : CrmTest
+    public class J17_LeadConversionTests : CustomerRecordsTest
     {
         [Fact]
         public void LeadsOfAnExistingCustomerCompanyBecomeItsContacts()

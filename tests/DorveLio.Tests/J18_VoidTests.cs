@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
-    public class J18_VoidTests : CrmTest
+    public class J18_VoidTests : CustomerRecordsTest
     {
         [Fact]
         public void OwnerVoidsCustomerLeadAndContactWhichThenRefuseBusiness()

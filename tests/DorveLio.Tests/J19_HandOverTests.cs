@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
-    public class J19_HandOverTests : CrmTest
+    public class J19_HandOverTests : CustomerRecordsTest
     {
         int c, k1, k2, l;
 

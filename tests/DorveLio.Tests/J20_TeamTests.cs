@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
-    public class J20_TeamTests : CrmTest
+    public class J20_TeamTests : CustomerRecordsTest
     {
         [Fact]
         public void OwnerManagesTheTeamOfACustomerAndItsContactsAndLead()

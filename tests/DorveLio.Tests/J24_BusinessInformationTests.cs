@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
-    public class J24_BusinessInformationTests : CrmTest
+    public class J24_BusinessInformationTests : CustomerRecordsTest
     {
         const string Company = "杭州示例软件有限公司";
 

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
-    public class J25_CustomerOpportunityTests : CrmTest
+    public class J25_CustomerOpportunityTests : CustomerRecordsTest
     {
         [Fact]
         public void CustomerIsLinkedToAnOpportunityAndTheChangeIsLogged()
