@@ -91,9 +91,9 @@ namespace DorveLio.BLL
             SqlParameter[] sqlmssqlnoparameter ={
                     new SqlParameter("@FID",FID),
                     new SqlParameter("@FWorkServiceID",WorkServiceID),
-                    new SqlParameter("@FPlanContent",BLL_CRMService.SqlNull(jo["FPlanContent"])),
-                    new SqlParameter("@FStartDate",BLL_CRMService.SqlNull(jo["FStartDate"])),
-                    new SqlParameter("@FEndDate",BLL_CRMService.SqlNull(jo["FEndDate"])),
+                    new SqlParameter("@FPlanContent",SqlNull(jo["FPlanContent"])),
+                    new SqlParameter("@FStartDate",SqlNull(jo["FStartDate"])),
+                    new SqlParameter("@FEndDate",SqlNull(jo["FEndDate"])),
                     new SqlParameter("@FStatus",Status),
                     new SqlParameter("@FUserID",FUserID),
                 };
@@ -108,7 +108,7 @@ namespace DorveLio.BLL
                 for (int i = 0; i < ja.Count; i++)
                 {
                     strValues += (strValues == "" ? "select" : " union all select") + " {0},@FTechUserID" + i;
-                    values.Add(new SqlParameter("@FTechUserID" + i, BLL_CRMService.SqlNull(ja[i]["FTechUserID"])));
+                    values.Add(new SqlParameter("@FTechUserID" + i, SqlNull(ja[i]["FTechUserID"])));
                 }
                 Dic.Add(new object[] { Guid.NewGuid(), "insert into crm_WorkServicePlan_Entry(FPlanID,FTechUserID) " + strValues }, values.ToArray());
             }
@@ -234,7 +234,7 @@ namespace DorveLio.BLL
             SqlParameter[] paras = {
                 new SqlParameter("@FID", FID),
                 new SqlParameter("@Type", Type),
-                new SqlParameter("@FCompany", BLL_CRMService.SqlNull(ServiceCompany)),
+                new SqlParameter("@FCompany", SqlNull(ServiceCompany)),
             };
             string sResult = sqlHelper.ExecuteSqlTranParas(new Dictionary<Object[], SqlParameter[]> { { new object[] { Guid.NewGuid(), sqlmssqlno }, paras } });
             if (sResult == "OK")
@@ -288,7 +288,7 @@ namespace DorveLio.BLL
             List<SqlParameter> values = new List<SqlParameter> {
                 new SqlParameter("@FID", FID),
                 new SqlParameter("@FUserID", FUserID),
-                new SqlParameter("@Content", BLL_CRMService.SqlNull(Content)),
+                new SqlParameter("@Content", SqlNull(Content)),
                 new SqlParameter("@FType", Type + 1),
             };
             string[] arrlist = ImagePaths == null || ImagePaths == "null" ? new string[0] : ImagePaths.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
