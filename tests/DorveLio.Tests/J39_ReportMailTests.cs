@@ -11,9 +11,6 @@ namespace DorveLio.Tests
     {
         readonly BLL_CRMPublic mailer = new BLL_CRMPublic();
 
-        static string Rows(DataTable t, params string[] cols) =>
-            string.Join(";", t.Rows.Cast<DataRow>().Select(r => string.Join(",", cols.Select(c => Convert.ToString(r[c])))));
-
         [Fact]
         public void MailSenderReadsItsTasksAndRecordsWhatItSent()
         {

@@ -30,8 +30,7 @@ namespace DorveLio.Tests
                 insert into t_SEOrderEntry(FID,FGoodsID,FQty,FAmount) values(1,1,10,1000),(2,2,5,500),(3,1,20,2000),(4,1,99,99)", admin, manager, saler, saler2);
         }
 
-        static string Rows(DataSet ds, params string[] cols) =>
-            string.Join(";", ds.Tables[0].Rows.Cast<DataRow>().Select(r => string.Join(",", cols.Select(c => Convert.ToString(r[c])))));
+        static string Rows(DataSet ds, params string[] cols) => Rows(ds.Tables[0], cols);
 
         [Fact]
         public void ManagerReadsTheSalesReportsOfHisRegion()

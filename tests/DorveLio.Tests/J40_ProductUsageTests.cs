@@ -7,9 +7,6 @@ namespace DorveLio.Tests
 {
     public class J40_ProductUsageTests : ServiceTest
     {
-        static string Rows(DataTable t, params string[] cols) =>
-            string.Join(";", t.Rows.Cast<DataRow>().Select(r => string.Join(",", cols.Select(c => Convert.ToString(r[c])))));
-
         int Customer(out int user)
         {
             user = AddUser("zs", "张三", "1");

@@ -9,9 +9,6 @@ namespace DorveLio.Tests
     {
         int boss, manager, member, stranger;
 
-        static string Rows(DataTable t, params string[] cols) =>
-            string.Join(";", t.Rows.Cast<DataRow>().Select(r => string.Join(",", cols.Select(c => Convert.ToString(r[c])))));
-
         /// <summary>Key account 1 (manager: manager, member with edit rights on 基本信息), a deleted key account 2, and its sub-records.</summary>
         void KeyAccounts()
         {

@@ -8,9 +8,6 @@ namespace DorveLio.Tests
 {
     public class J42_KeyAccountEditTests : ServiceTest
     {
-        static string Rows(DataTable t, params string[] cols) =>
-            string.Join(";", t.Rows.Cast<DataRow>().Select(r => string.Join(",", cols.Select(c => Convert.ToString(r[c])))));
-
         static string Uuid(string table, string where = "1=1") => Convert.ToString(Sql("select top 1 uuid from " + table + " where " + where + " order by createtime desc").Rows[0][0]);
 
         [Fact]

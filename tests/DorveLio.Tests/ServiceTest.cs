@@ -61,6 +61,10 @@ namespace DorveLio.Tests
                 select FID from t_User where FNumber=@p0", number, name, pwd, mobile, email).Rows[0][0]);
         }
 
+        /// <summary>The given columns of each row: "a,b;a,b".</summary>
+        protected static string Rows(DataTable t, params string[] cols) =>
+            string.Join(";", t.Rows.Cast<DataRow>().Select(r => string.Join(",", cols.Select(c => Convert.ToString(r[c])))));
+
         /// <summary>Parses a CRMApi answer {"Code":..,"Result":..}.</summary>
         protected static JObject Json(string answer) => JObject.Parse(answer);
     }
