@@ -19,6 +19,28 @@ RETURN (
 )
 GO
 
+-- 销售报表的订单范围: 已审核(FStatus=2)订单行, 业务员属于邮件组织(FReportBillID 3003)中用户负责的节点及下级(管理员为全部),
+-- @FEmailOrgID 非空时只取所选节点及下级; 管理员且未选节点时为全部订单。FDate 取 @DateFiled 所指的日期(FDate / FAuditDate)
+CREATE FUNCTION [dbo].[obj_SalesScopeOrders](@FUserID int, @FEmailOrgID nvarchar(max), @DateFiled nvarchar(50))
+RETURNS TABLE
+AS
+RETURN (
+    WITH T AS (
+        SELECT t1.FID, CASE WHEN @FEmailOrgID = '' OR CHARINDEX(',' + CONVERT(varchar(20), t1.FID) + ',', ',' + @FEmailOrgID + ',') > 0 THEN 1 ELSE 0 END FIn
+        FROM t_EmailOrgStructure t1
+        WHERE t1.FReportBillID = 3003 AND ((EXISTS (SELECT 1 FROM t_RoleUser WHERE FUserID = @FUserID AND FID = 1) AND ISNULL(t1.FParentID, 0) = 0)
+            OR EXISTS (SELECT 1 FROM t_EmailOrgStructureEntry t2 WHERE t2.FID = t1.FID AND t2.FUserID = @FUserID AND t2.FIsAdmin = 1))
+        UNION ALL
+        SELECT U.FID, CASE WHEN T.FIn = 1 OR CHARINDEX(',' + CONVERT(varchar(20), U.FID) + ',', ',' + @FEmailOrgID + ',') > 0 THEN 1 ELSE 0 END
+        FROM t_EmailOrgStructure U INNER JOIN T ON U.FParentID = T.FID
+    )
+    SELECT so.FCustID, so.FSalerID, se.FGoodsID, se.FQty, se.FAmount, CASE @DateFiled WHEN 'FAuditDate' THEN so.FAuditDate ELSE so.FDate END FDate
+    FROM t_SEOrder so INNER JOIN t_SEOrderEntry se ON se.FID = so.FID
+    WHERE so.FStatus = 2 AND ((EXISTS (SELECT 1 FROM t_RoleUser WHERE FUserID = @FUserID AND FID = 1) AND @FEmailOrgID = '') OR so.FSalerID IN (
+        SELECT u.FEmpID FROM T INNER JOIN t_EmailOrgStructureEntry t3 ON t3.FID = T.FID INNER JOIN t_User u ON u.FID = t3.FUserID WHERE T.FIn = 1))
+)
+GO
+
 -- 服务单号: 'FW' + @Date(yyyyMMdd) + 当日流水号(3位), 如 FW20240501001
 CREATE PROCEDURE [dbo].[SP_WorkServerNo]
     @Date nvarchar(8)
@@ -41,26 +63,12 @@ CREATE PROCEDURE [dbo].[SP_CompanySalesRanking]
     @DateFiled nvarchar(50) = 'FDate'
 AS
 BEGIN
-    DECLARE @Begin datetime, @End datetime, @YearBegin datetime, @All int
+    DECLARE @Begin datetime, @End datetime, @YearBegin datetime
     SET @Begin = CONVERT(datetime, @Date)
     SET @End = DATEADD(MONTH, 1, @Begin)
     SET @YearBegin = CONVERT(datetime, LEFT(@Date, 4) + '-01-01')
-    SELECT @All = COUNT(1) FROM t_RoleUser WHERE FUserID = @FUserID AND FID = 1
 
-    ;WITH T AS (
-        SELECT t1.FID, CASE WHEN @FEmailOrgID = '' OR CHARINDEX(',' + CONVERT(varchar(20), t1.FID) + ',', ',' + @FEmailOrgID + ',') > 0 THEN 1 ELSE 0 END FIn
-        FROM t_EmailOrgStructure t1
-        WHERE t1.FReportBillID = 3003 AND ((@All > 0 AND ISNULL(t1.FParentID, 0) = 0)
-            OR EXISTS (SELECT 1 FROM t_EmailOrgStructureEntry t2 WHERE t2.FID = t1.FID AND t2.FUserID = @FUserID AND t2.FIsAdmin = 1))
-        UNION ALL
-        SELECT U.FID, CASE WHEN T.FIn = 1 OR CHARINDEX(',' + CONVERT(varchar(20), U.FID) + ',', ',' + @FEmailOrgID + ',') > 0 THEN 1 ELSE 0 END
-        FROM t_EmailOrgStructure U INNER JOIN T ON U.FParentID = T.FID
-    ), O AS (
-        SELECT so.FCustID, se.FQty, se.FAmount, CASE @DateFiled WHEN 'FAuditDate' THEN so.FAuditDate ELSE so.FDate END FDate
-        FROM t_SEOrder so INNER JOIN t_SEOrderEntry se ON se.FID = so.FID
-        WHERE so.FStatus = 2 AND ((@All > 0 AND @FEmailOrgID = '') OR so.FSalerID IN (
-            SELECT u.FEmpID FROM T INNER JOIN t_EmailOrgStructureEntry t3 ON t3.FID = T.FID INNER JOIN t_User u ON u.FID = t3.FUserID WHERE T.FIn = 1))
-    )
+    ;WITH O AS (SELECT * FROM [dbo].[obj_SalesScopeOrders](@FUserID, @FEmailOrgID, @DateFiled))
     SELECT ROW_NUMBER() OVER (ORDER BY SUM(CASE WHEN O.FDate >= @Begin THEN O.FAmount ELSE 0 END) DESC, c.FNumber) FRank,
         c.FID FCustID, c.FNumber FCustNumber, c.FName FCustName,
         SUM(CASE WHEN O.FDate >= @Begin THEN O.FQty ELSE 0 END) FMonthQty, SUM(CASE WHEN O.FDate >= @Begin THEN O.FAmount ELSE 0 END) FMonthAmount,
@@ -142,25 +150,11 @@ CREATE PROCEDURE [dbo].[SP_DistributorSalesSummary]
     @DateFiled nvarchar(50) = 'FDate'
 AS
 BEGIN
-    DECLARE @Begin datetime, @End datetime, @All int
+    DECLARE @Begin datetime, @End datetime
     SET @Begin = CONVERT(datetime, @FYear + '-01-01')
     SET @End = DATEADD(YEAR, 1, @Begin)
-    SELECT @All = COUNT(1) FROM t_RoleUser WHERE FUserID = @FUserID AND FID = 1
 
-    ;WITH T AS (
-        SELECT t1.FID, CASE WHEN @FEmailOrgID = '' OR CHARINDEX(',' + CONVERT(varchar(20), t1.FID) + ',', ',' + @FEmailOrgID + ',') > 0 THEN 1 ELSE 0 END FIn
-        FROM t_EmailOrgStructure t1
-        WHERE t1.FReportBillID = 3003 AND ((@All > 0 AND ISNULL(t1.FParentID, 0) = 0)
-            OR EXISTS (SELECT 1 FROM t_EmailOrgStructureEntry t2 WHERE t2.FID = t1.FID AND t2.FUserID = @FUserID AND t2.FIsAdmin = 1))
-        UNION ALL
-        SELECT U.FID, CASE WHEN T.FIn = 1 OR CHARINDEX(',' + CONVERT(varchar(20), U.FID) + ',', ',' + @FEmailOrgID + ',') > 0 THEN 1 ELSE 0 END
-        FROM t_EmailOrgStructure U INNER JOIN T ON U.FParentID = T.FID
-    ), O AS (
-        SELECT so.FCustID, so.FSalerID, se.FQty, se.FAmount, CASE @DateFiled WHEN 'FAuditDate' THEN so.FAuditDate ELSE so.FDate END FDate
-        FROM t_SEOrder so INNER JOIN t_SEOrderEntry se ON se.FID = so.FID
-        WHERE so.FStatus = 2 AND ((@All > 0 AND @FEmailOrgID = '') OR so.FSalerID IN (
-            SELECT u.FEmpID FROM T INNER JOIN t_EmailOrgStructureEntry t3 ON t3.FID = T.FID INNER JOIN t_User u ON u.FID = t3.FUserID WHERE T.FIn = 1))
-    )
+    ;WITH O AS (SELECT * FROM [dbo].[obj_SalesScopeOrders](@FUserID, @FEmailOrgID, @DateFiled))
     SELECT ISNULL(s.FName, '') FAreaName, c.FNumber FCustNumber, c.FName FCustName, ISNULL(m.FName, '') FSalesperson,
         SUM(CASE WHEN MONTH(O.FDate) = 1 THEN O.FAmount ELSE 0 END) FMonth1,
         SUM(CASE WHEN MONTH(O.FDate) = 2 THEN O.FAmount ELSE 0 END) FMonth2,
@@ -199,25 +193,11 @@ CREATE PROCEDURE [dbo].[SP_NationalSalesStatistics]
     @DateFiled nvarchar(50) = 'FDate'
 AS
 BEGIN
-    DECLARE @Begin datetime, @End datetime, @All int
+    DECLARE @Begin datetime, @End datetime
     SET @Begin = CONVERT(datetime, @FYear + '-01-01')
     SET @End = DATEADD(YEAR, 1, @Begin)
-    SELECT @All = COUNT(1) FROM t_RoleUser WHERE FUserID = @FUserID AND FID = 1
 
-    ;WITH T AS (
-        SELECT t1.FID, CASE WHEN @FEmailOrgID = '' OR CHARINDEX(',' + CONVERT(varchar(20), t1.FID) + ',', ',' + @FEmailOrgID + ',') > 0 THEN 1 ELSE 0 END FIn
-        FROM t_EmailOrgStructure t1
-        WHERE t1.FReportBillID = 3003 AND ((@All > 0 AND ISNULL(t1.FParentID, 0) = 0)
-            OR EXISTS (SELECT 1 FROM t_EmailOrgStructureEntry t2 WHERE t2.FID = t1.FID AND t2.FUserID = @FUserID AND t2.FIsAdmin = 1))
-        UNION ALL
-        SELECT U.FID, CASE WHEN T.FIn = 1 OR CHARINDEX(',' + CONVERT(varchar(20), U.FID) + ',', ',' + @FEmailOrgID + ',') > 0 THEN 1 ELSE 0 END
-        FROM t_EmailOrgStructure U INNER JOIN T ON U.FParentID = T.FID
-    ), O AS (
-        SELECT so.FCustID, se.FGoodsID, se.FQty, se.FAmount, CASE @DateFiled WHEN 'FAuditDate' THEN so.FAuditDate ELSE so.FDate END FDate
-        FROM t_SEOrder so INNER JOIN t_SEOrderEntry se ON se.FID = so.FID
-        WHERE so.FStatus = 2 AND ((@All > 0 AND @FEmailOrgID = '') OR so.FSalerID IN (
-            SELECT u.FEmpID FROM T INNER JOIN t_EmailOrgStructureEntry t3 ON t3.FID = T.FID INNER JOIN t_User u ON u.FID = t3.FUserID WHERE T.FIn = 1))
-    )
+    ;WITH O AS (SELECT * FROM [dbo].[obj_SalesScopeOrders](@FUserID, @FEmailOrgID, @DateFiled))
     SELECT ISNULL(s.FName, '') FAreaName, ISNULL(ic.FName, '') FSeriesName,
         SUM(CASE WHEN MONTH(O.FDate) = 1 THEN O.FAmount ELSE 0 END) FMonth1,
         SUM(CASE WHEN MONTH(O.FDate) = 2 THEN O.FAmount ELSE 0 END) FMonth2,
