@@ -75,8 +75,7 @@ CREATE TABLE crm_CustomerSea (
     FNumber nvarchar(50), FName nvarchar(100), FParentID int DEFAULT(0), FToUser int,
     FBillerID int, FBillerDate datetime DEFAULT(getdate()), FModifierID int, FModifierDate datetime,
     FGoAndGetRule int DEFAULT(0), FGetRule int DEFAULT(0), FMax int DEFAULT(0), FClearRule1 int DEFAULT(0), FClearRule2 int DEFAULT(0),
-    FReturnRule1 int DEFAULT(0), FReturnRule2 int DEFAULT(0), FReturnRule3 int DEFAULT(0), FTransferRule int DEFAULT(0),
-    FCustQty int DEFAULT(0), FLeadQty int DEFAULT(0))
+    FReturnRule1 int DEFAULT(0), FReturnRule2 int DEFAULT(0), FReturnRule3 int DEFAULT(0), FTransferRule int DEFAULT(0))
 CREATE TABLE crm_CustomerSeaManageUser (FID int, FUserID int)
 CREATE TABLE crm_CustomerSeaLeaguerUser (FID int, FUserID int)
 CREATE TABLE crm_HMIAnalysis (
@@ -115,7 +114,7 @@ GO
 CREATE TABLE crm_SaleLead (
     FID int IDENTITY(1,1) PRIMARY KEY,
     FNumber nvarchar(50), FName nvarchar(50), FSex int, FCompanyName nvarchar(200), FDeptName nvarchar(100), FPost nvarchar(50),
-    FEquipment nvarchar(200), FUseBrand nvarchar(200), FUseModel nvarchar(200), FToSea int, FToSeaID int, FForm int,
+    FEquipment nvarchar(200), FUseBrand nvarchar(200), FUseModel nvarchar(200), FToSeaID int, FForm int,
     FNote nvarchar(max), FMobilePhone nvarchar(50), FPhone nvarchar(50), FEmail nvarchar(100), FAddress nvarchar(255),
     FPostalCode nvarchar(20), FWebSite nvarchar(200), FToUser int,
     FBillerID int, FBillerDate datetime DEFAULT(getdate()), FModifierID int, FModifierDate datetime DEFAULT(getdate()),
@@ -127,9 +126,9 @@ CREATE TABLE crm_SaleLeadSea (
     FID int IDENTITY(1,1) PRIMARY KEY,
     FNumber nvarchar(50), FName nvarchar(100), FParentID int DEFAULT(0), FToUser int,
     FBillerID int, FBillerDate datetime DEFAULT(getdate()), FModifierID int, FModifierDate datetime,
-    FLeadQty int DEFAULT(0), FMax int DEFAULT(0), FGoAndGetRule int DEFAULT(0), FGetRule int DEFAULT(0),
+    FMax int DEFAULT(0), FGoAndGetRule int DEFAULT(0), FGetRule int DEFAULT(0),
     FClearRule1 int DEFAULT(0), FClearRule2 int DEFAULT(0), FReturnRule1 int DEFAULT(0), FReturnRule2 int DEFAULT(0),
-    FReturnRule3 int DEFAULT(0), FTransferRule int DEFAULT(0), FCustQty int DEFAULT(0))
+    FReturnRule3 int DEFAULT(0), FTransferRule int DEFAULT(0))
 CREATE TABLE crm_SaleLeadSeaManageUser (FID int, FUserID int)
 CREATE TABLE crm_SaleLeadSeaLeaguerUser (FID int, FUserID int)
 CREATE TABLE crm_TransformationLog (FSaleLeadID int, FBillID int, FObjID int, FUserID int, FNote nvarchar(255), FDate datetime DEFAULT(getdate()))
@@ -430,7 +429,7 @@ CREATE VIEW view_crm_CustomerSea AS
 SELECT t1.FID, t1.FNumber, t1.FName, t1.FParentID, p.FName FParentName, t1.FToUser, ut.FName FToUserName,
     t1.FBillerID, ub.FName FBillerName, t1.FBillerDate, t1.FModifierID, um.FName FModifierName, t1.FModifierDate,
     t1.FGoAndGetRule, t1.FGetRule, t1.FMax, t1.FClearRule1, t1.FClearRule2, t1.FReturnRule1, t1.FReturnRule2, t1.FReturnRule3,
-    t1.FTransferRule, t1.FCustQty,
+    t1.FTransferRule,
     stuff((select ','+u.FName from t_User u where u.FID in(select FUserID from crm_CustomerSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
     stuff((select ','+u.FName from t_User u where u.FID in(select FUserID from crm_CustomerSeaLeaguerUser where FID=t1.FID) for xml path('')),1,1,'') FLeaguerUser,
     (select count(1) from crm_Customer where FToSeaID=t1.FID) FObjectNum
@@ -445,7 +444,7 @@ CREATE VIEW view_crm_SaleLeadSea AS
 SELECT t1.FID, t1.FNumber, t1.FName, t1.FParentID, p.FName FParentName, t1.FToUser, ut.FName FToUserName,
     t1.FBillerID, ub.FName FBillerName, t1.FBillerDate, t1.FModifierID, um.FName FModifierName, t1.FModifierDate,
     t1.FGoAndGetRule, t1.FGetRule, t1.FMax, t1.FClearRule1, t1.FClearRule2, t1.FReturnRule1, t1.FReturnRule2, t1.FReturnRule3,
-    t1.FTransferRule, t1.FLeadQty,
+    t1.FTransferRule,
     stuff((select ','+u.FName from t_User u where u.FID in(select FUserID from crm_SaleLeadSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
     stuff((select ','+u.FName from t_User u where u.FID in(select FUserID from crm_SaleLeadSeaLeaguerUser where FID=t1.FID) for xml path('')),1,1,'') FLeaguerUser,
     (select count(1) from crm_SaleLead where FToSeaID=t1.FID) FObjectNum

@@ -105,5 +105,14 @@ namespace DorveLio.Tests
             Assert.Empty(Soap.QueryWorkCircle(Li, 1, "朋友圈", 0).Tables);
             Assert.Equal("[]", (string)Json(Api.GetDynamicList(1, Li, "朋友圈"))["Result"]);
         }
+
+        [Fact]
+        public void FieldVisitToACustomerItsOwnerMadeWithTheCustomerFormIsInHisFieldList()
+        {
+            Assert.Equal("OK", Soap.OperationOneCustomer("新增", CustomerRecordsTest.CustData("苏州客户"), 0, Zhang, "customer"));
+            int visit = Post(Zhang, "外勤拜访", type: 3, visitType: 53, visitObject: Convert.ToInt32(Sql("select max(FID) from crm_Customer").Rows[0][0]));
+            var row = Soap.QueryWorkCircle(Zhang, 1, "外勤", 0).Tables[0].Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { visit, "苏州客户" }, new[] { row["FID"], row["FVisitName"] });
+        }
     }
 }

@@ -27,13 +27,13 @@ namespace DorveLio.Tests
             return o.ToString();
         }
 
-        protected static string CustData(string name, string type = "1") => Obj("custtype,FDeptVal,companyid,IsExact,Sea,IsDeal,cat_PCC,number,name,UsageLevel,Relation,Trade,tag_ids1,tag_HMI,tag_PLC,tag_VFD,tag_Form,AgentBrand,AgentLevel,MainProducts,node,mobile,phone,fax,email,url,address,lat,lng,MapPalce",
+        internal static string CustData(string name, string type = "1") => Obj("custtype,FDeptVal,companyid,IsExact,Sea,IsDeal,cat_PCC,number,name,UsageLevel,Relation,Trade,tag_ids1,tag_HMI,tag_PLC,tag_VFD,tag_Form,AgentBrand,AgentLevel,MainProducts,node,mobile,phone,fax,email,url,address,lat,lng,MapPalce",
             type, "3", "1", "0", "0", "0", "320000,320500,320506", "C" + name.Length, name);
 
         protected static string ContactData(int cust, string name, string post = "") => Obj("FDeptVal,companyid,customer,name,sex,cat_PCC,post,dept,node,mobile,phone,email,address,Postal",
             "3", "1", cust == 0 ? "" : cust.ToString(), name, "男", "", post);
 
-        protected static string LeadData(string name, string company, string mobile = "") => Obj("FDeptVal,companyid,number,name,CompanyName,mobile,sex,DeptName,Post,Equipment,UseBrand,UseModel,Sea,Form,Note,phone,email,address,Postal,url",
+        internal static string LeadData(string name, string company, string mobile = "") => Obj("FDeptVal,companyid,number,name,CompanyName,mobile,sex,DeptName,Post,Equipment,UseBrand,UseModel,Sea,Form,Note,phone,email,address,Postal,url",
             "3", "1", "L1", name, company, mobile, "1");
 
         protected int NewCustomer(string name, int user)

@@ -20,11 +20,11 @@ namespace DorveLio.Tests
                 insert into crm_CustomerSeaLeaguerUser values(1006,3),(1006,4),(1007,3),(1008,3)
                 insert into crm_Customer(FID,FNumber,FName,FToSeaID,FModifierDate) values(1001,'C1',N'甲公司',1006,'2020-01-01'),(1002,'C2',N'乙公司',1006,'2020-01-01'),
                     (1003,'C3',N'丙公司',1007,'2020-01-01'),(1004,'C4',N'丁公司',1008,'2020-01-01'),(1005,'C5',N'戊公司',1006,'2020-01-01')
-                insert into crm_SaleLeadSea(FID,FNumber,FName,FParentID,FMax,FLeadQty) values(2001,'L1',N'线索池一',0,2,2),(2002,'L2',N'线索池二',2001,0,2)
+                insert into crm_SaleLeadSea(FID,FNumber,FName,FParentID,FMax) values(2001,'L1',N'线索池一',0,2),(2002,'L2',N'线索池二',2001,0)
                 insert into crm_SaleLeadSeaManageUser values(2001,2)
                 insert into crm_SaleLeadSeaLeaguerUser values(2001,3),(2001,4),(2002,3)
-                insert into crm_SaleLead(FID,FNumber,FName,FCompanyName,FToSeaID,FToSea,FModifierDate) values(3001,'X1',N'赵线索',N'甲厂',2001,2001,'2020-01-01'),
-                    (3002,'X2',N'钱线索',N'乙厂',2001,2001,'2020-01-01'),(3003,'X3',N'孙线索',N'丙厂',2002,2002,'2020-01-01')");
+                insert into crm_SaleLead(FID,FNumber,FName,FCompanyName,FToSeaID,FModifierDate) values(3001,'X1',N'赵线索',N'甲厂',2001,'2020-01-01'),
+                    (3002,'X2',N'钱线索',N'乙厂',2001,'2020-01-01'),(3003,'X3',N'孙线索',N'丙厂',2002,'2020-01-01')");
         }
 
         /// <summary>Moves the last change of every record out of the five-second re-edit interval.</summary>
@@ -64,6 +64,19 @@ namespace DorveLio.Tests
             Assert.Equal("OK", Soap.TransferCustomer("1002", 4, 1008));
             Assert.Equal("1008", Cell("select FToSeaID from crm_Customer where FID=1002 and FToUser=4"));
             Assert.Equal(3, Soap.GetTransferSeaInfo("customer").Tables[0].Rows.Count);
+        }
+
+        [Fact]
+        public void PoolsShowTheirQuotaAndAnEmptyQuotaSetsNoLimitOnAssigning()
+        {
+            Assert.Equal(2, Soap.QueryOneSea(1006).Tables[0].Rows[0]["FCustQty"]);
+            Assert.Equal(2, Soap.QueryOneSaleLeadSea(2001).Tables[0].Rows[0]["FLeadQty"]);
+            Assert.Equal("2", Rows(Soap.QuerySaleLeadSeaList(-3, "", 1, 10, "", 2).Tables[1], "FLeadQty"));
+
+            Sql("update crm_CustomerSea set FMax=0 where FID=1006 insert into crm_CustomerTeam(FID,FUserID,FPower,FBan) values(1001,4,1,0)");
+            Assert.Equal("操作成功", Res(Api.DistributionCustomer("1002", 4, 2)));
+            Assert.Equal("OK", Soap.DistributionCustomer("1001", 4, 2));
+            Assert.Equal("2", Cell("select count(1) from crm_Customer where FToUser=4 and FGetStatus=1"));
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace DorveLio.Tests
             string Error(string ids, int user) => Soap.ReceiveSaleLead(ids, user).Tables[0].Rows[0][0].ToString();
             Assert.Equal("2", Error("3001,3002", 3));
             Assert.Equal("DataCover", Error("3001", 4));
-            Sql("insert into crm_SaleLead(FName,FToSeaID,FToSea,FModifierDate) values(N'新线索',2001,2001,'2020-01-01')");
+            Sql("insert into crm_SaleLead(FName,FToSeaID,FModifierDate) values(N'新线索',2001,'2020-01-01')");
             string id = Cell("select max(FID) from crm_SaleLead");
             Assert.Equal("ExceedNumber", Error(id, 3));
             Sql("update crm_SaleLead set FModifierDate=getdate() where FID=" + id);
@@ -62,12 +62,32 @@ namespace DorveLio.Tests
 
             Assert.Equal("OK", Soap.TransferSaleLead("3001", 3, 2002));
             Assert.Equal("TimeLack", Soap.TransferSaleLead("3001", 3, 2001));
-            Assert.Equal("2002", Cell("select FToSea from crm_SaleLead where FID=3001"));
+            Assert.Equal("2002", Cell("select FToSeaID from crm_SaleLead where FID=3001"));
             Sql("insert into crm_SaleLeadTeam(FID,FUserID,FPower,FBan) values(3001,4,1,0)");
             Age();
             Assert.Equal("OK", Soap.DistributionSaleLead("3001", 4, 2));
             Assert.Equal("4", Cell("select FToUser from crm_SaleLead where FID=3001"));
             Assert.Equal("参数异常", Soap.DistributionSaleLead("", 4, 2));
+        }
+
+        [Fact]
+        public void ALeadPutIntoAPoolFromEitherClientIsListedAndClaimedByBoth()
+        {
+            var lead = Newtonsoft.Json.Linq.JObject.Parse(CustomerRecordsTest.LeadData("周线索", "丁厂"));
+            lead["Sea"] = "2002";
+            Assert.Equal("OK", Soap.OperationOneSaleLead("新增", 0, 2, lead.ToString(), "sea"));
+            string id = Cell("select max(FID) from crm_SaleLead");
+            Assert.Equal(id, (string)Assert.Single(Json(Api.QuerySaleLeadSeaLeadList(2002, "周", 3, 1))["Result"]["Table"])["FID"]);
+            Assert.Contains(int.Parse(id), Crm.Ids(Soap.GetListData(57, 1, 1, 20, 2002, "", "FID", "asc").Tables[1]));
+
+            // pool 2002 has no quota: one member claims from both clients, and a lead returned from either is back in both lists
+            Assert.Equal("领取成功", Res(Api.ReceiveSaleLead(id, 3)));
+            Assert.Equal(1, Convert.ToInt32(Soap.ReceiveSaleLead("3003", 3).Tables[0].Rows[0]["num"]));
+            Assert.Empty(Soap.GetListData(57, 1, 1, 20, 2002, "", "FID", "asc").Tables[1].Rows);
+            Assert.Equal("OK", Soap.ReturnSaleLead(id, 3, ""));
+            Assert.Equal("操作成功", Res(Api.ReturnSaleLead("3003", 3, "")));
+            Assert.Equal(2, Soap.QuerySaleLeadSeaLeadList(2002, 3, 1, 20, "", "").Tables[1].Rows.Count);
+            Assert.Equal(2, Soap.GetListData(57, 1, 1, 20, 2002, "", "FID", "asc").Tables[1].Rows.Count);
         }
     }
 }

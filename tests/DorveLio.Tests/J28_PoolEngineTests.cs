@@ -52,6 +52,17 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void ACustomerClaimedThroughTheEngineAndReturnedThroughEitherClientIsInThePoolAgain()
+        {
+            Assert.Equal("OK", Sea(53, "领取", 3, "1001"));
+            Assert.Equal("OK", Soap.ReturnCustomer("1001", 3, ""));
+            Assert.Contains(1001, Crm.Ids(Soap.GetListData(55, 1, 1, 20, 1006, "", "FID", "asc").Tables[1]));
+            Assert.Equal("OK", Sea(53, "领取", 4, "1001"));
+            Assert.Equal("操作成功", Res(Api.ReturnCustomer("1001", 4, "")));
+            Assert.Equal("OK", Sea(53, "领取", 3, "1001"));
+        }
+
+        [Fact]
         public void ManagersAssignDeleteAndEditMembersWithinTheirPoolTree()
         {
             Assert.Equal("无此数据的操作权限！", Sea(53, "分配", 3, "1001", "{\"FToUserID\":\"4\",\"FToSeaID\":\"\"}"));

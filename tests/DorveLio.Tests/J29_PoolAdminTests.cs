@@ -34,7 +34,7 @@ namespace DorveLio.Tests
             Assert.Equal("李四,王五|6", row["FLeaguerUser"] + "|" + row["FMax"]);
             Assert.Equal("已存在同名线索池！", (string)Json(Api.SeaDuplicateNameJudge("新线索池", 58))["Result"]);
             Assert.Equal("OK", Soap.DeleteSaleLeadSea("2002", 1));
-            Assert.Equal("0", Cell("select FToSea from crm_SaleLead where FID=3003"));
+            Assert.Equal("0", Cell("select FToSeaID from crm_SaleLead where FID=3003"));
             Assert.Equal("0", Cell("select count(1) from crm_SaleLeadSeaLeaguerUser where FID=2002"));
         }
 

@@ -499,12 +499,12 @@ else
                         break;
                     case "所属销售线索池":
                         sql = @"
-if((select COUNT(1) from crm_SaleLeadSea where FID in(select FToSea from crm_SaleLead where FID in(" + ID + @")) and FToUser=@ActionUser)>=CONVERT(int,@Count))" + @"
+if((select COUNT(1) from crm_SaleLeadSea where FID in(select FToSeaID from crm_SaleLead where FID in(" + ID + @")) and FToUser=@ActionUser)>=CONVERT(int,@Count))" + @"
 	select 'true' Jurisdiction 
 else 
 	select 'false' Jurisdiction 
 
-if((select COUNT(1) from crm_SaleLeadSeaManageUser where FID in(select FToSea from crm_SaleLead where FID in(" + ID + @")) and FUserID=@ActionUser)>=CONVERT(int,@Count))" + @"
+if((select COUNT(1) from crm_SaleLeadSeaManageUser where FID in(select FToSeaID from crm_SaleLead where FID in(" + ID + @")) and FUserID=@ActionUser)>=CONVERT(int,@Count))" + @"
 	select 'true' Jurisdiction 
 else 
 	select 'false' Jurisdiction  

@@ -33,7 +33,7 @@ namespace DorveLio.BLL
                 if object_id('tempdb..#table') is not null Begin 
                 drop table #table 
                 End 
-    	            select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select FMax from crm_CustomerSea where FID=t1.FToSeaID) FMax,
+    	            select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select nullif(FMax,0) from crm_CustomerSea where FID=t1.FToSeaID) FMax,
                     (select COUNT(1) from crm_Customer where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,              --某公海池下由该用户负责的客户数量       
     	            (select COUNT(1) from crm_Customer where FToSeaID=t1.FToSeaID and FID in(" + CustomerID + @")) CustomerNumber,  --该用户在某公海池已负责多少客户      
                     (select COUNT(1) from crm_CustomerSeaManageUser where FID=t1.FToSeaID and FUserID=@ActionUser ) IsNotManageUser 
@@ -50,7 +50,7 @@ namespace DorveLio.BLL
 		            begin  
                         if((select COUNT(1) from crm_CustomerTeam where FID in(" + CustomerID + @") and FUserID=@FUserID)>0)       
 	                        delete from crm_CustomerTeam where FID in(" + CustomerID + @") and FUserID=@FUserID         
-    		            update crm_Customer set FGetTime=getdate(),FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser where FID in(" + CustomerID + @")   
+    		            update crm_Customer set FGetStatus=1,FGetTime=getdate(),FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser where FID in(" + CustomerID + @")   
                         select COUNT(1) num from crm_Customer where FID in(" + CustomerID + @")  
     	            end  
                 drop table #table";
@@ -378,7 +378,7 @@ select top " + Limit.ToString() + " * from #table tt where tt.num>" + (Page * Li
             }
 
             sqlQuery += @"
-            select distinct t1.FID,t1.FName,t1.FNumber,t1.FLeadQty,t1.FBillerDate,t1.FModifierDate,t2.FName FToUserName,t3.FName FBillerIDName,t4.FName FModifierName,
+            select distinct t1.FID,t1.FName,t1.FNumber,t1.FMax FLeadQty,t1.FBillerDate,t1.FModifierDate,t2.FName FToUserName,t3.FName FBillerIDName,t4.FName FModifierName,
             stuff((select ','+FName from t_User where FID in(select FUserID from crm_SaleLeadSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
             ROW_NUMBER()over(order by t1.FID desc) num into #table 
             from crm_SaleLeadSea t1 
@@ -408,7 +408,7 @@ select top " + Limit.ToString() + " * from #table tt where tt.num>" + (Page * Li
         public DataSet QueryOneSaleLeadSea(int LeadID)
         {
             string sqlQuery = @"
-            select t1.FID,t1.FName,t1.FNumber,t1.FLeadQty,t1.FBillerDate,t1.FModifierDate,(select FName from t_User where FID=t1.FToUser) FToUserName,(select FName from t_User where FID=t1.FBillerID) FBillerIDName,
+            select t1.FID,t1.FName,t1.FNumber,t1.FMax FLeadQty,t1.FBillerDate,t1.FModifierDate,(select FName from t_User where FID=t1.FToUser) FToUserName,(select FName from t_User where FID=t1.FBillerID) FBillerIDName,
             stuff((select ','+FName from t_User where FID in(select FUserID from crm_SaleLeadSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
             stuff((select ','+convert(varchar,FID) from t_User where FID in(select FUserID from crm_SaleLeadSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUserNumber,
             stuff((select ','+FName from t_User where FID in(select FUserID from crm_SaleLeadSeaLeaguerUser where FID=t1.FID) for xml path('')),1,1,'') FLeaguerUser,
@@ -550,7 +550,7 @@ select top " + Limit.ToString() + " * from #table tt where tt.num>" + (Page * Li
                 sqlQuery += @" delete from crm_SaleLeadSea where FID in(" + SeaID + ") " + Environment.NewLine; //1.删除主表
                 sqlQuery += @" delete from crm_SaleLeadSeaLeaguerUser where FID in(" + SeaID + ") " + Environment.NewLine; //2.删除公海池成员
                 sqlQuery += @" delete from crm_SaleLeadSeaManageUser where FID in(" + SeaID + ") " + Environment.NewLine; //3.删除公海池管理员
-                sqlQuery += @" update crm_SaleLead set FToSea=0 where FToSea in(" + SeaID + ")  " + Environment.NewLine; //4.清除销售线索所属公海池
+                sqlQuery += @" update crm_SaleLead set FToSeaID=0 where FToSeaID in(" + SeaID + ")  " + Environment.NewLine; //4.清除销售线索所属公海池
                 sqlQuery += @" if @@ERROR!=0  
 	                    rollback transaction  
                     else   

@@ -67,7 +67,7 @@ namespace DorveLio.BLL
                 if (idCnt == 1) return OverMaxNames + "，超出最大保有量，<br/>领取失败！";
                 return "以下公海池超出最大保有量：<br/>" + OverMaxNames;
             }
-            string sql2 = @"update crm_Customer set FToUser=" + FUserID.ToString()+ @" where FID in("+CustomerID+")";
+            string sql2 = @"update crm_Customer set FGetStatus=1,FToUser=" + FUserID.ToString()+ @" where FID in("+CustomerID+")";
             int i = sqlHelper.ExecuteNonQuery(sql2, CommandType.Text);
             if (i <= 0) return "操作失败";
             return "OK";

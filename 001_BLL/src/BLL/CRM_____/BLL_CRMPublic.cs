@@ -757,7 +757,7 @@ namespace DorveLio.BLL
             }
             else if (FBillID == 58)//线索公海
             {
-                sql = @"select t1.FID,t1.FName,t1.FNumber,t1.FLeadQty,t1.FBillerDate,t1.FModifierDate,t1.FParentID,t5.FName FParentName,
+                sql = @"select t1.FID,t1.FName,t1.FNumber,t1.FMax FLeadQty,t1.FBillerDate,t1.FModifierDate,t1.FParentID,t5.FName FParentName,
                 t2.FName FToUserName,t3.FName FBillerIDName,t4.FName FModifierName,t1.FReturnRule3,
                 stuff((select ','+FName from t_User where FID in(select FUserID from crm_SaleLeadSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
                 stuff((select ','+convert(varchar,FID) from t_User where FID in(select FUserID from crm_SaleLeadSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUserNumber,
@@ -774,7 +774,7 @@ namespace DorveLio.BLL
             }
             else if (FBillID == 59)//客户公海
             {
-                sql = @"select t1.FID,t1.FName,t1.FNumber,t1.FCustQty,t1.FBillerDate,t1.FModifierDate,t1.FParentID,t5.FName FParentName,
+                sql = @"select t1.FID,t1.FName,t1.FNumber,t1.FMax FCustQty,t1.FBillerDate,t1.FModifierDate,t1.FParentID,t5.FName FParentName,
                 t2.FName FToUserName,t3.FName FBillerIDName,t4.FName FModifierName,t1.FReturnRule3,
                 stuff((select ','+FName from t_User where FID in(select FUserID from crm_CustomerSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
                 stuff((select ','+convert(varchar,FID) from t_User where FID in(select FUserID from crm_CustomerSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUserNumber,

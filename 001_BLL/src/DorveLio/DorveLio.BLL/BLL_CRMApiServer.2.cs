@@ -29,13 +29,13 @@ namespace DorveLio.BLL {
                     switch (Convert.ToInt32(json["FType"].ToString())) {
                         case 1://代理
                             sqlStr = @" 
-insert into crm_Customer(FType,FDeptID,FCompanyID,FNumber,FName,FBillerID,FBillerDate,FToUser,FUsageLevel,FTrade,FForm,FNote,FMobilePhone,FPhone,FFax,FEmail,FWebsite,FAddress,FProvince,FCity,FCounty,FToSeaID,FIsDeal,FLatitude,FLongitude,FMapLocation,FAgentLevel,FMainProducts,FAgentBrand,FGetTime) 
-values(@FType,@FDeptID,@FCompanyID,@FNumber,@FName,@FBillerID,@FBillerDate,@FToUser,@FUsageLevel,@FTrade,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FAgentLevel,@FMainProducts,@FAgentBrand,@FGetTime)";
+insert into crm_Customer(FGetStatus,FType,FDeptID,FCompanyID,FNumber,FName,FBillerID,FBillerDate,FToUser,FUsageLevel,FTrade,FForm,FNote,FMobilePhone,FPhone,FFax,FEmail,FWebsite,FAddress,FProvince,FCity,FCounty,FToSeaID,FIsDeal,FLatitude,FLongitude,FMapLocation,FAgentLevel,FMainProducts,FAgentBrand,FGetTime) 
+values(case when @FToUser is null then 0 else 1 end,@FType,@FDeptID,@FCompanyID,@FNumber,@FName,@FBillerID,@FBillerDate,@FToUser,@FUsageLevel,@FTrade,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FAgentLevel,@FMainProducts,@FAgentBrand,@FGetTime)";
                             break;
                         case 2://终端
                             sqlStr = @" 
-insert into crm_Customer(FType,FDeptID,FCompanyID,FNumber,FName,FBillerID,FBillerDate,FToUser,FUsageLevel,FIsExact,FRelationStatus,FTrade,FMarketAc,FHMI,FPLC,FVFD,FForm,FNote,FMobilePhone,FPhone,FFax,FEmail,FWebsite,FAddress,FProvince,FCity,FCounty,FToSeaID,FIsDeal,FLatitude,FLongitude,FMapLocation,FGetTime) 
-values(@FType,@FDeptID,@FCompanyID,@FNumber,@FName,@FBillerID,@FBillerDate,@FToUser,@FUsageLevel,@FIsExact,@FRelationStatus,@FTrade,@FMarketAc,@FHMI,@FPLC,@FVFD,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FGetTime)";
+insert into crm_Customer(FGetStatus,FType,FDeptID,FCompanyID,FNumber,FName,FBillerID,FBillerDate,FToUser,FUsageLevel,FIsExact,FRelationStatus,FTrade,FMarketAc,FHMI,FPLC,FVFD,FForm,FNote,FMobilePhone,FPhone,FFax,FEmail,FWebsite,FAddress,FProvince,FCity,FCounty,FToSeaID,FIsDeal,FLatitude,FLongitude,FMapLocation,FGetTime) 
+values(case when @FToUser is null then 0 else 1 end,@FType,@FDeptID,@FCompanyID,@FNumber,@FName,@FBillerID,@FBillerDate,@FToUser,@FUsageLevel,@FIsExact,@FRelationStatus,@FTrade,@FMarketAc,@FHMI,@FPLC,@FVFD,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FGetTime)";
                             break;
                         default:
                             return JsonHelper.ToJson(new ApiResult() { Code = "showMessage", Result = "数据传输异常" });
@@ -147,7 +147,7 @@ begin tran
     	select '您已达该客户所属公海领取规则上限' Result 
     else
 	begin  
-    	update crm_Customer set FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=GETDATE() where FID=@Customer  
+    	update crm_Customer set FGetStatus=1,FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=GETDATE() where FID=@Customer  
         if((select COUNT(1) from crm_Customer where FID=@Customer and FToUser=@FUserID)>0)
             select '领取成功' Result 
         else
@@ -184,7 +184,7 @@ else
             if (ar.Code != "ok") {
                 return JsonHelper.ToJson(ar);
             }
-            string sqlStr = @"update crm_Customer set FReturn=@Reason,FToUser=null,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=null where FID in(" + CustomerID + ") and FToUser=@FUserID  " + System.Environment.NewLine;
+            string sqlStr = @"update crm_Customer set FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=null where FID in(" + CustomerID + ") and FToUser=@FUserID  " + System.Environment.NewLine;
             sqlStr += @"  delete from crm_CustomerTeam where FID in(" + CustomerID + ")  ";
             SqlParameter[] parameters = new SqlParameter[] {
                 new SqlParameter("@Reason", Reason == "" ? (object)DBNull.Value : Reason),
@@ -224,7 +224,7 @@ else
     if object_id('tempdb..#table') is not null Begin 
     drop table #table 
     End 
-    	select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select FMax from crm_CustomerSea where FID=t1.FToSeaID) FMax,
+    	select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select nullif(FMax,0) from crm_CustomerSea where FID=t1.FToSeaID) FMax,
         (select COUNT(1) from crm_Customer where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,              --某公海池下由该用户负责的客户数量       
     	(select COUNT(1) from crm_Customer where FToSeaID=t1.FToSeaID and FID in(" + CustomerID + @")) CustomerNumber,  --该用户在某公海池已负责多少客户      
         (select COUNT(1) from crm_CustomerSeaManageUser where FID=t1.FToSeaID and FUserID=@ActionUser ) IsNotManageUser 
@@ -241,7 +241,7 @@ else
 		begin  
             if((select COUNT(1) from crm_CustomerTeam where FID in(" + CustomerID + @") and FUserID=@FUserID)>0)       
 	            delete from crm_CustomerTeam where FID in(" + CustomerID + @") and FUserID=@FUserID         
-    		update crm_Customer set FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser,FGetTime=GETDATE() where FID in(" + CustomerID + @")   
+    		update crm_Customer set FGetStatus=1,FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser,FGetTime=GETDATE() where FID in(" + CustomerID + @")   
             select COUNT(1) num from crm_Customer where FID in(" + CustomerID + @")  
     	end  
     drop table #table  

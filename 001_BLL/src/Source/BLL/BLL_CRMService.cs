@@ -89,7 +89,7 @@ namespace DorveLio.BLL
             t6.FName FModifierName,t7.FName FFormName,t8.FName FBanerName
             from crm_SaleLead t1
             left join t_Sex t2 on t1.FSex=t2.FID
-            left join crm_SaleLeadSea t3 on t1.FToSea=t3.FID
+            left join crm_SaleLeadSea t3 on t1.FToSeaID=t3.FID
             left join t_User t4 on t1.FToUser=t4.FID
             left join t_User t5 on t1.FBillerID=t5.FID
             left join t_User t6 on t1.FModifierID=t6.FID
@@ -110,14 +110,14 @@ namespace DorveLio.BLL
                 if (FormPage != "salelead")
                 {
                     SqlQuery = @"
-                    insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDeptName,FPost,FEquipment,FUseBrand,FUseModel,FToSea,FForm,FNote,FMobilePhone,FPhone,FEmail,FAddress,FPostalCode,FWebSite,FBillerID,FBillerDate) values
-                    (@FDeptID,@FCompanyID,@Number,@Name,@Sex,@CompanyName,@DeptName,@Post,@Equipment,@UseBrand,@UseModel,@Sea,@Form,@Note,@Mobile,@Phone,@Email,@Address,@Postal,@Url,@UserID,@Time)";
+                    insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDeptName,FPost,FEquipment,FUseBrand,FUseModel,FToSeaID,FForm,FNote,FMobilePhone,FPhone,FEmail,FAddress,FPostalCode,FWebSite,FBillerID,FBillerDate,FGetStatus) values
+                    (@FDeptID,@FCompanyID,@Number,@Name,@Sex,@CompanyName,@DeptName,@Post,@Equipment,@UseBrand,@UseModel,@Sea,@Form,@Note,@Mobile,@Phone,@Email,@Address,@Postal,@Url,@UserID,@Time,0)";
                 }
                 else
                 {
                     SqlQuery = @"
-                    insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDeptName,FPost,FEquipment,FUseBrand,FUseModel,FToSea,FForm,FNote,FMobilePhone,FPhone,FEmail,FAddress,FPostalCode,FWebSite,FToUser,FBillerID,FBillerDate) values
-                    (@FDeptID,@FCompanyID,@Number,@Name,@Sex,@CompanyName,@DeptName,@Post,@Equipment,@UseBrand,@UseModel,@Sea,@Form,@Note,@Mobile,@Phone,@Email,@Address,@Postal,@Url,@UserID,@UserID,@Time)";
+                    insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDeptName,FPost,FEquipment,FUseBrand,FUseModel,FToSeaID,FForm,FNote,FMobilePhone,FPhone,FEmail,FAddress,FPostalCode,FWebSite,FToUser,FBillerID,FBillerDate,FGetStatus) values
+                    (@FDeptID,@FCompanyID,@Number,@Name,@Sex,@CompanyName,@DeptName,@Post,@Equipment,@UseBrand,@UseModel,@Sea,@Form,@Note,@Mobile,@Phone,@Email,@Address,@Postal,@Url,@UserID,@UserID,@Time,1)";
                 }
             }
             else if (_action == "修改")
@@ -127,7 +127,7 @@ namespace DorveLio.BLL
                 {
                     SqlQuery = @"
                     update crm_SaleLead set FDeptID=@FDeptID,FCompanyID=@FCompanyID,FNumber=@Number,FName=@Name,FSex=@Sex,FCompanyName=@CompanyName,FDeptName=@DeptName,FPost=@Post,FEquipment=@Equipment,FUseBrand=@UseBrand,
-                    FUseModel=@UseModel,FToSea=@Sea,FForm=@Form,FNote=@Note,FMobilePhone=@Mobile,FPhone=@Phone,FEmail=@Email,FAddress=@Address,FPostalCode=@Postal,FWebSite=@Url,FModifierID=@UserID,FModifierDate=@Time   
+                    FUseModel=@UseModel,FToSeaID=@Sea,FForm=@Form,FNote=@Note,FMobilePhone=@Mobile,FPhone=@Phone,FEmail=@Email,FAddress=@Address,FPostalCode=@Postal,FWebSite=@Url,FModifierID=@UserID,FModifierDate=@Time   
                     where FID=@LeadID " + Environment.NewLine;
                 }
                 else
@@ -232,7 +232,7 @@ namespace DorveLio.BLL
             }
             if (Sea != -1)
             {
-                SearchFilter += " and FToSea=@Sea ";
+                SearchFilter += " and FToSeaID=@Sea ";
             }
             else
             {
@@ -245,9 +245,9 @@ namespace DorveLio.BLL
             End " + Environment.NewLine;
             SqlQuery += @"
             select t1.FID,t1.FNumber,t1.FName,t1.FCompanyName,t1.FDeptName,t1.FPost,t1.FAddress,t1.FPhone,t1.FMobilePhone,t1.FEmail,t1.FWebSite,t2.FName FFormName, 
-            (select FName from crm_SaleLeadSea where FID=t1.FToSea) FToSeaName,ROW_NUMBER()over(order by t1.FID desc) num into #table from crm_SaleLead t1 left join 
+            (select FName from crm_SaleLeadSea where FID=t1.FToSeaID) FToSeaName,ROW_NUMBER()over(order by t1.FID desc) num into #table from crm_SaleLead t1 left join 
             (select tt.FID,tt.FNumber,tt.FName from t_SubMessage tt inner join t_ItemClass t1 on tt.FItemClassID=t1.FID where t1.FBillID=23 and t1.FKey=1007) t2 on t2.FID=t1.FForm  
-            where " + Filter + @" and (@FUserID=(select FID from t_User where FNumber='administrator') or FToSea in(select FID from crm_SaleLeadSeaManageUser where FUserID=@FUserID) or FToSea in(select FID from crm_SaleLeadSea where FToUser=@FUserID)  or  
+            where " + Filter + @" and (@FUserID=(select FID from t_User where FNumber='administrator') or FToSeaID in(select FID from crm_SaleLeadSeaManageUser where FUserID=@FUserID) or FToSeaID in(select FID from crm_SaleLeadSea where FToUser=@FUserID)  or  
             (FToUser=0 or FToUser is null or FToUser=@FUserID) or t1.FID in(select FID from crm_SaleLeadTeam where FUserID=@FUserID)) and " + SearchFilter + @" order by t1.FID desc " + Environment.NewLine;
             SqlQuery += @" select count(1) [count] from #table " + Environment.NewLine;
             SqlQuery += @" select top " + Limit.ToString() + @" * from #table tt where tt.num>" + (Page * Limit).ToString() + " " + Environment.NewLine;
@@ -268,8 +268,8 @@ namespace DorveLio.BLL
                     if object_id('tempdb..#table') is not null Begin 
                     drop table #table 
                     End 
-    	                select distinct t1.FModifierDate,FToSea,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select FLeadQty from crm_SaleLeadSea where FID=t1.FToSea) FLeadQty,(select COUNT(1) from crm_SaleLead where FToSea=t1.FToSea and FToUser=@FUserID) ReceiptNumber,
-    	                (select COUNT(1) from crm_SaleLead where FToSea=t1.FToSea and FID in(" + LeadID + @") ) LeadNumber into #table from crm_SaleLead t1 left join crm_SaleLeadSea t2 on t2.FID=t1.FToSea where t1.FID in(" + LeadID + @") 
+    	                select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select nullif(FMax,0) from crm_SaleLeadSea where FID=t1.FToSeaID) FLeadQty,(select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,
+    	                (select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FID in(" + LeadID + @") ) LeadNumber into #table from crm_SaleLead t1 left join crm_SaleLeadSea t2 on t2.FID=t1.FToSeaID where t1.FID in(" + LeadID + @") 
 
     	                select @ExceedNumber=COUNT(1) from #table where LeadNumber+ReceiptNumber>FLeadQty   
 		                select @AscriptionNumber=COUNT(1) from #table where FID in(" + LeadID + @") and (FToUser<>0 or FToUser is not null) 
@@ -283,7 +283,7 @@ namespace DorveLio.BLL
 		                select distinct 'TimeLack' ErrorType from #table  --时间不足 
     	                else 
 		                begin  
-    		                update crm_SaleLead set FGetTime=getdate(),FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in(" + LeadID + @")   
+    		                update crm_SaleLead set FGetStatus=1,FGetTime=getdate(),FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in(" + LeadID + @")   
                             select COUNT(1) num from crm_SaleLead where FID in(" + LeadID + @")   
     	                end 
                     drop table #table 
@@ -313,7 +313,7 @@ namespace DorveLio.BLL
                 {
                     string SqlQuery = @"
                         begin tran 
-                            update crm_SaleLead set  FReturn=@Reason,FToUser=null,FModifierDate=GETDATE(),FModifierID=" + FUserID.ToString()
+                            update crm_SaleLead set  FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=" + FUserID.ToString()
                                       + @" where FID in(" + LeadID + @") and FToUser=" + Convert.ToInt32(FUserID).ToString()
                                       + @"  
                             delete from crm_SaleLeadTeam where FID in(" + LeadID + @")
@@ -368,9 +368,9 @@ namespace DorveLio.BLL
                 if object_id('tempdb..#table') is not null Begin 
                 drop table #table 
                 End 
-                    select distinct t1.FModifierDate,FToSea,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select FLeadQty from crm_SaleLeadSea where FID=t1.FToSea) FLeadQty,(select COUNT(1) from crm_SaleLead where FToSea=t1.FToSea and FToUser=@FUserID) ReceiptNumber,
-                    (select COUNT(1) from crm_SaleLead where FToSea=t1.FToSea and FID in(" + LeadID + @") ) LeadNumber,(select COUNT(1) from crm_SaleLeadSeaManageUser where FID=t1.FToSea and FUserID=@ActionUser) IsNotManageUser into #table from 
-                    crm_SaleLead t1 left join crm_SaleLeadSea t2 on t2.FID = t1.FToSea where t1.FID in(" + LeadID + @")
+                    select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select nullif(FMax,0) from crm_SaleLeadSea where FID=t1.FToSeaID) FLeadQty,(select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,
+                    (select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FID in(" + LeadID + @") ) LeadNumber,(select COUNT(1) from crm_SaleLeadSeaManageUser where FID=t1.FToSeaID and FUserID=@ActionUser) IsNotManageUser into #table from 
+                    crm_SaleLead t1 left join crm_SaleLeadSea t2 on t2.FID = t1.FToSeaID where t1.FID in(" + LeadID + @")
 
                     select @ExceedNumber = COUNT(1) from #table where LeadNumber+ReceiptNumber>FLeadQty   
 	                select @TimeLack=COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()
@@ -384,7 +384,7 @@ namespace DorveLio.BLL
                     begin
                         if((select COUNT(1) from crm_SaleLeadTeam where FID in(" + LeadID + @") and FUserID=@FUserID)>0)  
 	                        delete from crm_SaleLeadTeam where FID in(" + LeadID + @") and FUserID=@FUserID  
-                        update crm_SaleLead set FGetTime=getdate(),FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser where FID in(" + LeadID + @")  
+                        update crm_SaleLead set FGetStatus=1,FGetTime=getdate(),FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser where FID in(" + LeadID + @")  
                         select COUNT(1) num from crm_SaleLead where FID in(" + LeadID + @")   
                     end
                 drop table #table ";
@@ -424,7 +424,7 @@ namespace DorveLio.BLL
                 if object_id('tempdb..#table') is not null Begin 
                 drop table #table 
                 End 
-	                select t1.FModifierDate,(select FName from crm_SaleLeadSea where FID=t1.FToSea) FToSeaName,(select FLeadQty from crm_SaleLeadSea where FID=@TransferSaleSea) FLeadQty,(select COUNT(1) from crm_SaleLead where FToUser=t1.FToUser and FToSea=@TransferSaleSea) ReceiveCount into #table from crm_SaleLead t1 where FID in(" + LeadID + @")  
+	                select t1.FModifierDate,(select FName from crm_SaleLeadSea where FID=t1.FToSeaID) FToSeaName,(select nullif(FMax,0) from crm_SaleLeadSea where FID=@TransferSaleSea) FLeadQty,(select COUNT(1) from crm_SaleLead where FToUser=t1.FToUser and FToSeaID=@TransferSaleSea) ReceiveCount into #table from crm_SaleLead t1 where FID in(" + LeadID + @")  
 	
 	                select @TimeLack=COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()
 
@@ -434,7 +434,7 @@ namespace DorveLio.BLL
                         select distinct 'ExceedNumber' ErrorType,FToSeaName from #table where ReceiveCount+1>FLeadQty  
                     else
 	                begin  
-		                update crm_SaleLead set FToSea=@TransferSaleSea,FModifierDate=GETDATE(),FModifierID=@ActionUser where FID in(" + LeadID + @")  
+		                update crm_SaleLead set FToSeaID=@TransferSaleSea,FModifierDate=GETDATE(),FModifierID=@ActionUser where FID in(" + LeadID + @")  
 		                select COUNT(1) num from crm_SaleLead where FID in(" + LeadID + @") 
 	                end 
                 drop table #table ";

@@ -25,14 +25,14 @@ namespace DorveLio.BLL
                 if (FormPage!= "salelead")
                 {
                     sql = @"
-insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDeptName,FPost,FEquipment,FUseBrand,FUseModel,FToSeaID,FForm,FNote,FMobilePhone,FPhone,FEmail,FAddress,FPostalCode,FWebSite,FBillerID,FBillerDate) values
-(@FDeptID,@FCompanyID,@Number,@Name,@Sex,@CompanyName,@DeptName,@Post,@Equipment,@UseBrand,@UseModel,@Sea,@Form,@Note,@Mobile,@Phone,@Email,@Address,@Postal,@Url,@UserID,@Time)";
+insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDeptName,FPost,FEquipment,FUseBrand,FUseModel,FToSeaID,FForm,FNote,FMobilePhone,FPhone,FEmail,FAddress,FPostalCode,FWebSite,FBillerID,FBillerDate,FGetStatus) values
+(@FDeptID,@FCompanyID,@Number,@Name,@Sex,@CompanyName,@DeptName,@Post,@Equipment,@UseBrand,@UseModel,@Sea,@Form,@Note,@Mobile,@Phone,@Email,@Address,@Postal,@Url,@UserID,@Time,0)";
                         }
                 else
                 {
                     sql = @"
-insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDeptName,FPost,FEquipment,FUseBrand,FUseModel,FToSeaID,FForm,FNote,FMobilePhone,FPhone,FEmail,FAddress,FPostalCode,FWebSite,FToUser,FBillerID,FBillerDate,FGetTime) values
-(@FDeptID,@FCompanyID,@Number,@Name,@Sex,@CompanyName,@DeptName,@Post,@Equipment,@UseBrand,@UseModel,@Sea,@Form,@Note,@Mobile,@Phone,@Email,@Address,@Postal,@Url,@UserID,@UserID,@Time,@FGetTime)";
+insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDeptName,FPost,FEquipment,FUseBrand,FUseModel,FToSeaID,FForm,FNote,FMobilePhone,FPhone,FEmail,FAddress,FPostalCode,FWebSite,FToUser,FBillerID,FBillerDate,FGetTime,FGetStatus) values
+(@FDeptID,@FCompanyID,@Number,@Name,@Sex,@CompanyName,@DeptName,@Post,@Equipment,@UseBrand,@UseModel,@Sea,@Form,@Note,@Mobile,@Phone,@Email,@Address,@Postal,@Url,@UserID,@UserID,@Time,@FGetTime,1)";
 
                     }
 
@@ -249,7 +249,7 @@ begin tran
     	select '您已达该线索所属线索领取规则上限' Result 
     else
 	begin  
-    	update crm_SaleLead set FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=GETDATE() where FID=@Sale  
+    	update crm_SaleLead set FGetStatus=1,FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=GETDATE() where FID=@Sale  
         if((select COUNT(1) from crm_SaleLead where FID=@Sale and FToUser=@FUserID)>0)
             select '领取成功' Result 
         else
@@ -296,7 +296,7 @@ else
             }
 
             string sql = @"
-update crm_SaleLead set FReturn=@Reason,FToUser=null,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=GETDATE() where FID in(" + LeadID + ") and FToUser=@FUserID \r\ndelete from crm_SaleLeadTeam where FID in(" + LeadID + ")  "; //销售线索
+update crm_SaleLead set FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=GETDATE() where FID in(" + LeadID + ") and FToUser=@FUserID \r\ndelete from crm_SaleLeadTeam where FID in(" + LeadID + ")  "; //销售线索
 
             var param = new SqlParameter[]{
                 new SqlParameter("@Reason",(Reason=="") ? (object)DBNull.Value:Reason),
@@ -343,8 +343,8 @@ declare  @IsNotManageUser int,@TimeLack int,@ExceedNumber int;--1.进行操作�
 if object_id('tempdb..#table') is not null Begin 
 drop table #table 
 End 
-    select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select FMax from crm_SaleLeadSea where FID=t1.FToSeaID) FMax,(select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,
-    (select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FID in(" + LeadID + ") ) LeadNumber,(select COUNT(1) from crm_SaleLeadSeaManageUser where FID=t1.FToSeaID and FUserID=@ActionUser) IsNotManageUser into #table from \r\n    crm_SaleLead t1 left join crm_SaleLeadSea t2 on t2.FID = t1.FToSeaID where t1.FID in(" + LeadID + ")\r\n\r\n    select @ExceedNumber = COUNT(1) from #table where LeadNumber+ReceiptNumber>FMax   \r\n	select @TimeLack=COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()\r\n\r\n    if @ExceedNumber > 0\r\n        select distinct 'ExceedNumber' ErrorType,FToSeaName from #table where LeadNumber+ReceiptNumber>FMax --数量超出\r\n	else if @TimeLack>0 \r\n		select distinct 'TimeLack' ErrorType from #table  --时间不足\r\n	else \r\n\r\n    begin\r\n        if((select COUNT(1) from crm_SaleLeadTeam where FID in(" + LeadID + ") and FUserID=@FUserID)>0)  \r\n	        delete from crm_SaleLeadTeam where FID in(" + LeadID + ") and FUserID=@FUserID  \r\n        update crm_SaleLead set FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser,FGetTime=GETDATE() where FID in(" + LeadID + ")  \r\n        select COUNT(1) num from crm_SaleLead where FID in(" + LeadID + ")   \r\n    end\r\ndrop table #table \r\n";
+    select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select nullif(FMax,0) from crm_SaleLeadSea where FID=t1.FToSeaID) FMax,(select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,
+    (select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FID in(" + LeadID + ") ) LeadNumber,(select COUNT(1) from crm_SaleLeadSeaManageUser where FID=t1.FToSeaID and FUserID=@ActionUser) IsNotManageUser into #table from \r\n    crm_SaleLead t1 left join crm_SaleLeadSea t2 on t2.FID = t1.FToSeaID where t1.FID in(" + LeadID + ")\r\n\r\n    select @ExceedNumber = COUNT(1) from #table where LeadNumber+ReceiptNumber>FMax   \r\n	select @TimeLack=COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()\r\n\r\n    if @ExceedNumber > 0\r\n        select distinct 'ExceedNumber' ErrorType,FToSeaName from #table where LeadNumber+ReceiptNumber>FMax --数量超出\r\n	else if @TimeLack>0 \r\n		select distinct 'TimeLack' ErrorType from #table  --时间不足\r\n	else \r\n\r\n    begin\r\n        if((select COUNT(1) from crm_SaleLeadTeam where FID in(" + LeadID + ") and FUserID=@FUserID)>0)  \r\n	        delete from crm_SaleLeadTeam where FID in(" + LeadID + ") and FUserID=@FUserID  \r\n        update crm_SaleLead set FGetStatus=1,FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser,FGetTime=GETDATE() where FID in(" + LeadID + ")  \r\n        select COUNT(1) num from crm_SaleLead where FID in(" + LeadID + ")   \r\n    end\r\ndrop table #table \r\n";
             var paset = new SqlParameter[]{
                 new SqlParameter("@FUserID",FUserID),
                 new SqlParameter("@ActionUser",ActionUser),

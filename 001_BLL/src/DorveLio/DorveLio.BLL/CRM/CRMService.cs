@@ -55,9 +55,9 @@ namespace DorveLio.BLL
                 if object_id('tempdb..#table') is not null Begin 
                 drop table #table 
                 End 
-                select t1.FModifierDate,(select FName from crm_SaleLeadSea where FID=t1.FToSea) FToSeaName,(select FLeadQty from crm_SaleLeadSea where FID=t1.FToSea) FLeadQty,FToUser,FName,  
-                (select COUNT(1) from crm_SaleLead where FToSea=t1.FToSea and FToUser=@FUserID) ReceiptNumber,                --某线索池下由该用户负责的客户数量  
-                (select COUNT(1) from crm_SaleLead where FToSea=t1.FToSea and FID in(" + LeadID + @")) SaleLeadNumber     --该用户在某线索池已负责多少客户  
+                select t1.FModifierDate,(select FName from crm_SaleLeadSea where FID=t1.FToSeaID) FToSeaName,(select nullif(FMax,0) from crm_SaleLeadSea where FID=t1.FToSeaID) FLeadQty,FToUser,FName,  
+                (select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,                --某线索池下由该用户负责的客户数量  
+                (select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FID in(" + LeadID + @")) SaleLeadNumber     --该用户在某线索池已负责多少客户  
                 into #table from crm_SaleLead t1 where FID in(" + LeadID + @")  
 
                 select @TimeLack = COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()
@@ -170,13 +170,13 @@ namespace DorveLio.BLL
                       "values(@FCreateOrgID,@FUseOrgID,@FNumber,@FName,16)" + "SELECT SCOPE_IDENTITY()";
                 if (Convert.ToInt32(obj["custtype"].ToString())==1)
                 {
-                    Query = @" insert into crm_Customer(FID,FType,FCreateOrgID,FUseOrgID,FNumber,FName,FBillerID,FBillerDate,FToUser,FUsageLevel,FTrade,FForm,FNote,FMobilePhone,FPhone,FFax,FEmail,FWebsite,FAddress,FProvince,FCity,FCounty,FToSeaID,FIsDeal,FLatitude,FLongitude,FMapLocation,FAgentLevel,FMainProducts,FAgentBrand,FSaleLead) 
-                    values({0},@FType,@FCreateOrgID,@FUseOrgID,@FNumber,@FName,@FBillerID,@FBillerDate,@FToUser,@FUsageLevel,@FTrade,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FAgentLevel,@FMainProducts,@FAgentBrand,@FSaleLead)";
+                    Query = @" insert into crm_Customer(FGetStatus,FID,FType,FCreateOrgID,FUseOrgID,FNumber,FName,FBillerID,FBillerDate,FToUser,FUsageLevel,FTrade,FForm,FNote,FMobilePhone,FPhone,FFax,FEmail,FWebsite,FAddress,FProvince,FCity,FCounty,FToSeaID,FIsDeal,FLatitude,FLongitude,FMapLocation,FAgentLevel,FMainProducts,FAgentBrand,FSaleLead) 
+                    values(1,{0},@FType,@FCreateOrgID,@FUseOrgID,@FNumber,@FName,@FBillerID,@FBillerDate,@FToUser,@FUsageLevel,@FTrade,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FAgentLevel,@FMainProducts,@FAgentBrand,@FSaleLead)";
                 }
                 else if (Convert.ToInt32(obj["custtype"].ToString())==2)
                 {
-                    Query = @" insert into crm_Customer(FID,FType,FCreateOrgID,FUseOrgID,FNumber,FName,FBillerID,FBillerDate,FToUser,FUsageLevel,FIsExact,FRelationStatus,FTrade,FMarketAc,FHMI,FPLC,FVFD,FForm,FNote,FMobilePhone,FPhone,FFax,FEmail,FWebsite,FAddress,FProvince,FCity,FCounty,FToSeaID,FIsDeal,FLatitude,FLongitude,FMapLocation,FSaleLead) 
-                    values({0},@FType,@FCreateOrgID,@FUseOrgID,@FNumber,@FName,@FBillerID,@FBillerDate,@FToUser,@FUsageLevel,@FIsExact,@FRelationStatus,@FTrade,@FMarketAc,@FHMI,@FPLC,@FVFD,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FSaleLead)";
+                    Query = @" insert into crm_Customer(FGetStatus,FID,FType,FCreateOrgID,FUseOrgID,FNumber,FName,FBillerID,FBillerDate,FToUser,FUsageLevel,FIsExact,FRelationStatus,FTrade,FMarketAc,FHMI,FPLC,FVFD,FForm,FNote,FMobilePhone,FPhone,FFax,FEmail,FWebsite,FAddress,FProvince,FCity,FCounty,FToSeaID,FIsDeal,FLatitude,FLongitude,FMapLocation,FSaleLead) 
+                    values(1,{0},@FType,@FCreateOrgID,@FUseOrgID,@FNumber,@FName,@FBillerID,@FBillerDate,@FToUser,@FUsageLevel,@FIsExact,@FRelationStatus,@FTrade,@FMarketAc,@FHMI,@FPLC,@FVFD,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FSaleLead)";
                 }
                 else 
                 {

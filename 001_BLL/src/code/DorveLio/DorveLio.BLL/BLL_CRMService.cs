@@ -290,7 +290,7 @@ namespace DorveLio.BLL
         public DataSet QueryOneSea(int SeaID)
         {
             string strsql = @"
-select t1.FID,t1.FName,t1.FNumber,t1.FCustQty,t1.FBillerDate,t1.FModifierDate,t2.FName FToUserName,t3.FName FBillerIDName,
+select t1.FID,t1.FName,t1.FNumber,t1.FMax FCustQty,t1.FBillerDate,t1.FModifierDate,t2.FName FToUserName,t3.FName FBillerIDName,
 stuff((select ','+FName from t_User where FID in(select FUserID from crm_CustomerSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
 stuff((select ','+convert(varchar,FID) from t_User where FID in(select FUserID from crm_CustomerSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUserNumber,
 stuff((select ','+FName from t_User where FID in(select FUserID from crm_CustomerSeaLeaguerUser where FID=t1.FID) for xml path('')),1,1,'') FLeaguerUser,
@@ -524,7 +524,7 @@ where t1.FID=@FID order by t1.FID desc ";
             string Isok = IsBanAndPower("crm_Customer", "crm_CustomerTeam", FUserID, CustomerID.ToString());
             if (Isok == "OK")
             {
-                string strsql = @"update crm_Customer set FReturn=@Reason,FToUser=null,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in(" + CustomerID + @") and FToUser=@FUserID  " + Environment.NewLine +
+                string strsql = @"update crm_Customer set FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in(" + CustomerID + @") and FToUser=@FUserID  " + Environment.NewLine +
                   @"  delete from crm_CustomerTeam where FID in(" + CustomerID + @")  ";
                 SqlParameter[] para = new SqlParameter[]{     
                     new SqlParameter("@Reason",Reason==""?(object)DBNull.Value:Reason),
