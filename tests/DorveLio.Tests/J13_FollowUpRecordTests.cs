@@ -54,5 +54,13 @@ namespace DorveLio.Tests
             Assert.Empty(Records(1, "999", "客户"));
             Assert.Empty(Soap.QueryOneActivityRecord(999, Zhang).Tables[0].Rows);
         }
+
+        [Fact]
+        public void EachKindListsOnlyItsOwnRecordsWhenTheirIdsMeet()
+        {
+            Sql("insert into crm_Customer(FID,FName) values(1,'甲') insert into crm_SaleLead(FID,FName) values(1,'乙') insert into crm_CustContact(FEntryID,FID,FName) values(1,1,'丙') select 1");
+            int[] posts = { Post(Zhang, "客户", type: 1, visitType: 53, visitObject: 1), Post(Zhang, "线索", type: 1, visitType: 56, visitObject: 1), Post(Zhang, "联系人", type: 1, visitType: 54, visitObject: 1) };
+            Assert.Equal(posts, new[] { "客户", "销售线索", "联系人" }.Select(t => (int)Records(1, "1", t).Single()["FID"]));
+        }
     }
 }

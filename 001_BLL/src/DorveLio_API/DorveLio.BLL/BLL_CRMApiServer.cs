@@ -614,9 +614,9 @@ into #table from  crm_WorkCircle tt
 left join t_User t2 on tt.FUserID=t2.FID  
 left join crm_User t3 on tt.FUserID=t3.FID 
 left join (select t1.FID,t1.FContent,t1.FAddress,t1.FLongitude,t1.FLatitude,t2.FName,t3.FHeadPortraitUrl from crm_WorkCircle t1 left join t_User t2 on t1.FUserID=t2.FID left join crm_User t3 on t1.FUserID =t3.FID) t4 on tt.FForwardID=t4.FID 
-left join crm_Customer tc on tt.FvisitObject=tc.FID 
-left join crm_SaleLead ts on tt.FvisitObject=ts.FID
-left join crm_CustContact tco on tt.FvisitObject=tco.FEntryID 
+left join crm_Customer tc on tt.FvisitObject=tc.FID and tt.FVisitType=53 
+left join crm_SaleLead ts on tt.FvisitObject=ts.FID and tt.FVisitType=56
+left join crm_CustContact tco on tt.FvisitObject=tco.FEntryID and tt.FVisitType=54 
 " + Where + @"  ";
 
 
