@@ -28,6 +28,15 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void LeadOfACustomerMadeWithTheCustomerFormBecomesItsContact()
+        {
+            int c = NewCustomer("某公司", Other), l = NewLead("王五", "某公司", Owner);
+            Assert.Equal("IsContact", Soap.CheckedChangeSale(l.ToString()));
+            Assert.Equal("OK", Soap.SaleToContact(l.ToString(), Owner.ToString()));
+            Assert.Equal(Sql("select FID,FToDeptID,FDeptID,FCompanyID from crm_Customer").Rows[0].ItemArray, Sql("select FID,FToDeptID,FDeptID,FCompanyID from crm_CustContact").Rows[0].ItemArray);
+        }
+
+        [Fact]
         public void OnlyUnconvertedLeadsOfOneCompanyMayBeConverted()
         {
             int a = NewLead("王五", "甲公司", Owner), b = NewLead("赵六", "乙公司", Owner);

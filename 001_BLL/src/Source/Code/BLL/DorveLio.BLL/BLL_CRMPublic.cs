@@ -239,9 +239,9 @@ namespace DorveLio.BLL
                 insert into crm_TransformationLog(FSaleLeadID,FBillID,FObjID,FUserID,FNote,FDate) 
                 values(@FSaleLeadID,54,@FContactID,@FBillerID,@Node,getdate())
                 ";
-                SqlParameter[] parameters1 = new SqlParameter[] { new SqlParameter("@FDeptID", Convert.ToInt32(ds.Rows[0]["FDeptID"].ToString())),
-                    new SqlParameter("@FToDeptID", Convert.ToInt32(ds.Rows[0]["FToDeptID"].ToString())),
-                    new SqlParameter("@FCompanyID", Convert.ToInt32(ds.Rows[0]["FCompanyID"].ToString())),
+                SqlParameter[] parameters1 = new SqlParameter[] { new SqlParameter("@FDeptID", SqlNull(ds.Rows[0]["FDeptID"])),
+                    new SqlParameter("@FToDeptID", SqlNull(ds.Rows[0]["FToDeptID"])),
+                    new SqlParameter("@FCompanyID", SqlNull(ds.Rows[0]["FCompanyID"])),
                     new SqlParameter("@Customer",ds.Rows[0]["FID"].ToString()),
                     new SqlParameter("@FName", row["FName"].ToString()),
                     new SqlParameter("@Sex", row["FSex"]==null? (object)DBNull.Value: (row["FSex"].ToString()=="" ?(object)DBNull.Value: row["FSex"].ToString())),
