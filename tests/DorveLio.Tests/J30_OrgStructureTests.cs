@@ -58,6 +58,13 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void UserPickerFindsTheMembersOfADepartmentByItsName()
+        {
+            MakeOrg();
+            Assert.Equal($"{zhang}", Ids(Soap.QueryUsersList(1, 20, "", "一组", "", 0).Tables[1], "FID"));
+        }
+
+        [Fact]
         public void AdministratorMaintainsTheOrgChartAndItsMembers()
         {
             var org = new Crm_OrgStructure();

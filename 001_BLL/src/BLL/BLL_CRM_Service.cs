@@ -306,7 +306,7 @@ namespace DorveLio.BLL
             if (Search != null && Search.Trim() != "")
             {
                 FSearchFilter = @" (t1.FNumber like @Search or t1.FName like @Search or t1.FMobilePhone like @Search or t1.FEmail like @Search or t1.FBillerDate like @Search or t1.FDescription like @Search 
-or t1.FWeChatOpenKey like @Search or t2.FName like @Search or t4.FName like @Search) ";
+or t1.FWeChatOpenKey like @Search or exists(select 1 from crm_OrgStructureEntry te inner join crm_OrgStructure t2 on t2.FID=te.FID where te.FUserID=t1.FID and t2.FName like @Search) or t4.FName like @Search) ";
             }
             if (ExcludeUser != "" && TestIsInt(ExcludeUser))
             {
@@ -322,7 +322,6 @@ t1.FBillerDate,t1.FDescription,
 stuff((select ','+tog.FName+co.FName from crm_OrgStructure co left join crm_OrgStructure tog on co.FCreateOrgID=tog.FCreateOrgID and tog.FParentID=0 where exists(select FID from crm_OrgStructureEntry where FUserID=t1.FID and FID=co.FID) for xml path('')),1,1,'') FDepartmentName,
 ROW_NUMBER()over(order by t1.FID desc) num into #table 
 from t_User t1 
-left join crm_OrgStructure t2 on t2.FID=t1.FID 
 left join t_User t4 on t4.FID = t1.FBillerID 
 where " + FSearchFilter + " and " + Filter + " order by t1.FID desc " + Environment.NewLine;
             sqlQuery += " select count(1) [count] from #table " + Environment.NewLine + @" 
