@@ -33,6 +33,14 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void MergeOfTwoContactsOfOneCustomerLogsTheirOwnIds()
+        {
+            Sql("update crm_CustContact set FID=1");
+            Assert.Equal("OK", Soap.ButtonMethod(54, "合并", 1, "1,2", "{\"main_id\":\"1\",\"FName\":\"陈一\",\"FPost\":\"\",\"FMobilePhone\":\"13700000001\",\"FPhone\":\"\",\"FEmail\":\"\"}", 0, 0));
+            Assert.Equal("合并（陈一-1,陈一-2）", Sql("select FOperType from crm_OperationLog where FBillID=54 and FObjID=1").Rows[0][0]);
+        }
+
+        [Fact]
         public void DuplicatesSkipVoidedRecordsAndSearchLooksAtNamePhoneAndNumber()
         {
             Assert.Equal(new[] { 1, 2 }, Crm.Ids(Soap.QueryRepeatData(54, 1, 1, 20, "陈").Tables[1], "FEntryID"));

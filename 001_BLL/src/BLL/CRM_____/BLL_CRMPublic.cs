@@ -613,7 +613,7 @@ namespace DorveLio.BLL
             insert into crm_OperationLog(FBillID,FObjID,FOperUserID,FOperType,FDate)
             select " + FBillID.ToString() + "," + main_id + "," + FUserID.ToString() + ",'合并（'+stuff((" + Environment.NewLine
                 + @"(
-	            select ','+t1.FName+'-'+CONVERT(varchar(10),t1.FID) from " + Table + @" t1
+	            select ','+t1.FName+'-'+CONVERT(varchar(10),t1." + (FBillID == 54 ? "FEntryID" : "FID") + @") from " + Table + @" t1
 	            where " + (FBillID == 54 ? "FEntryID" : "FID") + " in(" + FIDs + @")
 	            for xml path('')
             )),1,1,'')+'）'," + Environment.NewLine
