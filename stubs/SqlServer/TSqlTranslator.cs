@@ -23,7 +23,7 @@ namespace System.Data.SqlClient
         public TSqlTranslator(Func<string, TSqlFragment> findObject) { this.findObject = findObject; }
 
         public static string Ident(string name) =>
-            "\"" + (name.StartsWith("#") ? name.ToLowerInvariant() : name).Replace("\"", "\"\"") + "\"";
+            "[" + (name.StartsWith("#") ? name.ToLowerInvariant() : name) + "]";
 
         public static string Quote(string s) => "'" + s.Replace("'", "''") + "'";
 

@@ -87,5 +87,13 @@ namespace DorveLio.Tests
             Assert.Equal(busy, Soap.GetWorkServerList(Ts, 1, 20, -6, "", "FID", "", 0).Tables[1].Rows[0]["FID"]);
             Assert.Empty(Soap.GetWorkServerList(Ts, 1, 20, 7, "", "FID", "", 0).Tables);
         }
+
+        [Fact]
+        public void AFilterOnAColumnTheListLacksIsAnError()
+        {
+            NewOrder();
+            var filter = "[{\"Field\":\"FNoSuchField\",\"Compare\":\"包含\",\"KeyWord\":\"x\"}]";
+            Assert.Contains("FNoSuchField", Assert.ThrowsAny<Exception>(() => Api.GetWorkServerList(Ts, 1, 20, -1, filter, "FID", "desc")).Message);
+        }
     }
 }
