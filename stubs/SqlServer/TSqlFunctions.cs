@@ -131,7 +131,7 @@ namespace System.Data.SqlClient
             {
                 if (s.Trim().Equals("true", StringComparison.OrdinalIgnoreCase)) return 1L;
                 if (s.Trim().Equals("false", StringComparison.OrdinalIgnoreCase)) return 0L;
-                if (!TryNumber(s, out object n)) return v;
+                if (!TryNumber(s, out object n)) throw new DataException("Conversion failed when converting the nvarchar value '" + s + "' to data type bit.");
                 v = n;
             }
             return v is long l ? (l != 0 ? 1L : 0L) : v is double x ? (x != 0 ? 1L : 0L) : v;
@@ -218,7 +218,7 @@ namespace System.Data.SqlClient
         class AddFn : SqliteFunction { public override object Invoke(object[] a) => Add(a[0], a[1]); }
 
         [SqliteFunction(Name = "tsql_convert", Arguments = 3, FuncType = FunctionType.Scalar)]
-        class ConvertFn : SqliteFunction { public override object Invoke(object[] a) => ConvertTo((string)a[0], a[1], a[2]); }
+        class ConvertFn : SqliteFunction { public override object Invoke(object[] a) { try { return ConvertTo((string)a[0], a[1], a[2]); } catch (DataException e) { return e; } } }
 
         [SqliteFunction(Name = "tsql_getdate", Arguments = 0, FuncType = FunctionType.Scalar)]
         class GetDateFn : SqliteFunction { public override object Invoke(object[] a) => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv); }
@@ -246,8 +246,9 @@ namespace System.Data.SqlClient
             }
         }
 
+        /// <summary>A conversion error is returned, not thrown: Mono.Data.Sqlite makes a returned exception the statement's error.</summary>
         [SqliteFunction(Name = "tsql_bit", Arguments = 1, FuncType = FunctionType.Scalar)]
-        class BitFn : SqliteFunction { public override object Invoke(object[] a) => Bit(a[0]); }
+        class BitFn : SqliteFunction { public override object Invoke(object[] a) { try { return Bit(a[0]); } catch (DataException e) { return e; } } }
 
         [SqliteFunction(Name = "tsql_len", Arguments = 1, FuncType = FunctionType.Scalar)]
         class LenFn : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? DBNull.Value : (object)(long)Text(a[0]).TrimEnd(' ').Length; }

@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace DorveLio.Tests
@@ -41,6 +42,15 @@ namespace DorveLio.Tests
             Assert.Equal("无此按钮的点击权限！", Soap.BanLocationPoint("1", "2", Tech, 2, 53));
             Assert.Equal("操作失败", Soap.RemoveLocationPoint("9", Ts, 2, 53));
             Assert.Equal(2, Sql("select count(1) from crm_LocationPoint").Rows[0][0]);
+        }
+
+        [Fact]
+        public void TextThatIsNoBitIsRefusedAsSqlServerDoes()
+        {
+            Soap.SubmitLocationPoint(Point("大门"), Ts);
+            Assert.Contains("converting the nvarchar value 'FStopUsing' to data type bit", Assert.ThrowsAny<Exception>(() => Api.BanLocationPoint("FStopUsing", "1", Ts, 2, 53)).Message);
+            Assert.Equal("OK", Soap.BanLocationPoint("true", "1", Ts, 2, 53));
+            Assert.Equal(true, Sql("select FBan from crm_LocationPoint").Rows[0][0]);
         }
     }
 }
