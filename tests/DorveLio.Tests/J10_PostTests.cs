@@ -49,5 +49,19 @@ namespace DorveLio.Tests
             Assert.Equal("OK", Soap.ReleaseWorkCircle(Wang, "现场调试", "", new crm_EnclosurePath[0], "", "浏览器", 0, 3, 63, 7, null, null, null, null, null));
             Assert.Equal("新增活动记录(FW001)", Sql("select FOperType from crm_OperationLog where FBillID=63").Rows[0][0]);
         }
+
+        [Fact]
+        public void WithWeChatUnreachableTextGoesUnchecked()
+        {
+            WeChat.Stop();
+            try
+            {
+                Assert.Equal("{\"Code\":\"ok\",\"Result\":\"\"}", Api.TextSecCheck("周末一起赌博"));
+                int post = Post(Zhang, "周末一起赌博");
+                Assert.Equal("OK", Soap.Comment(post, Li, "出售枪支", 0, 0, "评论"));
+                Assert.Equal("出售枪支", Sql("select FContent from crm_WorkCircleComment").Rows[0][0]);
+            }
+            finally { WeChat.Start(System.Configuration.ConfigurationManager.AppSettings["WxApiUrl"]); }
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace DorveLio.Tests
     {
         static readonly string Db = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test.db");
         static readonly string Template = Db + "." + Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "db")).Max(File.GetLastWriteTimeUtc).Ticks;
-        static readonly WeChatStub.Server WeChat = StartWeChat();
+        protected static readonly WeChatStub.Server WeChat = StartWeChat();
 
         protected readonly DorveLioCRMService Soap;
         protected readonly CRMApi Api;

@@ -14,8 +14,16 @@ namespace DorveLio.BLL
         /// </summary>
         private ApiResult GetWxAccess_Token()
         {
-            JObject jo = JObject.Parse(HttpGet(ConfigurationManager.AppSettings["WxApiUrl"] + "cgi-bin/token?grant_type=client_credential&appid="
-                + ConfigurationManager.AppSettings["WxAppID"] + "&secret=" + ConfigurationManager.AppSettings["WxAppSecret"]));
+            JObject jo;
+            try
+            {
+                jo = JObject.Parse(HttpGet(ConfigurationManager.AppSettings["WxApiUrl"] + "cgi-bin/token?grant_type=client_credential&appid="
+                    + ConfigurationManager.AppSettings["WxAppID"] + "&secret=" + ConfigurationManager.AppSettings["WxAppSecret"]));
+            }
+            catch (Exception ex)
+            {
+                return new ApiResult { Code = "showMessage", Result = ex.Message };
+            }
             if (jo["access_token"] == null)
             {
                 return new ApiResult { Code = "showMessage", Result = jo["errmsg"]?.ToString() };
