@@ -464,6 +464,11 @@ INSERT INTO t_Sex (FID, FName) VALUES (1, N'男')
 -- administrator role (t_RoleUser FID=1 marks an administrator)
 INSERT INTO t_Role (FID, FName) VALUES (1, N'系统管理员')
 INSERT INTO t_RoleOrg (FID) VALUES (1)
+-- the administrator (t_User.FNumber 'administrator'; users otherwise come from the ERP), in role 1;
+-- password 123456, stored DES-encrypted (Security.DESEncrypt) as the mini program's login compares it
+INSERT INTO t_User (FNumber, FName, FPwd, FBan) VALUES (N'administrator', N'系统管理员', N'rUQsxjD/D7g=', 0)
+INSERT INTO crm_User (FID) SELECT FID FROM t_User WHERE FNumber = N'administrator'
+INSERT INTO t_RoleUser (FID, FUserID) SELECT 1, FID FROM t_User WHERE FNumber = N'administrator'
 
 -- menu tree: root 103 (CRM), FType 2 menus under it, FType 3 bills under the menus, FType 9 buttons under each bill
 INSERT INTO t_Tree (FID, FBillID, FParentID, FType, FName) VALUES

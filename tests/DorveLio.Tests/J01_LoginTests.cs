@@ -2,20 +2,24 @@ using Xunit;
 
 namespace DorveLio.Tests
 {
+    /// <summary>On the database as the schema makes it: with its administrator.</summary>
     public class J01_LoginTests : ServiceTest
     {
+        public J01_LoginTests() : base(true) { }
+
         [Fact]
         public void UserLogsInWithAccountAndPasswordAndMayUseTheCrm()
         {
-            int admin = AddUser("administrator", "管理员", "123456", "13800000000", "Admin@Example.com");
-            int clerk = AddUser("clerk", "职员", "abc");
-            Sql("insert into t_RoleUser(FID,FUserID) values(1,@p0)", admin);
+            // the README's example: the administrator of a fresh install, password 123456 sent DES-encrypted as stored
+            var admin = Soap.UserLogin("administrator", "rUQsxjD/D7g=").Tables[0];
+            Assert.Equal("administrator", admin.Rows[0]["FNumber"]);
+            Assert.True(Soap.IsPowerCrm(System.Convert.ToInt32(admin.Rows[0]["FID"])));
 
-            var byMail = Soap.UserLogin("admin@example.com", "123456").Tables[0];
-            Assert.Equal(admin, System.Convert.ToInt32(byMail.Rows[0]["FID"]));
-            Assert.Equal(1, Soap.UserLogin("13800000000", "123456").Tables[0].Rows.Count);
+            int clerk = AddUser("clerk", "职员", "abc", "13800000000", "Clerk@Example.com");
+            var byMail = Soap.UserLogin("clerk@example.com", "abc").Tables[0];
+            Assert.Equal(clerk, System.Convert.ToInt32(byMail.Rows[0]["FID"]));
+            Assert.Equal(1, Soap.UserLogin("13800000000", "abc").Tables[0].Rows.Count);
             Assert.Equal(0, Soap.UserLogin("administrator", "wrong").Tables[0].Rows.Count);
-            Assert.True(Soap.IsPowerCrm(admin));
             Assert.False(Soap.IsPowerCrm(clerk));
         }
 

@@ -13,7 +13,7 @@ using Xunit;
 namespace DorveLio.Tests
 {
     /// <summary>
-    /// Base of the job tests: a fresh database file (test.db, made from the schema once and copied), the WeChat /
+    /// Base of the job tests: a fresh database file (test.db, made from the schema once and copied, its administrator taken out unless asked for), the WeChat /
     /// business-registration stand-in on the port of the WxApiUrl setting, and the two services as the start program hosts them.
     /// </summary>
     public abstract class ServiceTest
@@ -25,7 +25,11 @@ namespace DorveLio.Tests
         protected readonly DorveLioCRMService Soap;
         protected readonly CRMApi Api;
 
-        protected ServiceTest()
+        protected ServiceTest() : this(false) { }
+
+        /// <param name="seededAdministrator">keep the administrator the schema seeds (t_User 1); without him, as most tests want, the users
+        /// a test adds (its company's, from the ERP) are numbered from 1 (SQLite's counter reset, as DBCC CHECKIDENT would reseed SQL Server's)</param>
+        protected ServiceTest(bool seededAdministrator)
         {
             if (!File.Exists(Template))
             {
@@ -34,6 +38,8 @@ namespace DorveLio.Tests
                 File.Copy(Db, Template);
             }
             File.Copy(Template, Db, true);
+            if (!seededAdministrator)
+                Sql("delete from t_RoleUser where FUserID=1 delete from crm_User where FID=1 delete from t_User where FID=1 delete from sqlite_sequence where name='t_User'");
             Soap = new DorveLioCRMService();
             Api = new CRMApi();
         }
