@@ -71,7 +71,7 @@ namespace DorveLio.Tests
         [Fact]
         public void ButtonsStatesAndListGroupsRuleWorkOrders()
         {
-            Assert.Equal("新建,编辑,删除,结单,ts确认,区域主管确认,技术负责人确认,产品技术人员确认", Soap.IsHave_WorkServer_BtnJurisdiction(Admin, "all"));
+            Assert.Equal("新建,编辑,删除,结单,ts确认,区域主管确认,技术负责人确认,产品技术人员确认,Plan,Analyze", Soap.IsHave_WorkServer_BtnJurisdiction(Admin, "all"));
             Assert.Equal("无此按钮的点击权限！", Soap.IsHave_WorkServer_BtnJurisdiction(Ts, "结单"));
             Assert.Equal("无此按钮的点击权限！", Soap.SubmitWorkServer(Order, "", "", "tech", "add", 0, Tech, ""));
 
@@ -86,6 +86,13 @@ namespace DorveLio.Tests
             Assert.Equal(2, Soap.GetWorkServerList(Ts, 1, 20, -2, "", "FID", "", 0).Tables[1].Rows.Count);
             Assert.Equal(busy, Soap.GetWorkServerList(Ts, 1, 20, -6, "", "FID", "", 0).Tables[1].Rows[0]["FID"]);
             Assert.Empty(Soap.GetWorkServerList(Ts, 1, 20, 7, "", "FID", "", 0).Tables);
+        }
+
+        [Fact]
+        public void AdministratorMayPlanAndAnalyze()
+        {
+            Assert.Equal("OK", Json(Api.IsHave_WorkServer_BtnJurisdiction(Admin, "Plan"))["Result"]);
+            Assert.Equal("OK", Soap.IsHave_WorkServer_BtnJurisdiction(Admin, "Analyze"));
         }
 
         [Fact]
