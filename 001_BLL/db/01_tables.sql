@@ -463,6 +463,11 @@ INSERT INTO t_Sex (FID, FName) VALUES (1, N'男')
 -- administrator role (t_RoleUser FID=1 marks an administrator)
 INSERT INTO t_Role (FID, FName) VALUES (1, N'系统管理员')
 INSERT INTO t_RoleOrg (FID) VALUES (1)
+-- the administrator (t_User.FNumber 'administrator'; users otherwise come from the ERP), in role 1;
+-- password 123456, stored DES-encrypted (Security.DESEncrypt) as the mini program's login compares it
+INSERT INTO t_User (FNumber, FName, FPwd, FBan) VALUES (N'administrator', N'系统管理员', N'rUQsxjD/D7g=', 0)
+INSERT INTO crm_User (FID) SELECT FID FROM t_User WHERE FNumber = N'administrator'
+INSERT INTO t_RoleUser (FID, FUserID) SELECT 1, FID FROM t_User WHERE FNumber = N'administrator'
 
 -- menu tree: root 103 (CRM), FType 2 menus under it, FType 3 bills under the menus, FType 9 buttons under each bill
 INSERT INTO t_Tree (FID, FBillID, FParentID, FType, FName) VALUES
@@ -487,7 +492,8 @@ INSERT INTO t_Tree (FID, FBillID, FParentID, FType, FName) VALUES
 (201, 5801, 58, 9, N'新增'), (202, 5802, 58, 9, N'修改'), (203, 5803, 58, 9, N'删除'), (204, 5804, 58, 9, N'批量添加成员'), (205, 5805, 58, 9, N'批量删除成员'),
 (221, 5901, 59, 9, N'新增'), (222, 5902, 59, 9, N'修改'), (223, 5903, 59, 9, N'删除'), (224, 5904, 59, 9, N'批量添加成员'), (225, 5905, 59, 9, N'批量删除成员'),
 (241, 6301, 63, 9, N'新建'), (242, 6302, 63, 9, N'编辑'), (243, 6303, 63, 9, N'删除'), (244, 6304, 63, 9, N'结单'),
-(245, 6305, 63, 9, N'ts确认'), (246, 6306, 63, 9, N'区域主管确认'), (247, 6307, 63, 9, N'技术负责人确认'), (248, 6308, 63, 9, N'产品技术人员确认')
+(245, 6305, 63, 9, N'ts确认'), (246, 6306, 63, 9, N'区域主管确认'), (247, 6307, 63, 9, N'技术负责人确认'), (248, 6308, 63, 9, N'产品技术人员确认'),
+(249, 6309, 63, 9, N'Plan'), (250, 6310, 63, 9, N'Analyze')
 
 -- item classes: FBillID 2 = system settings (FKey 2 e-mail, 3 SMS), FBillID 23 = CRM drop-down lists
 INSERT INTO t_ItemClass (FID, FBillID, FKey, FName) VALUES
