@@ -100,7 +100,7 @@ namespace DorveLio.Tests
         {
             NewOrder();
             var filter = "[{\"Field\":\"FNoSuchField\",\"Compare\":\"包含\",\"KeyWord\":\"x\"}]";
-            Assert.Contains("FNoSuchField", Assert.ThrowsAny<Exception>(() => Api.GetWorkServerList(Ts, 1, 20, -1, filter, "FID", "desc")).Message);
+            Assert.Equal("Invalid column name 'FNoSuchField'.", Assert.ThrowsAny<Exception>(() => Api.GetWorkServerList(Ts, 1, 20, -1, filter, "FID", "desc")).Message);
         }
     }
 }
