@@ -94,8 +94,20 @@ namespace System.Data.SqlClient
         public SqlTransaction Transaction { get; set; }
         public SqlParameterCollection Parameters { get; } = new SqlParameterCollection();
 
-        internal TSqlEngine.Result Run() =>
-            CommandType == CommandType.StoredProcedure ? Connection.Engine.RunProcedure(CommandText, Parameters) : Connection.Engine.Run(CommandText, Parameters);
+        /// <summary>Runs the batch or procedure; SQLite's "no such column" is answered as SQL Server's "Invalid column name".</summary>
+        internal TSqlEngine.Result Run()
+        {
+            try
+            {
+                return CommandType == CommandType.StoredProcedure ? Connection.Engine.RunProcedure(CommandText, Parameters) : Connection.Engine.Run(CommandText, Parameters);
+            }
+            catch (Exception ex)
+            {
+                var column = System.Text.RegularExpressions.Regex.Match(ex.Message, @"no such column: (?:\S+\.)?\[?([^\s\]]+)");
+                if (!column.Success) throw;
+                throw new DataException("Invalid column name '" + column.Groups[1].Value + "'.", ex);
+            }
+        }
 
         /// <summary>Rows affected by the batch's INSERT/UPDATE/DELETE statements, -1 when it ran none.</summary>
         public int ExecuteNonQuery() => Run().Affected;

@@ -104,11 +104,9 @@ namespace System.Data.SqlClient
                     Block(batch.Statements, sc);
                 }
             }
-            catch (Exception ex)
+            catch
             {
                 if (tran == 0) Rollback();
-                var column = Regex.Match(ex.Message, @"no such column: (?:\S+\.)?\[?([^\s\]]+)");
-                if (column.Success) throw new DataException("Invalid column name '" + column.Groups[1].Value + "'.", ex);
                 throw;
             }
             return result;
