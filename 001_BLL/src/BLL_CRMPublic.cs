@@ -82,9 +82,12 @@ namespace DorveLio.BLL
                         if (byQuery2 == "")
                             byQuery2 = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
                         else
-                            byQuery2 += Environment.NewLine + " and " + CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
+                        {
+                            string and = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
+                            byQuery2 += and == "" ? "" : Environment.NewLine + " and " + and;
+                        }
                     }
-                    AndLJWHQuery = "(" + byQuery2 + ")";
+                    AndLJWHQuery = byQuery2 == "" ? AndLJWHQuery : "(" + byQuery2 + ")";
                 }
             }
 
@@ -185,9 +188,12 @@ namespace DorveLio.BLL
                         if (byQuery2 == "")
                             byQuery2 = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
                         else
-                            byQuery2 += Environment.NewLine + " and " + CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
+                        {
+                            string and = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
+                            byQuery2 += and == "" ? "" : Environment.NewLine + " and " + and;
+                        }
                     }
-                    AndLJWHQuery = "(" + byQuery2 + ")";
+                    AndLJWHQuery = byQuery2 == "" ? AndLJWHQuery : "(" + byQuery2 + ")";
                 }
             }
 
@@ -290,9 +296,12 @@ namespace DorveLio.BLL
                     if (byQuery2 == "")
                         byQuery2 = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
                     else
-                        byQuery2 += Environment.NewLine + " and " + CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
+                    {
+                        string and = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
+                        byQuery2 += and == "" ? "" : Environment.NewLine + " and " + and;
+                    }
                 }
-                SQLStr = " and (" + byQuery2 + ")";
+                SQLStr = byQuery2 == "" ? "" : " and (" + byQuery2 + ")";
             }
             byRightOject += Environment.NewLine + "select row_number()over(order by " + SafeOrderBy(OrderField, AscDesc) + ") rownumber,* into #ret2 from #workserver where 1=1 " + SQLStr + @"
             select count(1) [count] from #ret2

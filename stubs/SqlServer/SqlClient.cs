@@ -132,10 +132,19 @@ namespace System.Data.SqlClient
         public SqlCommand SelectCommand { get; set; }
         public DataTableMappingCollection TableMappings { get; } = new DataTableMappingCollection();
 
+        /// <summary>Like SqlClient, opens a closed connection for the command and closes it again.</summary>
+        TSqlEngine.Result Run()
+        {
+            bool closed = SelectCommand.Connection.State == ConnectionState.Closed;
+            if (closed) SelectCommand.Connection.Open();
+            try { return SelectCommand.Run(); }
+            finally { if (closed) SelectCommand.Connection.Close(); }
+        }
+
         /// <summary>Fills the table with the first result set.</summary>
         public int Fill(DataTable dataTable)
         {
-            var tables = SelectCommand.Run().Tables;
+            var tables = Run().Tables;
             if (tables.Count == 0) return 0;
             dataTable.Merge(tables[0]);
             return tables[0].Rows.Count;
@@ -147,7 +156,7 @@ namespace System.Data.SqlClient
         /// <summary>One table per result set, named srcTable, srcTable1, ... or what TableMappings maps those names to.</summary>
         public int Fill(DataSet dataSet, string srcTable)
         {
-            var tables = SelectCommand.Run().Tables;
+            var tables = Run().Tables;
             for (int i = 0; i < tables.Count; i++)
             {
                 string name = srcTable + (i == 0 ? "" : i.ToString());

@@ -197,8 +197,11 @@ namespace System.Data.SqlClient
                         proc.Parameters.Select(p => (p.Variable?.Name, Eval(p.ParameterValue, sc))).ToList(), sc.Result);
                     break;
                 case BeginTransactionStatement _: Begin(); break;
-                case CommitTransactionStatement _: Commit(); break;
-                case RollbackTransactionStatement _: Rollback(); break;
+                case CommitTransactionStatement _:
+                case RollbackTransactionStatement _:
+                    if (tranCount == 0) throw new DataException("The " + (st is CommitTransactionStatement ? "COMMIT" : "ROLLBACK") + " TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+                    if (st is CommitTransactionStatement) Commit(); else Rollback();
+                    break;
                 case PredicateSetStatement _: case PrintStatement _: break;
                 default: throw new NotSupportedException("T-SQL statement not supported by the SQLite stand-in: " + st.GetType().Name);
             }

@@ -48,6 +48,7 @@ namespace DorveLio.Tests
 
             Assert.Equal("验证码填写错误", (string)Json(Api.BindingInfoVerify(ls.ToString(), code == "000000" ? "111111" : "000000", "13500000000", bizId))["Result"]);
             Assert.Equal("数据传输异常", (string)Json(Api.BindingInfoVerify(ls.ToString(), "", "13500000000", bizId))["Result"]);
+            Assert.Equal("验证码填写错误", (string)Json(Api.BindingInfoVerify(ls.ToString(), code.Substring(5), "13500000000", bizId))["Result"]);
             var sms = DefaultAcsClient.Sent.Last();
             sms.SendDate = DateTime.Parse(sms.SendDate).AddMinutes(-6).ToString("yyyy-MM-dd HH:mm:ss");
             Assert.Equal("验证码填写错误", (string)Json(Api.BindingInfoVerify(ls.ToString(), code, "13500000000", bizId))["Result"]);

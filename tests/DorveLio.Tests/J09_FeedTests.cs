@@ -62,7 +62,7 @@ namespace DorveLio.Tests
             Assert.Equal(new[] { visit }, Ids(Soap.QueryWorkCircle(Wang, 2, "全部", 0, null, 0, 0, 0, 1).Tables[0]));
             Assert.Equal(new[] { report, deptOnly, visit }, Ids(Soap.QueryWorkCircle(Li, 1, "全部", 0).Tables[0]));
 
-            var found = Soap.QueryWorkCircle(Zhang, 1, "全部", 0, "[{\"Field\":\"FContent\",\"Compare\":\"包含\",\"KeyWord\":\"客户\"}]");
+            var found = Soap.QueryWorkCircle(Zhang, 1, "全部", 0, "[{\"Field\":\"FContent\",\"Compare\":\"包含\",\"KeyWord\":\"客户\"},{\"Field\":\"FID\",\"Compare\":\"in\",\"KeyWord\":\"\"}]");
             var row = found.Tables[0].Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { visit, "客户拜访", "杭州示例网络科技有限公司", "销售部", 1 },
                 new[] { row["FID"], row["FTypeName"], row["FVisitName"], row["FDeptName"], row["IsDelete"] });

@@ -55,6 +55,8 @@ namespace DorveLio.Tests
             Soap.Comment(post, Zhang, "谢谢", ids[0], Li, "回复");
             Assert.Equal("OK", Soap.DeleteComment(Wang, post, ids[0]));
             Assert.Equal(1, Convert.ToInt32(Sql("select count(1) from crm_WorkCircleComment where FID=@p0", ids[0]).Rows[0][0]));
+            Assert.Equal("OK", Soap.DeleteComment(Li, Post(Li, "我的动态"), ids[1]));   // his own post does not give him another post's comments
+            Assert.Equal(3, Convert.ToInt32(Sql("select count(1) from crm_WorkCircleComment").Rows[0][0]));   // nor Wang the replies to Li's
             Assert.Equal("{\"Code\":\"ok\",\"Result\":\"OK\"}", Api.DeleteComment(Li, post, ids[0]));
             Assert.Equal("OK", Soap.DeleteComment(Zhang, post, ids[1]));
             Assert.Equal(0, Convert.ToInt32(Sql("select count(1) from crm_WorkCircleComment").Rows[0][0]));

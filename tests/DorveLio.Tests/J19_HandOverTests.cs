@@ -48,6 +48,19 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void HandOverStopsAtTheReceiversPoolQuota()
+        {
+            Records();
+            NewCustomer("客户乙", Other);
+            Sql(@"insert into crm_CustomerSea(FID,FName,FMax) values(7,N'华东公海',1) update crm_Customer set FToSeaID=7,FModifierDate='2020-01-01'
+                insert into crm_SaleLeadSea(FID,FName,FMax) values(8,N'线索池',1) insert into crm_SaleLead(FName,FToSeaID,FToUser) values(N'他的线索',8,@p0)
+                update crm_SaleLead set FToSeaID=8,FModifierDate='2020-01-01'", Other);
+            Assert.Equal("ExceedNumber", Soap.ReplaceCustomerToUser(c.ToString(), Owner, Other, "false", "false", "false", "false", "false")["更换客户负责人"]);
+            Assert.Equal("所选用户负责客户数量超过公海池限制", Soap.ReplacSaleLeadToUser(l.ToString(), Owner, Other, "false", true));
+            Assert.Equal(new object[] { Owner, Owner }, Sql("select (select FToUser from crm_Customer where FID=@p0),(select FToUser from crm_SaleLead where FID=@p1)", c, l).Rows[0].ItemArray);
+        }
+
+        [Fact]
         public void HandOverIsRefusedTooSoonWithoutRightsOrOutsideTheReceiversPool()
         {
             int c2 = NewCustomer("客户乙", Owner);

@@ -33,6 +33,25 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void MiniProgramRemovesTeamMembersOnlyForHoldersButACustomersOwnRemovalReachesItsContacts()
+        {
+            int c = NewCustomer("客户甲", Owner), k1 = NewContact(c, "李四", Owner), k2 = NewContact(0, "赵六", Third), l = NewLead("王五", "客户甲", Owner);
+            Sql(@"update crm_CustContact set FToUser=@p1 where FEntryID=@p2
+                insert into crm_CustomerTeam(FID,FUserID,FPower,FBan) values(@p3,@p0,0,0)
+                insert into crm_CustContactTeam(FID,FUserID,FPower,FBan) values(@p2,@p0,0,0),(@p4,@p0,0,0)
+                insert into crm_SaleLeadTeam(FID,FUserID,FPower,FBan) values(@p5,@p0,0,0)", Other, Third, k1, c, k2, l);
+            string Result(string answer) => (string)Json(answer)["Result"];
+            Assert.Equal("您无相关权限", Result(Api.RemoveCustomerTeamMember(c.ToString(), Other.ToString(), Third, "false", "false")));
+            Assert.Equal("无操作权限", Result(Api.RemoveContactTeamMember(k1 + "," + k2, Other.ToString(), Owner, true)));
+            Assert.Equal("您无相关权限", Result(Api.RemoveSaleLeadTeamMember(l, Other.ToString(), Third, true)));
+            Assert.Equal("您无相关权限", Result(Api.AddSaleLeadTeamMember(Third.ToString(), Third, l, 1, true)));
+            Assert.Equal("4", Convert.ToString(Cell("select (select count(1) from crm_CustomerTeam)+(select count(1) from crm_CustContactTeam)+(select count(1) from crm_SaleLeadTeam)")));
+
+            Assert.Equal("客户团队成员：操作成功，联系人团队成员：操作成功，", Result(Api.RemoveCustomerTeamMember(c.ToString(), Other.ToString(), Owner, "true", "false")));
+            Assert.Equal("0", Convert.ToString(Cell("select count(1) from crm_CustContactTeam where FID=@p0", k1)));
+        }
+
+        [Fact]
         public void OnlyOwnerAndEditingMembersMayChangeTheTeam()
         {
             int k = NewContact(0, "李四", Owner);

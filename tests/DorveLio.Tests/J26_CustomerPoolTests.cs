@@ -73,10 +73,21 @@ namespace DorveLio.Tests
             Assert.Equal(2, Soap.QueryOneSaleLeadSea(2001).Tables[0].Rows[0]["FLeadQty"]);
             Assert.Equal("2", Rows(Soap.QuerySaleLeadSeaList(-3, "", 1, 10, "", 2).Tables[1], "FLeadQty"));
 
-            Sql("update crm_CustomerSea set FMax=0 where FID=1006 insert into crm_CustomerTeam(FID,FUserID,FPower,FBan) values(1001,4,1,0)");
+            Sql("update crm_CustomerSea set FMax=0 where FID=1006 insert into crm_CustomerTeam(FID,FUserID,FPower,FBan) values(1001,2,1,0)");
             Assert.Equal("操作成功", Res(Api.DistributionCustomer("1002", 4, 2)));
             Assert.Equal("OK", Soap.DistributionCustomer("1001", 4, 2));
             Assert.Equal("2", Cell("select count(1) from crm_Customer where FToUser=4 and FGetStatus=1"));
+        }
+
+        [Fact]
+        public void MovingCustomersChecksTheQuotaOfThePoolTheyGoTo()
+        {
+            // 4 holds 1001, 1002, 1005 in 1006 (quota 2) and 1003 in 1007 (quota 1); 1008 has no quota
+            Sql("update crm_Customer set FToUser=4 where FID in(1001,1002,1003,1005) update crm_CustomerSea set FMax=1 where FID=1007");
+            Assert.Equal("OK", Soap.TransferCustomer("1002", 4, 1008));
+            Assert.Equal("操作成功", Res(Api.TransferCustomer("1005", 2, 1008)));
+            Assert.Equal("请检查客户所属负责人在转到公海池负责的客户数量", Soap.TransferCustomer("1001", 4, 1007));
+            Assert.Equal("1006", Cell("select FToSeaID from crm_Customer where FID=1001"));
         }
 
         [Fact]
@@ -104,10 +115,10 @@ namespace DorveLio.Tests
             Assert.Equal("您没有操作权限", Res(Api.ReturnCustomer("1001", 4, "")));
             Assert.Equal("您无相关权限", Res(Api.DistributionCustomer("1001", 4, 3)));
             Assert.Equal("您无相关权限", Soap.TransferCustomer("1001", 4, 1007));
-            Assert.Equal("无此数据的操作权限！", Soap.DistributionCustomer("1001", 4, 2));   // the new owner must already hold the customer
             Sql("insert into crm_CustomerTeam(FID,FUserID,FPower,FBan) values(1001,4,1,0)");
-            Assert.Equal("OK", Soap.DistributionCustomer("1001", 4, 2));
-            Assert.Equal("TimeLack", Soap.DistributionCustomer("1001", 4, 2));
+            Assert.Equal("无此数据的操作权限！", Soap.DistributionCustomer("1001", 4, 2));   // who assigns must hold the customer, whatever the new owner holds
+            Assert.Equal("OK", Soap.DistributionCustomer("1001", 4, 3));
+            Assert.Equal("TimeLack", Soap.DistributionCustomer("1001", 3, 4));
             Assert.Equal("TimeLack", Res(Api.TransferCustomer("1001", 2, 1008)));
             Assert.Equal("0", Cell("select count(1) from crm_CustomerTeam"));
         }

@@ -65,7 +65,8 @@ namespace DorveLio.Tests
             Assert.Equal("2002", Cell("select FToSeaID from crm_SaleLead where FID=3001"));
             Sql("insert into crm_SaleLeadTeam(FID,FUserID,FPower,FBan) values(3001,4,1,0)");
             Age();
-            Assert.Equal("OK", Soap.DistributionSaleLead("3001", 4, 2));
+            Assert.Equal("无此数据的操作权限！", Soap.DistributionSaleLead("3001", 4, 2));   // who assigns must hold the lead, whatever the new owner holds
+            Assert.Equal("OK", Soap.DistributionSaleLead("3001", 4, 3));
             Assert.Equal("4", Cell("select FToUser from crm_SaleLead where FID=3001"));
             Assert.Equal("参数异常", Soap.DistributionSaleLead("", 4, 2));
         }

@@ -47,6 +47,7 @@ namespace DorveLio.Tests
             var rows = Soap.GetWorkServerList(Tech, 1, 20, -1, "", "FID", "asc", 0).Tables[1];
             Assert.Equal(new object[] { no + "001", "提交", no + "002" }, new[] { rows.Rows[0]["FServiceNo"], rows.Rows[0]["FServiceStatusText"], rows.Rows[1]["FServiceNo"] });
             Assert.Equal(2, Convert.ToInt32(Json(Api.GetWorkServerList(Ts, 1, 20, -1, "", "FID", "desc"))["Result"]["Table"][0]["count"]));
+            Assert.Equal(2, Soap.GetWorkServerList(Tech, 1, 20, -1, "[]", "FID", "asc", 0).Tables[1].Rows.Count);
 
             var one = Soap.GetOneWorkServerData(id, Tech);
             Assert.Equal(new object[] { 3, 888, "技术员,技术员", "苏州分公司", "1" },

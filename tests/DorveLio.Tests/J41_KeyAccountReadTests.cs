@@ -44,6 +44,22 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void ServiceOrdersSalesOrdersAndRolePeopleAreThoseOfTheOpenedCard()
+        {
+            KeyAccounts();
+            Sql(@"insert into crm_bigcustomer_info(FCustomerID,uuid,name,manager,createtime) values(3,'U3',N'甲集团',@p0,'2024-03-01')
+                insert into crm_Customer(FID,FNumber,FName) values(97257,'C0',N'样例客户集团'),(500,'C5',N'甲集团')
+                insert into crm_WorkServiceReq(FServiceNo,FReqCustID,FSubmitDate,FServiceStatus) values('W1',97257,'2024-01-01',1),('W3',500,'2024-02-01',9)
+                insert into t_SEOrder(FID,FDate,FStatus) values(1,getdate(),2)
+                insert into t_SEOrderEntry(FID,FUUID,FGoodsID,FQty) values(1,'E1',1,5),(1,'E2',2,7)
+                insert into t_SEOrderEntryOrderType(FID,FEntryUUID,FEntryTerminalCust) values(1,'E1',N'样例客户集团'),(1,'E2',N'甲集团')", manager);
+            Assert.Equal("W3", Rows(Soap.QuerytableSelect(3, "xcfwgdjlfaetable", "", 1, 20, manager).Tables[0], "FServiceNo"));
+            Assert.Equal(DateTime.Now.Month + ",7", Rows(Soap.QuerytableSelect(3, "ddjltable", "", 1, 20, manager).Tables[0], "months", "sums").Replace(".0000", ""));
+            var people = Soap.QuerytableSelect(1, "strurolepeople", "", 1, 20, manager);
+            Assert.Equal(people.Tables[0].Rows.Count, Convert.ToInt32(people.Tables[1].Rows[0][0]));
+        }
+
+        [Fact]
         public void KeyAccountListAndRightsFollowManagerTeamAndOrg()
         {
             KeyAccounts();

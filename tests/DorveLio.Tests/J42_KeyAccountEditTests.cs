@@ -28,7 +28,8 @@ namespace DorveLio.Tests
             Assert.Equal("采购部,2,nbryjg", Rows(Soap.Querychannelrecord(int.Parse(id), "struonce", Uuid("crm_bigcustomer_Structure"), user).Tables[0], "name", "levels", "panel"));
 
             Assert.Equal("OK", Soap.SaveHMIdata_rank(user, id, "[{\"FBigCustomerID\":\"" + id + "\",\"FBrand\":\"西门子\",\"FProportion\":\"60\",\"FValue\":\"100\",\"FSupplie\":\"代理A\"},"
-                + "{\"FBigCustomerID\":\"" + id + "\",\"FBrand\":\"\",\"FProportion\":\"5\",\"FValue\":\"1\",\"FSupplie\":\"x\"}]"));
+                + "{\"FBigCustomerID\":\"" + id + "\",\"FBrand\":\"\",\"FProportion\":\"5\",\"FValue\":\"1\",\"FSupplie\":\"x\"},"
+                + "{\"FBigCustomerID\":\"" + id + "\",\"FBrand\":\"三菱\",\"FProportion\":\"5\",\"FValue\":\"1\"}]"));
             Assert.Equal("TOP1,西门子,60", Rows(Soap.QueryOneBigCustomer_rank(int.Parse(id)).Tables[0], "id_show", "FBrand", "FProportion2"));
 
             var repair = new Dictionary<string, string> { ["model"] = "M1", ["sn"] = "S1", ["reason"] = "坏", ["solution"] = "换", ["quote"] = "", ["acwp"] = "", ["differerntial"] = "",

@@ -53,6 +53,8 @@ namespace DorveLio.Tests
                         Assert.Equal(image, File.ReadAllBytes(saved));
                         File.Delete(saved);
                     }
+                    foreach (string upload in new[] { "ImageUpload", "WorkServerImageUpload" })
+                        Assert.Equal("只能上传图片文件", (string)Json(Post(upload, Multipart("a.aspx", image), "multipart/form-data; boundary=XyZb"))["Result"]);
                     Assert.Equal("ok", (string)Json(Post("ImgSecCheck", Multipart("a.png", image), "multipart/form-data; boundary=XyZb"))["Code"]);
                     Assert.Equal("showMessage", (string)Json(Post("ImageUpload", new byte[0], "application/octet-stream"))["Code"]);
                 }

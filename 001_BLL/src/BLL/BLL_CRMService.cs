@@ -252,7 +252,7 @@ where t1.FID=@ThirdManID
         }
         public int DeleteComment(int FUserID, int FWorkCircleID, int FID)
         {
-            string strSql = string.Format(@"delete from crm_WorkCircleComment where FID='{0}' and (FUserID='{1}' or '{1}'=(select FUserID from crm_WorkCircle where FID={2})) or FReplyID='{0}' " + System.Environment.NewLine, FID, FUserID, FWorkCircleID);
+            string strSql = string.Format(@"delete from crm_WorkCircleComment where (FID='{0}' or FReplyID='{0}') and exists(select 1 from crm_WorkCircleComment where FID='{0}' and FWorkCircleID={2} and (FUserID='{1}' or '{1}'=(select FUserID from crm_WorkCircle where FID={2}))) " + System.Environment.NewLine, FID, FUserID, FWorkCircleID);
 
             strSql += string.Format(@"delete from crm_Message where FUserID={0} and FWorkCircleID={1} and FMessageType='回复' ", FUserID, FWorkCircleID);
             return sqlHelper.ExecuteNonQuery(strSql, CommandType.Text);

@@ -25,7 +25,7 @@ namespace DorveLio.BLL
             {
                 return "参数异常";
             }
-            string sqlQuery = IsBanAndPower("crm_Customer", "crm_CustomerTeam", FUserID, CustomerID);
+            string sqlQuery = IsBanAndPower("crm_Customer", "crm_CustomerTeam", ActionUser, CustomerID);
             if (sqlQuery == "OK")
             {
                 sqlQuery = @"
@@ -85,7 +85,7 @@ namespace DorveLio.BLL
                 if object_id('tempdb..#table') is not null Begin 
                 drop table #table 
                 End 
-                select t1.FModifierDate,(select FName from crm_CustomerSea where FID=t1.FToSeaID) FToSeaName,(select FMax from crm_CustomerSea where FID=1006) FMax,(select COUNT(1) from crm_Customer where FToUser=t1.FToUser and FToSeaID=1006) ReceiveCount into #table from crm_Customer t1 where FID in(" + CustomerID + @")   
+                select t1.FModifierDate,(select FName from crm_CustomerSea where FID=t1.FToSeaID) FToSeaName,(select nullif(FMax,0) from crm_CustomerSea where FID=@TransferCustomerSea) FMax,(select COUNT(1) from crm_Customer where FToUser=t1.FToUser and FToSeaID=@TransferCustomerSea) ReceiveCount into #table from crm_Customer t1 where FID in(" + CustomerID + @")   
 
                 select @TimeLack=COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE() 
   
@@ -169,12 +169,13 @@ namespace DorveLio.BLL
                     if object_id('tempdb..#table') is not null Begin 
                     drop table #table 
                     End 
-                    select t1.FModifierDate,(select FName from crm_CustomerSea where FID=t1.FToSeaID) FToSeaName,(select FMax from crm_CustomerSea where FID=t1.FToSeaID) FMax,FToUser,FName,     
+                    select t1.FModifierDate,(select FName from crm_CustomerSea where FID=t1.FToSeaID) FToSeaName,(select nullif(FMax,0) from crm_CustomerSea where FID=t1.FToSeaID) FMax,FToUser,FName,     
                     (select COUNT(1) from crm_Customer where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,                --某公海池下由该用户负责的客户数量  
                     (select COUNT(1) from crm_Customer where FToSeaID=t1.FToSeaID and FID in(" + CustomerID + @")) CustomerNumber     --该用户在某公海池已负责多少客户  
                     into #table from crm_Customer t1 where FID in(" + CustomerID + @")  
 
                     select @TimeLack = COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()
+                    select @ExceedNumber = COUNT(1) from #table where FMax<ReceiptNumber+CustomerNumber
 
                     if @ExceedNumber>0 
                         select distinct 'ExceedNumber' ErrorType,FToSeaName from #table where FMax<ReceiptNumber+CustomerNumber --被操作者名下客户数量超过公海池规定

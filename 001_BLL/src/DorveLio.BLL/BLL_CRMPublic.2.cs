@@ -339,7 +339,7 @@ namespace DorveLio.BLL
         public string DeleteComment(int FUserID, int FWorkCircleID, int FID)
         {
             Dictionary<object[], SqlParameter[]> sqlList = new Dictionary<object[], SqlParameter[]>();
-            string strsql = string.Format(@"delete from crm_WorkCircleComment where FID='{0}' and (FUserID='{1}' or '{1}'=(select FUserID from crm_WorkCircle where FID={2})) or FReplyID='{0}' " + Environment.NewLine, FID, FUserID, FWorkCircleID);
+            string strsql = string.Format(@"delete from crm_WorkCircleComment where (FID='{0}' or FReplyID='{0}') and exists(select 1 from crm_WorkCircleComment where FID='{0}' and FWorkCircleID={2} and (FUserID='{1}' or '{1}'=(select FUserID from crm_WorkCircle where FID={2}))) " + Environment.NewLine, FID, FUserID, FWorkCircleID);
             sqlList.Add(new object[] { Guid.NewGuid(), strsql }, null);
             strsql = string.Format(@"delete from crm_Message where FUserID={0} and FWorkCircleID={1} and FMessageType='回复' ", FUserID, FWorkCircleID);
             sqlList.Add(new object[] { Guid.NewGuid(), strsql }, null);

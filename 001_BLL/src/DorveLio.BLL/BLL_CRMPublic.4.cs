@@ -103,7 +103,7 @@ namespace DorveLio.BLL
             JArray jarry = (JArray)JsonConvert.DeserializeObject(JsonData);
             for (int i = 0; i < jarry.Count; i++)
             {
-                if (jarry[i]["FBigCustomerID"] != null  && jarry[i]["FBrand"].ToString() != ""  && jarry[i]["FProportion"] != null  &&  jarry[i]["FValue"].ToString() !="" &&jarry[i]["FSupplie"].ToString() !="")
+                if (jarry[i]["FBigCustomerID"] != null  && Convert.ToString(jarry[i]["FBrand"]) != ""  && jarry[i]["FProportion"] != null  &&  Convert.ToString(jarry[i]["FValue"]) !="" &&Convert.ToString(jarry[i]["FSupplie"]) !="")
                 {
                     //拼接dataJson数据
                     if (addsql == "")

@@ -210,11 +210,12 @@ namespace DorveLio.BLL
                     }
                     else
                     {
-                        strWhere = strWhere + Environment.NewLine + " and " + CompareActionText(jsonRet[i]["Field"].ToString(), jsonRet[i]["Compare"].ToString(), jsonRet[i]["KeyWord"].ToString());
+                        string and = CompareActionText(jsonRet[i]["Field"].ToString(), jsonRet[i]["Compare"].ToString(), jsonRet[i]["KeyWord"].ToString());
+                        strWhere = and == "" ? strWhere : strWhere + Environment.NewLine + " and " + and;
                     }
                 }
 
-                SQL = " and (" + strWhere + ")";
+                SQL = strWhere == "" ? "" : " and (" + strWhere + ")";
             }
 
             sql = sql + " select  ROW_NUMBER()over(order by FDateTime desc,FID desc) num,* into #res2 from #table where 1=1 " + SQL;

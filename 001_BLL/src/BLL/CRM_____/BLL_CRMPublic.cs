@@ -131,7 +131,8 @@ namespace DorveLio.BLL
                     }
                     else
                     {
-                        str = str + Environment.NewLine + " and " + CompareActionText(Json[i]["Field"].ToString(), Json[i]["Compare"].ToString(), Json[i]["KeyWord"].ToString());
+                        string and = CompareActionText(Json[i]["Field"].ToString(), Json[i]["Compare"].ToString(), Json[i]["KeyWord"].ToString());
+                        str = and == "" ? str : str + Environment.NewLine + " and " + and;
                     }
                 }
                 #region 标签的查询
@@ -147,7 +148,7 @@ namespace DorveLio.BLL
                     SELECT STUFF((SELECT ',' + convert(varchar(10),FID)FROM T group by FID FOR xml path('')),1,1,'')";
                     DataTable dtCust = sqlHelper.GetDataSet(custsql, null, CommandType.Text).Tables[0];
 
-                    if (dtCust.Rows.Count > 0)
+                    if (dtCust.Rows.Count > 0 && dtCust.Rows[0][0] != DBNull.Value)
                     {
                         if (str == "")
                         {
@@ -439,7 +440,8 @@ namespace DorveLio.BLL
                     }
                     else
                     {
-                        Wherestr = Wherestr + Environment.NewLine + " and " + CompareActionText(Json[i]["Field"].ToString(), Json[i]["Compare"].ToString(), Json[i]["KeyWord"].ToString());
+                        string and = CompareActionText(Json[i]["Field"].ToString(), Json[i]["Compare"].ToString(), Json[i]["KeyWord"].ToString());
+                        Wherestr = and == "" ? Wherestr : Wherestr + Environment.NewLine + " and " + and;
                     }
                 }
                 #endregion

@@ -83,6 +83,10 @@ namespace DorveLio.BLL
                     trans.Rollback();
                     return ex.Message.ToString().Trim();
                 }
+                finally
+                {
+                    this.OutConn();
+                }
             }
 
 
@@ -158,7 +162,7 @@ namespace DorveLio.BLL
         public DataTable ExecuteQuery(string cmdText, CommandType ct)
         {
             DataTable dy1 = new DataTable();
-            using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, GetConn()))
+            using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, conn))
             {
                 daa.SelectCommand.CommandType = ct;
                 da.Fill(dy1);
@@ -171,7 +175,7 @@ namespace DorveLio.BLL
         public DataTable ExecuteQuery(string cmdText, SqlParameter[] paras = null, CommandType ct = CommandType.Text)
         {
             DataTable dy1 = new DataTable();
-            using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, GetConn()))
+            using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, conn))
             {
                 daa.SelectCommand.CommandType = ct;
                 if (paras != null)
@@ -189,7 +193,7 @@ namespace DorveLio.BLL
         public DataSet GetDataSet(string cmdText, SqlParameter[] paras = null, CommandType ct = CommandType.Text)
         {
             DataSet ds = new DataSet();
-            using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, GetConn()))
+            using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, conn))
             {
                 da.SelectCommand.CommandType = ct;
                 if (paras != null)
@@ -210,7 +214,7 @@ namespace DorveLio.BLL
             {
                 cmdtxt += TableName_sql[item] + Environment.NewLine;
             }
-            using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdtxt, GetConn()))
+            using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdtxt, conn))
             {
                 int y=0;
                 foreach (var item in TableName_sql.Keys)
@@ -234,7 +238,8 @@ namespace DorveLio.BLL
         //批量执行SQL语句(不带参数)
         public string ExecuteSqlTran(List<string> SQLStringList)
         {
-            using (SqlConnection conn = GetConn())
+            SqlConnection conn = GetConn();
+            try
             {
                 SqlTransaction tx = conn.BeginTransaction();
                 cmd = new SqlCommand();
@@ -259,6 +264,10 @@ namespace DorveLio.BLL
                     tx.Rollback();
                     return ex.Message.ToString().Trim();
                 }
+            }
+            finally
+            {
+                this.OutConn();
             }
         }
 
@@ -286,6 +295,10 @@ namespace DorveLio.BLL
                 {
                     trans.Rollback();
                     return ex.Message.ToString().Trim();
+                }
+                finally
+                {
+                    this.OutConn();
                 }
             }
 
@@ -321,6 +334,10 @@ namespace DorveLio.BLL
                 {
                     trans.Rollback();
                     return -1;
+                }
+                finally
+                {
+                    this.OutConn();
                 }
             }
         }
@@ -383,6 +400,7 @@ namespace DorveLio.BLL
             }
             catch (Exception ex)
             {
+                this.OutConn();
                 return ex.Message.ToString();
             }
         }
@@ -406,10 +424,12 @@ namespace DorveLio.BLL
                     bulkCopy.WriteToServer(dt);
 
                 }
+                this.OutConn();
                 return "OK";
             }
             catch (Exception ex)
             {
+                this.OutConn();
                 return ex.Message.ToString();
             }
         }

@@ -49,12 +49,12 @@ select FID from T
                 {
                     strSql += @"select tt.*,t2.FName,t3.FHeadPortraitUrl,
 (select COUNT(1) from crm_Like where FWorkCircleID=tt.FID and FUserID=@FUserID) FIsLike,
-(select count(1) from crm_Collection where FWorkCircleID=tt.FID and tt.FUserID=@FUserID) IsCollection,
+(select count(1) from crm_Collection where FWorkCircleID=tt.FID and FUserID=@FUserID) IsCollection,
 (case tt.FUserID when @FUserID then 1 else 0 end) IsDelete,
 ROW_NUMBER()over(order by tt.FDateTime desc) num ,
 t4.FUserID ForwardUserID,t5.FName ForwardUserName,t4.FContent ForwardContent,
-case when tt.FVisitType=0 then t6.FNumber else t7.FNumber end as FVisitNumber,
-case when tt.FVisitType=0 then t6.FName else t7.FName end as FVisitName
+case when tt.FVisitType in(0,56) then t6.FNumber else t7.FNumber end as FVisitNumber,
+case when tt.FVisitType in(0,56) then t6.FName else t7.FName end as FVisitName
 into #table from  crm_WorkCircle tt 
 left join t_User t2 on tt.FUserID=t2.FID 
 left join crm_User t3 on tt.FUserID=t3.FID  
@@ -71,12 +71,12 @@ order by tt.FDateTime desc --我发出的
                     strSql += @"
 select tt.*,t2.FName,t3.FHeadPortraitUrl,
 (select COUNT(1) from crm_Like where FWorkCircleID=tt.FID and FUserID=@FUserID) FIsLike,
-(select count(1) from crm_Collection where FWorkCircleID=tt.FID and tt.FUserID=@FUserID) IsCollection,
+(select count(1) from crm_Collection where FWorkCircleID=tt.FID and FUserID=@FUserID) IsCollection,
 (case tt.FUserID when @FUserID then 1 else 0 end) IsDelete,
 ROW_NUMBER()over(order by tt.FDateTime desc) num,
 t4.FUserID ForwardUserID,t5.FName ForwardUserName,t4.FContent ForwardContent,
-case when tt.FVisitType=0 then t6.FNumber else t7.FNumber end as FVisitNumber,
-case when tt.FVisitType=0 then t6.FName else t7.FName end as FVisitName
+case when tt.FVisitType in(0,56) then t6.FNumber else t7.FNumber end as FVisitNumber,
+case when tt.FVisitType in(0,56) then t6.FName else t7.FName end as FVisitName
 into #table from  crm_WorkCircle tt left join t_User t2 on tt.FUserID=t2.FID 
 left join crm_User t3 on tt.FUserID=t3.FID 
 left join crm_WorkCircle t4 on tt.FForwardID=t4.FID
@@ -93,12 +93,12 @@ order by tt.FDateTime desc --我关注的
                     strSql += @"
 select tt.*,t2.FName,t3.FHeadPortraitUrl,
 (select COUNT(1) from crm_Like where FWorkCircleID=tt.FID and FUserID=@FUserID) FIsLike,
-(select count(1) from crm_Collection where FWorkCircleID=tt.FID and tt.FUserID=@FUserID) IsCollection,
+(select count(1) from crm_Collection where FWorkCircleID=tt.FID and FUserID=@FUserID) IsCollection,
 (case tt.FUserID when @FUserID then 1 else 0 end) IsDelete,
 ROW_NUMBER()over(order by tt.FDateTime desc) num,
 t4.FUserID ForwardUserID,t5.FName ForwardUserName,t4.FContent ForwardContent,
-case when tt.FVisitType=0 then t6.FNumber else t7.FNumber end as FVisitNumber,
-case when tt.FVisitType=0 then t6.FName else t7.FName end as FVisitName
+case when tt.FVisitType in(0,56) then t6.FNumber else t7.FNumber end as FVisitNumber,
+case when tt.FVisitType in(0,56) then t6.FName else t7.FName end as FVisitName
 into #table from  crm_WorkCircle tt 
 left join t_User t2 on tt.FUserID=t2.FID 
 left join crm_User t3 on tt.FUserID=t3.FID  
@@ -116,13 +116,13 @@ order by tt.FDateTime desc --我收藏的
                     strSql += @"
 select tt.*,t2.FName,t3.FHeadPortraitUrl,
 (select COUNT(1) from crm_Like where FWorkCircleID=tt.FID and FUserID=@FUserID) FIsLike,
-(select count(1) from crm_Collection where FWorkCircleID=tt.FID and tt.FUserID=@FUserID) IsCollection,
+(select count(1) from crm_Collection where FWorkCircleID=tt.FID and FUserID=@FUserID) IsCollection,
 (case tt.FUserID when @FUserID then 1 else 0 end) IsDelete,
 t1.FDateTime FMessageDateTime,t1.FIsRead FMessageIsRead,
 ROW_NUMBER()over(order by tt.FDateTime desc) num,
 t4.FUserID ForwardUserID,t5.FName ForwardUserName,t4.FContent ForwardContent,
-case when tt.FVisitType=0 then t6.FNumber else t7.FNumber end as FVisitNumber,
-case when tt.FVisitType=0 then t6.FName else t7.FName end as FVisitName
+case when tt.FVisitType in(0,56) then t6.FNumber else t7.FNumber end as FVisitNumber,
+case when tt.FVisitType in(0,56) then t6.FName else t7.FName end as FVisitName
 into #table from  crm_Message t1 left join crm_WorkCircle tt on t1.FWorkCircleID=tt.FID 
 left join t_User t2 on tt.FUserID=t2.FID 
 left join crm_User t3 on tt.FUserID=t3.FID
@@ -140,12 +140,12 @@ order by tt.FDateTime desc
                     strSql += @"
 select tt.*,t2.FName,t3.FHeadPortraitUrl,
 (select COUNT(1) from crm_Like where FWorkCircleID=tt.FID and FUserID=@FUserID) FIsLike,
-(select count(1) from crm_Collection where FWorkCircleID=tt.FID and tt.FUserID=@FUserID) IsCollection,
+(select count(1) from crm_Collection where FWorkCircleID=tt.FID and FUserID=@FUserID) IsCollection,
 (case tt.FUserID when @FUserID then 1 else 0 end) IsDelete,
 ROW_NUMBER()over(order by tt.FDateTime desc) num,
 t4.FUserID ForwardUserID,t5.FName ForwardUserName,t4.FContent ForwardContent,
-case when tt.FVisitType=0 then t6.FNumber else t7.FNumber end as FVisitNumber,
-case when tt.FVisitType=0 then t6.FName else t7.FName end as FVisitName
+case when tt.FVisitType in(0,56) then t6.FNumber else t7.FNumber end as FVisitNumber,
+case when tt.FVisitType in(0,56) then t6.FName else t7.FName end as FVisitName
 into #table from  crm_WorkCircle tt 
 left join t_User t2 on tt.FUserID=t2.FID 
 left join crm_User t3 on tt.FUserID=t3.FID
@@ -162,13 +162,13 @@ order by tt.FDateTime desc --他发出的
                     strSql += @"
 select tt.*,t2.FName,t3.FHeadPortraitUrl,
 (select COUNT(1) from crm_Like where FWorkCircleID=tt.FID and FUserID=@FUserID) FIsLike,
-(select count(1) from crm_Collection where FWorkCircleID=tt.FID and tt.FUserID=@FUserID) IsCollection,
+(select count(1) from crm_Collection where FWorkCircleID=tt.FID and FUserID=@FUserID) IsCollection,
 (case tt.FUserID when @FUserID then 1 else 0 end) IsDelete,
 t1.FDateTime FMessageDateTime,t1.FIsRead FMessageIsRead,
 ROW_NUMBER()over(order by tt.FDateTime desc) num,
 t4.FUserID ForwardUserID,t5.FName ForwardUserName,t4.FContent ForwardContent,
-case when tt.FVisitType=0 then t6.FNumber else t7.FNumber end as FVisitNumber,
-case when tt.FVisitType=0 then t6.FName else t7.FName end as FVisitName
+case when tt.FVisitType in(0,56) then t6.FNumber else t7.FNumber end as FVisitNumber,
+case when tt.FVisitType in(0,56) then t6.FName else t7.FName end as FVisitName
 into #table from  crm_Message t1 
 left join crm_WorkCircle tt on t1.FWorkCircleID=tt.FID 
 left join t_User t2 on tt.FUserID=t2.FID 
@@ -187,12 +187,12 @@ order by tt.FDateTime desc
                     strSql += @"
 select tt.*,t2.FName,t3.FHeadPortraitUrl,
 (select COUNT(1) from crm_Like where FWorkCircleID=tt.FID and FUserID=@FUserID) FIsLike,
-(select count(1) from crm_Collection where FWorkCircleID=tt.FID and tt.FUserID=@FUserID) IsCollection,
+(select count(1) from crm_Collection where FWorkCircleID=tt.FID and FUserID=@FUserID) IsCollection,
 (case tt.FUserID when @FUserID then 1 else 0 end) IsDelete,
 ROW_NUMBER()over(order by tt.FDateTime desc) num,
 t4.FUserID ForwardUserID,t5.FName ForwardUserName,t4.FContent ForwardContent,
-case when tt.FVisitType=0 then t6.FNumber else t7.FNumber end as FVisitNumber,
-case when tt.FVisitType=0 then t6.FName else t7.FName end as FVisitName
+case when tt.FVisitType in(0,56) then t6.FNumber else t7.FNumber end as FVisitNumber,
+case when tt.FVisitType in(0,56) then t6.FName else t7.FName end as FVisitName
 into #table from  crm_WorkCircle tt 
 left join t_User t2 on tt.FUserID=t2.FID 
 left join crm_User t3 on tt.FUserID=t3.FID 
@@ -211,12 +211,12 @@ order by tt.FDateTime desc --我的部门
                     strSql += @"
 select tt.*,t2.FName,t3.FHeadPortraitUrl,
 (select COUNT(1) from crm_Like where FWorkCircleID=tt.FID and FUserID=@FUserID) FIsLike,
-(select count(1) from crm_Collection where FWorkCircleID=tt.FID and tt.FUserID=@FUserID) IsCollection,
+(select count(1) from crm_Collection where FWorkCircleID=tt.FID and FUserID=@FUserID) IsCollection,
 (case tt.FUserID when @FUserID then 1 else 0 end) IsDelete,
 ROW_NUMBER()over(order by tt.FDateTime desc) num,
 t4.FUserID ForwardUserID,t5.FName ForwardUserName,t4.FContent ForwardContent,
-case when tt.FVisitType=0 then t6.FNumber else t7.FNumber end as FVisitNumber,
-case when tt.FVisitType=0 then t6.FName else t7.FName end as FVisitName
+case when tt.FVisitType in(0,56) then t6.FNumber else t7.FNumber end as FVisitNumber,
+case when tt.FVisitType in(0,56) then t6.FName else t7.FName end as FVisitName
 into #table from  crm_WorkCircle tt 
 left join t_User t2 on tt.FUserID=t2.FID 
 left join crm_User t3 on tt.FUserID=t3.FID 
@@ -224,7 +224,7 @@ left join crm_WorkCircle t4 on tt.FForwardID=t4.FID
 left join t_User t5 on t4.FUserID=t5.FID
 left join crm_SaleLead t6 on tt.FvisitObject=t6.FID
 left join crm_Customer t7 on tt.FVisitObject=t7.FID 
-where (tt.FVisitType=1 or tt.FVisitType=0) and(tt.FOpenType=0 or tt.FUserID=@FUserID or exists(select FID from #dept where FID=tt.FOpenType))
+where tt.FVisitType in(0,1,53,56) and(tt.FOpenType=0 or tt.FUserID=@FUserID or exists(select FID from #dept where FID=tt.FOpenType))
 order by tt.FDateTime desc --外勤 
 " + Environment.NewLine;
                 }

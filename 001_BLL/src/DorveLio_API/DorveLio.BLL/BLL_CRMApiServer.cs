@@ -327,6 +327,11 @@ namespace DorveLio.BLL
             {
                 return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = "数据异常" });
             }
+            DataSet DS = QueryActionJurisdiction(LeadID.ToString(), ActionUser, "销售线索");
+            if (JudgeJurisdiction && DS.Tables[0].Rows[0][0].ToString() != "true" && DS.Tables[1].Rows[0][0].ToString() != "true" && DS.Tables[2].Rows[0][0].ToString() != "true")
+            {
+                return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = "您无相关权限" });
+            }
 
             string sql = "";
             if (Member.IndexOf(',') != -1)
@@ -380,6 +385,11 @@ namespace DorveLio.BLL
             if (!IsIdList(CustomerID) || !IsIdList(Member))
             {
                 return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = "数据异常" });
+            }
+            DataSet DS = QueryActionJurisdiction(CustomerID, UserID, "客户");
+            if (DS.Tables[0].Rows[0][0].ToString() != "true" && DS.Tables[1].Rows[0][0].ToString() != "true" && DS.Tables[2].Rows[0][0].ToString() != "true")
+            {
+                return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = "您无相关权限" });
             }
 
             string sql = @"
@@ -494,7 +504,7 @@ select '1' ErrorType
             {
                 //删除操作人自身需要判断权限
                 sql = @"
-if (select count(1) from crm_CustContact where FToUser=@UserID and FEntryID=@EntryID)<1 and (select COUNT(1) from crm_CustContactTeam where FUserID=@UserID and FID=@EntryID and FPower=1)<1         
+if @JudgeJurisdiction=1 and (select count(1) from crm_CustContact where FToUser=@UserID and FEntryID=@EntryID)<1 and (select COUNT(1) from crm_CustContactTeam where FUserID=@UserID and FID=@EntryID and FPower=1)<1         
 	select '无操作权限' ErrorType   
 else    
 begin   
@@ -505,11 +515,16 @@ end
             }
             else
             {
+                DataSet DS = QueryActionJurisdiction(EntryID, UserID, "联系人");
+                if (JudgeJurisdiction && DS.Tables[0].Rows[0][0].ToString() != "true" && DS.Tables[1].Rows[0][0].ToString() != "true" && DS.Tables[2].Rows[0][0].ToString() != "true")
+                {
+                    return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = "无操作权限" });
+                }
                 sql = " delete from crm_CustContactTeam where FID in(" + EntryID + ") and FUserID in(" + Member + @")  
 	                        select '1' ErrorType    
 ";
             }
-            SqlParameter[] parameters = { new SqlParameter("@EntryID", EntryID), new SqlParameter("@UserID", UserID) };
+            SqlParameter[] parameters = { new SqlParameter("@EntryID", EntryID), new SqlParameter("@UserID", UserID), new SqlParameter("@JudgeJurisdiction", JudgeJurisdiction) };
             string Result = sqlHelper.GetDataSet(sql, parameters).Tables[0].Rows[0][0].ToString();
 
             try
@@ -535,6 +550,11 @@ end
 
             if (TestIsInt(Member) && IsIdList(Member))
             {
+                DataSet DS = QueryActionJurisdiction(Sale.ToString(), UserID, "销售线索");
+                if (JudgeJurisdiction && DS.Tables[0].Rows[0][0].ToString() != "true" && DS.Tables[1].Rows[0][0].ToString() != "true" && DS.Tables[2].Rows[0][0].ToString() != "true")
+                {
+                    return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = "您无相关权限" });
+                }
                 string sql = @"
 delete from crm_SaleLeadTeam where FID=@Sale and FUserID in(" + Member + @") 
 select '1' ErrorType    
@@ -664,6 +684,8 @@ drop table #table ";
         /// <returns>true：已作废，false：未作废</returns>
         public bool QueryIsBan(string TableName, string ID)
         {
+            if (TableName != "crm_Customer" && TableName != "crm_SaleLead" && TableName != "crm_CustContact")
+                return false;
             string sql = "select count(1) from " + TableName + " where " + (TableName == "crm_CustContact" ? "FEntryID" : "FID") + "=@ID and FBan=1";
             SqlParameter[] parameters = { new SqlParameter("@ID", ID) };
             if (Convert.ToInt32(sqlHelper.ExecuteScalar(sql, parameters)) > 0)

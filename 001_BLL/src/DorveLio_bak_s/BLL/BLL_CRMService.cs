@@ -210,7 +210,7 @@ namespace DorveLio.BLL
      left join crm_bigcustomer_StruGrid d on d.levels=2 and a.haverole=d.uuid
      left join crm_bigcustomer_StruGrid e on d.panel=e.uuid
      where a.FCustomerID=@FCustomerID  and a.status=0  )  akkk
-     ) aak where aak.num>" + (page * limit).ToString() + @" order by num;select count(a.uuid) from crm_bigcustomer_Strupeople a 
+     ) aak where aak.num>" + (page * limit).ToString() + @" order by num;select count(a.uuid)+2 from crm_bigcustomer_Strupeople a 
                left join crm_bigcustomer_StruGrid b on b.levels=0 and a.haverole=b.uuid
                left join crm_bigcustomer_StruGrid c on c.levels=1 and a.haverole=c.uuid
                left join crm_bigcustomer_StruGrid d on d.levels=2 and a.haverole=d.uuid
@@ -261,14 +261,14 @@ namespace DorveLio.BLL
 				 left join crm_OperationLog bb on bb.fobjid=t1.fid and bb.fbillid=63 and bb.FOperType like '%技术负责人%'
                 left join t_User t22 on bb.FOperUserID=t22.FID           
                 where 1=1 
-				 and t2.fid=97257
+				 and t2.FName=(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)
                      order by FSubmitDate desc;select count (1)  from crm_WorkServiceReq t1
                 left join crm_Customer t2 on t2.FID=t1.FReqCustID      
                  left join crm_WorkServicePlan t4 on t1.FID=t4.FWorkServiceID
 				 left join crm_OperationLog bb on bb.fobjid=t1.fid and bb.fbillid=63 and bb.FOperType like '%技术负责人%'
                 left join t_User t22 on bb.FOperUserID=t22.FID           
                 where 1=1 
-				 and t2.fid=97257 ";
+				 and t2.FName=(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) ";
             }
             else if ("shwxjltable".Equals(bytheway))
             {
@@ -289,8 +289,8 @@ namespace DorveLio.BLL
             where
             a.FEntryTerminalCust is not null
             and len(a.FEntryTerminalCust)>1
-            and (a.FEntryTerminalCust like '%样例客户集团%'
-            or '样例客户集团' like '%'+a.FEntryTerminalCust+'%')
+            and (a.FEntryTerminalCust like '%'+(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)+'%'
+            or (select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) like '%'+a.FEntryTerminalCust+'%')
             and year(c.FDate)<>year(getdate())
             group by year(c.FDate)
             union all
@@ -301,8 +301,8 @@ namespace DorveLio.BLL
             where
             a.FEntryTerminalCust is not null
             and len(a.FEntryTerminalCust)>1
-            and (a.FEntryTerminalCust like '%样例客户集团%'
-            or '样例客户集团' like '%'+a.FEntryTerminalCust+'%')
+            and (a.FEntryTerminalCust like '%'+(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)+'%'
+            or (select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) like '%'+a.FEntryTerminalCust+'%')
             and year(c.FDate)=year(getdate())
             group by year(c.FDate),MONTH(c.FDate)
             ) abc order by years,months;select count (1) from (
@@ -313,8 +313,8 @@ namespace DorveLio.BLL
             where
             a.FEntryTerminalCust is not null
             and len(a.FEntryTerminalCust)>1
-            and (a.FEntryTerminalCust like '%样例客户集团%'
-            or '样例客户集团' like '%'+a.FEntryTerminalCust+'%')
+            and (a.FEntryTerminalCust like '%'+(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)+'%'
+            or (select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) like '%'+a.FEntryTerminalCust+'%')
             and year(c.FDate)<>year(getdate())
             group by year(c.FDate)
             union all
@@ -325,8 +325,8 @@ namespace DorveLio.BLL
             where
             a.FEntryTerminalCust is not null
             and len(a.FEntryTerminalCust)>1
-            and (a.FEntryTerminalCust like '%样例客户集团%'
-            or '样例客户集团' like '%'+a.FEntryTerminalCust+'%')
+            and (a.FEntryTerminalCust like '%'+(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)+'%'
+            or (select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) like '%'+a.FEntryTerminalCust+'%')
             and year(c.FDate)=year(getdate())
             group by year(c.FDate),MONTH(c.FDate)
             ) abc";

@@ -360,7 +360,7 @@ namespace DorveLio.BLL
             {
                 return "参数异常";
             }
-            string IsBan = IsBanAndPower("crm_SaleLead", "crm_SaleLeadTeam", FUserID, LeadID);
+            string IsBan = IsBanAndPower("crm_SaleLead", "crm_SaleLeadTeam", ActionUser, LeadID);
             if (IsBan == "OK")
             {
                 string SqlQuery = @"

@@ -400,6 +400,7 @@ End
             if (resurlt.Tables[0].Rows[0][0].ToString() == "true" || resurlt.Tables[1].Rows[0][0].ToString() == "true" || resurlt.Tables[2].Rows[0][0].ToString() == "true")
             {
                 string sql = @"
+begin tran
 		update crm_SaleLead set FToSeaID=@TransferSaleSea,FModifierDate=GETDATE(),FModifierID=@ActionUser where FID in(" + LeadID + @")  
 		select COUNT(1) num from crm_SaleLead where FID in(" + LeadID + @") 
 

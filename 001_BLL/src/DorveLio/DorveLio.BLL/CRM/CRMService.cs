@@ -61,6 +61,7 @@ namespace DorveLio.BLL
                 into #table from crm_SaleLead t1 where FID in(" + LeadID + @")  
 
                 select @TimeLack = COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()
+                select @ExceedNumber = COUNT(1) from #table where FLeadQty<ReceiptNumber+SaleLeadNumber
 
                 if @ExceedNumber>0 
                     select distinct '所选用户负责客户数量超过公海池限制' ErrorType,FToSeaName from #table where FLeadQty<ReceiptNumber+SaleLeadNumber --被操作者名下客户数量超过公海池规定

@@ -38,7 +38,7 @@ declare @TimeLack int;
 if object_id('tempdb..#table') is not null Begin 
 drop table #table 
 End 
-select t1.FModifierDate,(select FName from crm_CustomerSea where FID=t1.FToSeaID) FToSeaName,(select FMax from crm_CustomerSea where FID=1006) FMax,(select COUNT(1) from crm_Customer where FToUser=t1.FToUser and FToSeaID=1006) ReceiveCount into #table from crm_Customer t1 where FID in(" + CustomerID + @")   
+select t1.FModifierDate,(select FName from crm_CustomerSea where FID=t1.FToSeaID) FToSeaName,(select nullif(FMax,0) from crm_CustomerSea where FID=@TransferCustomerSea) FMax,(select COUNT(1) from crm_Customer where FToUser=t1.FToUser and FToSeaID=@TransferCustomerSea) ReceiveCount into #table from crm_Customer t1 where FID in(" + CustomerID + @")   
 
 select @TimeLack=COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE() 
   

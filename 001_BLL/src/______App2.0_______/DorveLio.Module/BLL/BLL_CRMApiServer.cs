@@ -190,7 +190,7 @@ where t1.FBan=0 and (t1.FMobilePhone=@account or t1.FEmail=@account or t1.FNumbe
             string msg = model.SmsSendDetailDTOs[0].Content;//获取短信内容
             if (DateTime.Parse(model.SmsSendDetailDTOs[0].SendDate).AddMinutes(5) >= DateTime.Now)//判断时间
             {
-                if (MobilePhone == model.SmsSendDetailDTOs[0].PhoneNum && msg.Contains(Verify))
+                if (MobilePhone == model.SmsSendDetailDTOs[0].PhoneNum && System.Text.RegularExpressions.Regex.Match(msg, @"\d{6}").Value == Verify)
                 {
                     result.Code = "ok";
                 }

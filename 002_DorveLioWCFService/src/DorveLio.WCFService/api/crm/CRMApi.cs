@@ -1241,6 +1241,8 @@ namespace DorveLio.WCFService.api.crm
                             int n = fileInfo.IndexOf("filename", StringComparison.CurrentCultureIgnoreCase);
                             string originalName = fileInfo.Substring(n + 9).Replace("\"", "");
                             filename += originalName.Substring(originalName.LastIndexOf(".") + 1);
+                            if (!System.Text.RegularExpressions.Regex.IsMatch(filename, @"\.(jpg|jpeg|png|gif|bmp|webp)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                                return DorveLio.Help.JsonHelper.ToJson(new DorveLio.Module.ApiResult() { Code = "showMessage", Result = "只能上传图片文件" });
                         }
                         while (fileInfo != null)
                         {
@@ -1311,6 +1313,8 @@ namespace DorveLio.WCFService.api.crm
                             int nameIndex = headerLine.IndexOf("filename", StringComparison.CurrentCultureIgnoreCase);
                             string uploadedName = headerLine.Substring(nameIndex + 9).Replace("\"", "");
                             imageName += uploadedName.Substring(uploadedName.LastIndexOf(".") + 1);
+                            if (!System.Text.RegularExpressions.Regex.IsMatch(imageName, @"\.(jpg|jpeg|png|gif|bmp|webp)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                                return DorveLio.Help.JsonHelper.ToJson(new DorveLio.Module.ApiResult() { Code = "showMessage", Result = "只能上传图片文件" });
                         }
                         while (headerLine != null)
                         {
