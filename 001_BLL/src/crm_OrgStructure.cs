@@ -107,7 +107,7 @@ namespace DorveLio.BLL
 			public DataSet GetOrgStructureEntry(int FID,int PageIndex,int PageSize)
 			{
 				string sql = @"select row_number() over(order by t2.FEntryID) as FRn,t2.FID,t8.FNumber,t8.FName,t8.FEmail,t8.FPhone,t8.FMobilePhone,t2.FUserID,
-            t3.FName as FCompany,t4.FName as FDepName,t7.FName as FPositionName,t6.FName as FSupEmpName,t2.FEntryID,
+            t3.FName as FCompany,t5.FName as FDepName,t7.FName as FPositionName,t6.FName as FSupEmpName,t2.FEntryID,
             case when FDepAdmin = 1 then '是' else '否' end as FDepAdmin,
             case when FExeDirector = 1 then '是' else '否' end as FExeDirector,
             case when FTecDirector = 1 then '是' else '否' end as FTecDirector

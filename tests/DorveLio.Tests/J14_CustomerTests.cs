@@ -78,6 +78,7 @@ namespace DorveLio.Tests
             Assert.Equal(2, Count(page));
             Assert.Equal(new[] { "测试客户改", "代理客户" }, Col(page.Tables[1], "FName"));
             Assert.Equal(1, Count(Soap.CustomerPageLoad(-2, "代理", Owner, 1, 20, "")));
+            Assert.Equal(new[] { "代理客户", "测试客户改" }, new[] { 1, 2 }.Select(p => Col(Soap.CustomerPageLoad(-1, "", Owner, p, 1, "").Tables[1], "FName").Single()).ToArray());
             DataRow one = Soap.QueryOneCustomer(c).Tables[0].Rows[0];
             Assert.Equal("终端客户", one["FTypeText"]);
             Assert.Equal("销售一", one["FToUserName"]);

@@ -31,6 +31,17 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void SeveralCustomersAreHandedOverWithTheirLeads()
+        {
+            Records();
+            int c2 = NewCustomer("客户乙", Owner), l2 = NewLead("赵六", "客户乙", Owner);
+            Sql("update crm_Customer set FSaleLead=@p0 where FID=@p1 update crm_Customer set FModifierDate='2020-01-01' update crm_SaleLead set FModifierDate='2020-01-01'", l2, c2);
+            var result = Soap.ReplaceCustomerToUser(c + "," + c2, Owner, Other, "false", "false", "false", "true", "false");
+            Assert.Equal(new Dictionary<string, string> { ["更换客户负责人"] = "2", ["更换销售线索负责人"] = "操作成功" }, result);
+            Assert.Equal(new[] { Other.ToString(), Other.ToString() }, Col(Sql("select FToUser from crm_SaleLead"), "FToUser"));
+        }
+
+        [Fact]
         public void MiniProgramHandsOverCustomerLeadAndContactsOneByOne()
         {
             Records();

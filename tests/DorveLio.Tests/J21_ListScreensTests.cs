@@ -98,6 +98,7 @@ namespace DorveLio.Tests
             Assert.Empty(List(55, 4, -1).Tables[1].Rows);
             Assert.Empty(List(55, 1, 2).Tables[1].Rows);
             Assert.Equal(new[] { 3 }, Crm.Ids(List(57, 3, 1).Tables[1]));
+            Assert.Equal(new[] { 3 }, Crm.Ids(List(57, 3, 1, "[{\"Field\":\"FName\",\"Compare\":\"不为空\",\"KeyWord\":\"\"},{\"Field\":\"FID\",\"Compare\":\"in\",\"KeyWord\":\"\"}]").Tables[1]));
             Assert.Equal(new[] { 1 }, Crm.Ids(List(59, 3, -2).Tables[1]));
             Assert.Equal(new[] { 1, 2 }, Crm.Ids(List(59, 4, -1).Tables[1]));
             var sea = Soap.GetOneData(59, 1).Tables[0].Rows[0];

@@ -69,6 +69,21 @@ namespace DorveLio.Tests
         }
 
         [Fact]
+        public void SeveralTeamMembersAreEditedAtOnceAndTransfersAndContactsKeepTheirRules()
+        {
+            Assert.Equal("OK", Do(53, "修改团队成员", 3, "2", "{\"TeamUser\":\"1,4\",\"FPower\":\"1\",\"FIsContact\":\"1\",\"FIsContactPower\":\"0\"}"));
+            Assert.Equal("1,1;4,1", Rows(Sql("select FUserID,FPower from crm_CustomerTeam where FID=2 order by FUserID"), "FUserID", "FPower"));
+            Assert.Equal("1,0;4,0", Rows(Sql("select FUserID,FPower from crm_CustContactTeam where FID=2 order by FUserID"), "FUserID", "FPower"));
+
+            Sql("update crm_CustomerSea set FMax=1 where FID=1");   // 李四 holds nothing in 华东公海 yet
+            Assert.Equal("李四对应的以下公海池超出最大保有量：<br/>华东公海", Do(53, "转移", 2, "1,3", Transfer(3, 1)));
+
+            string contact = "{\"FDeptVal\":\"2\",\"FToDeptVal\":\"2\",\"companyid\":\"1\",\"customer\":\"1\",\"name\":\"陈二\",\"cat_PCC\":\"32,3201\"}";
+            Do(54, "新增", 2, "0", contact);
+            Assert.Equal(",,", Rows(Sql("select FProvince,FCity,FCounty from crm_CustContact where FName=N'陈二'"), "FProvince", "FCity", "FCounty"));
+        }
+
+        [Fact]
         public void NewLeadsPoolsAndConversion()
         {
             string lead = "{\"FDeptVal\":\"2\",\"FToDeptVal\":\"2\",\"companyid\":\"1\",\"name\":\"周九\",\"CompanyName\":\"新线索公司\",\"mobile\":\"13600000001\",\"Sea\":\"1\"}";

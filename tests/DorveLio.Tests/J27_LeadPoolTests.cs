@@ -25,6 +25,7 @@ namespace DorveLio.Tests
             var list = Json(Api.QuerySaleLeadSeaLeadList(2002, "钱", 4, 1))["Result"];
             Assert.Equal(3002, (int)Assert.Single(list["Table"])["FID"]);
             Assert.Equal(1, (int)list["Table1"][0]["count"]);
+            Assert.Equal(3, ((Newtonsoft.Json.Linq.JArray)Json(Api.QuerySaleLeadSeaLeadList(-1, "", 4, 1))["Result"]["Table"]).Count);   // -1: every pool
             Assert.Equal("OK", Soap.ReturnSaleLead("3002", 4, ""));
         }
 
@@ -32,6 +33,8 @@ namespace DorveLio.Tests
         public void ClaimingChecksQuotaOwnerIntervalAndMembership()
         {
             string Error(string ids, int user) => Soap.ReceiveSaleLead(ids, user).Tables[0].Rows[0][0].ToString();
+            Sql("insert into crm_SaleLead(FID,FName,FToSeaID,FToUser,FModifierDate) values(3009,N'无主线索',2002,0,'2020-01-01')");   // 0: nobody holds it
+            Assert.Equal("1", Error("3009", 3));
             Assert.Equal("2", Error("3001,3002", 3));
             Assert.Equal("DataCover", Error("3001", 4));
             Sql("insert into crm_SaleLead(FName,FToSeaID,FModifierDate) values(N'新线索',2001,'2020-01-01')");

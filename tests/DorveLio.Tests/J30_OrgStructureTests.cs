@@ -84,7 +84,9 @@ namespace DorveLio.Tests
             var pick = new DataTable(); pick.Columns.Add("FID", typeof(int));
             org.Save(new Dictionary<int, DataRow> { { 0, pick.Rows.Add(zhang) } }, dept, 1, 7);
             Assert.Equal($"{li}", Ids(org.GetUserEmp(dept), "FID"));
+            Sql("insert into t_Department(FID,FName) values(5,N'销售部') update crm_OrgStructure set FDepID=5 where FID=@p0", dept);
             var entry = org.GetOrgStructureEntry(dept, 1, 10);
+            Assert.Equal("销售部", entry.Tables[0].Rows[0]["FDepName"]);
             Assert.Equal(1, Convert.ToInt32(entry.Tables[1].Rows[0]["FCount"]));
             string entryId = entry.Tables[0].Rows[0]["FEntryID"].ToString();
             Assert.Equal("OK", org.Update(entryId, 1));

@@ -40,7 +40,7 @@ namespace DorveLio.Tests
             Assert.Equal("华东区,甲经销商,张三,500,1000,1500", Rows(Soap.DistributorSalesSummary("", "", "", "", "2024", manager), "FAreaName", "FCustName", "FSalesperson", "FMonth2", "FMonth5", "FTotal"));
             Assert.Equal("华东区,PLC,500;华东区,触摸屏,1000", Rows(Soap.NationalSalesStatistics("", "2024", "", manager), "FAreaName", "FSeriesName", "FTotal"));
             Assert.Equal("900,华东区;901,华南区", Rows(Soap.DistributorSalesSummaryFilter(), "id", "name"));
-            Assert.Equal("2,0,华东;4,2,苏州", Rows(Soap.GetUserEmailOrgDate(manager, 0), "id", "parentid", "title"));
+            Assert.Equal("2,0,华东;4,2,苏州", Rows(Soap.GetUserEmailOrgDate(manager, 3003), "id", "parentid", "title"));
         }
 
         [Fact]
@@ -51,7 +51,8 @@ namespace DorveLio.Tests
             Assert.Equal("1,C002,2000;2,C001,1000", Rows(Soap.CompanySalesRanking("", "", "2024-05", admin), "FRank", "FCustNumber", "FMonthAmount"));
             Assert.Equal("1,C001,500", Rows(Soap.CompanySalesRanking("", "", "2024-02", admin), "FRank", "FCustNumber", "FMonthAmount"));
             Assert.Equal("C002", Rows(Soap.CompanySalesRanking("", "3", "2024-05", admin), "FCustNumber"));
-            Assert.Equal(4, Soap.GetUserEmailOrgDate(admin, 0).Tables[0].Rows.Count);
+            Assert.Equal(4, Soap.GetUserEmailOrgDate(admin, 3003).Tables[0].Rows.Count);
+            Assert.Equal(0, Soap.GetUserEmailOrgDate(admin, 3004).Tables[0].Rows.Count);   // another report's tree
             // customer / salesperson / series filters
             Assert.Equal("C002", Rows(Soap.DistributorSalesSummary("", "", "乙", "", "2024", admin), "FCustNumber"));
             Assert.Equal("C001", Rows(Soap.DistributorSalesSummary("", "", "", "张", "2024", admin), "FCustNumber"));
@@ -59,7 +60,7 @@ namespace DorveLio.Tests
             Assert.Equal(0, Soap.DistributorSalesSummary("", "", "", "", "2023", admin).Tables[0].Rows.Count);
             // a user who manages no report org gets empty reports
             Assert.Equal(0, Soap.CompanySalesRanking("", "", "2024-05", saler).Tables[0].Rows.Count);
-            Assert.Equal(0, Soap.GetUserEmailOrgDate(saler, 0).Tables[0].Rows.Count);
+            Assert.Equal(0, Soap.GetUserEmailOrgDate(saler, 3003).Tables[0].Rows.Count);
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace DorveLio.Tests
             string node = "{\"struname\":\"采购部\",\"strudescribe\":\"\",\"topstruid\":\"nbryjg\",\"topstrulevels\":\"1\",\"topstrutype\":\"0\"}";
             Assert.Equal("OK", Soap.struformsave1(user, "1", node, "add"));
             Assert.Equal("系统已维护相同的节点名称", Soap.struformsave1(user, "1", node, "add"));
+            Assert.Equal("OK", Soap.struformsave1(user, "1", node.Replace("\"strudescribe\":\"\"", "\"strudescribe\":\"新描述\"").Replace("nbryjg", Uuid("crm_bigcustomer_Structure")), "edit"));
             Assert.Equal("", Soap.struformsave1(user, "1", node, "move"));
             Assert.Equal("OK", Soap.struformsave1(user, "1", "{\"usercode\":\"" + other + "\",\"username\":\"别人\",\"alertpower3\":\",\\\"g1\\\"\",\"selectpower3\":\",\\\"g2\\\",\\\"g3\\\"\"}", "peopleandpower"));
             Assert.Equal("g1,修改;g2,查看;g3,查看", Rows(Soap.Querychannelbrand(1, "strupeople").Tables[0], "haverole", "powers"));

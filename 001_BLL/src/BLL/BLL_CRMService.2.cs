@@ -195,7 +195,7 @@ namespace DorveLio.BLL
             where " + SqlWhere + @" and ("
             + wheresql + ") and (" + Filter + ") order by FID desc " + Environment.NewLine + @"  
             select count(1) [count] from #table " + Environment.NewLine + @" 
-            select top " + Limit.ToString() + @" * from #table tt where tt.num>" + (Page * Limit).ToString() + " order by FNumber ";
+            select top " + Limit.ToString() + @" * from #table tt where tt.num>" + (Page * Limit).ToString() + " and tt.num<=" + ((Page + 1) * Limit).ToString() + " order by FNumber ";
 
             sql += Environment.NewLine + "drop table #table ";
             SqlParameter[] Params =
@@ -321,7 +321,7 @@ select top " + Limit.ToString() + @" * from #table tt where tt.num>" + (Page * L
             string SqlWhere = "";
             if (FKuai == -1)//须切换图标类型：我的联系人
             {
-                SqlWhere = " (t1.FToUser=@FUserID or t1.FID in(select FID from crm_CustContactTeam where FUserID=@FUserID))";
+                SqlWhere = " (t1.FToUser=@FUserID or t1.FEntryID in(select FID from crm_CustContactTeam where FUserID=@FUserID))";
             }
             else if (FKuai == -2)//负责人
             {
@@ -329,7 +329,7 @@ select top " + Limit.ToString() + @" * from #table tt where tt.num>" + (Page * L
             }
             else if (FKuai == -3)//项目成员
             {
-                SqlWhere = " t1.FID in(select FID from crm_CustContactTeam where FUserID=@FUserID)";
+                SqlWhere = " t1.FEntryID in(select FID from crm_CustContactTeam where FUserID=@FUserID)";
             }
             else
             {
@@ -381,9 +381,9 @@ t7.FName FBillerName,
 t8.FName FModifierName,
 t10.FName FBanerName
 from crm_CustContact t1 
-left join t_Area t2 on t1.FPostalCode=t2.FCodeID
-left join t_Area t3 on t1.FCounty=t3.FCodeID
-left join t_Area t4 on t1.FCity=t4.FCodeID
+left join t_Area t2 on t1.FProvince=t2.FCodeID
+left join t_Area t3 on t1.FCity=t3.FCodeID
+left join t_Area t4 on t1.FCounty=t4.FCodeID
 left join crm_Customer t5 on t5.FID=t1.FID
 left join t_User t6 on t6.FID=t1.FToUser
 left join t_User t7 on t7.FID=t1.FBillerID

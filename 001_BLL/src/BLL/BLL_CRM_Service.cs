@@ -225,7 +225,7 @@ namespace DorveLio.BLL
 
                             if (IsContainSaleLead == "true")
                             {
-                                DataTable dt = sqlHelper.ExecuteQuery("  select distinct FSaleLead from  crm_Customer where FID=" + CustomerID + "  ", CommandType.Text);
+                                DataTable dt = sqlHelper.ExecuteQuery("  select stuff((select distinct ','+convert(varchar,FSaleLead) from crm_Customer where FID in(" + CustomerID + ") for xml path('')),1,1,'')  ", CommandType.Text);
 
                                 if (dt.Rows[0][0] != null && dt.Rows[0][0].ToString() != "" && dt.Rows[0][0] != DBNull.Value)
                                 {

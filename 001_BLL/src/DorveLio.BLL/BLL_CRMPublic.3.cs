@@ -37,7 +37,6 @@ namespace DorveLio.BLL
             req.Method = "POST";
             req.ContentType = "application/json";
             req.ContentLength = bs.Length;
-            req.Host = "https";
             req.Date = System.DateTime.Now;
             req.GetRequestStream().Write(bs, 0, bs.Length);
 
@@ -95,7 +94,6 @@ namespace DorveLio.BLL
             req.Method = "POST";
             req.ContentType = "application/json";
             req.ContentLength = bs.Length;
-            req.Host = "https";
             req.Date = System.DateTime.Now;
             req.GetRequestStream().Write(bs, 0, bs.Length);
 

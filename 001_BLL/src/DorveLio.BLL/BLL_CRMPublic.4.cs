@@ -645,7 +645,7 @@ namespace DorveLio.BLL
 
             SqlParameter[] param = new SqlParameter[2];
             param[0] = new SqlParameter("@FUserID",FUserID);
-            param[1] = new SqlParameter("@FReportBillID", 3003);
+            param[1] = new SqlParameter("@FReportBillID", FReportBillID);
             return sqlHelper.GetDataSet(sql, param);
         }
 

@@ -272,7 +272,7 @@ namespace DorveLio.BLL
     	                (select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FID in(" + LeadID + @") ) LeadNumber into #table from crm_SaleLead t1 left join crm_SaleLeadSea t2 on t2.FID=t1.FToSeaID where t1.FID in(" + LeadID + @") 
 
     	                select @ExceedNumber=COUNT(1) from #table where LeadNumber+ReceiptNumber>FLeadQty   
-		                select @AscriptionNumber=COUNT(1) from #table where FID in(" + LeadID + @") and (FToUser<>0 or FToUser is not null) 
+		                select @AscriptionNumber=COUNT(1) from #table where FID in(" + LeadID + @") and isnull(FToUser,0)<>0 
 	                    select @TimeLack=COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()
 
                         if @ExceedNumber>0 

@@ -418,7 +418,7 @@ namespace DorveLio.BLL
             string sql = $"delete {TeamTable} where FID={FID.ToString()} and FUserID in({TeamUser})";
             listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
             sql = $@"insert {TeamTable}(FID,FUserID,FPower,FTeamRole,FPlantArea,FDivision)
-            select @FID,@TeamUser,@FPower,@FTeamRole,@FPlantArea,@FDivision ";
+            select @FID,FID,@FPower,@FTeamRole,@FPlantArea,@FDivision from t_User where FID in({TeamUser})";
             SqlParameter[] paramsSql1 = { new SqlParameter("@FID",FID), new SqlParameter("@TeamUser", TeamUser), new SqlParameter("@FPower", FPower), new SqlParameter("@FTeamRole", SqlNull(obj["FTeamRole"])), new SqlParameter("@FPlantArea", SqlNull(obj["FPlantArea"])), new SqlParameter("@FDivision", SqlNull(obj["FDivision"])) };
             listSql.Add(new object[] { Guid.NewGuid(), sql }, paramsSql1);
 
@@ -437,7 +437,7 @@ namespace DorveLio.BLL
                         listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
                         sql = $@"
                         insert crm_CustContactTeam(FID,FUserID,FPower,FTeamRole,FPlantArea,FDivision)
-                        select @FID,@TeamUser,@FPower,@FTeamRole,@FPlantArea,@FDivision ";
+                        select @FID,FID,@FPower,@FTeamRole,@FPlantArea,@FDivision from t_User where FID in({TeamUser})";
                         paramsSql1 = new SqlParameter[] {new SqlParameter("@FID", FIDContact), new SqlParameter("@TeamUser", TeamUser), new SqlParameter("@FPower", FIsContactPower), new SqlParameter("@FTeamRole", SqlNull(obj["FTeamRole"])), new SqlParameter("@FPlantArea", SqlNull(obj["FPlantArea"])), new SqlParameter("@FDivision", SqlNull(obj["FDivision"])) };
                         listSql.Add(new object[] { Guid.NewGuid(), sql }, paramsSql1);
                     }

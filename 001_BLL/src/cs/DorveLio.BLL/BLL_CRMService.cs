@@ -111,7 +111,7 @@ namespace DorveLio.BLL
                   
                 }; string sqlst = @"select count(1) from crm_bigcustomer_Structure  where status=0 
                   and panel in (select panel from crm_bigcustomer_Structure where uuid =@topstruid) 
-                  and type=@topstrutype and name=@name and FCustomerID=@FCustomerID";
+                  and type=@topstrutype and name=@name and FCustomerID=@FCustomerID and uuid<>@topstruid";
                 var iou = sqlHelper.ExecuteScalar(sqlst, parameterss);
                 if (iou > 0)
                 {

@@ -193,7 +193,7 @@ where " + Where + "  order by t1.FID desc ";
 
             string sql = @"
 select t1.FID,t1.FNumber,t1.FName,FToUser,FCompanyName,FBillerDate,ISNULL(FReturn,'暂无') FReturn from crm_SaleLead t1 
-where  FToSeaID=@Sea and " + where+ " order by t1.FID desc " + Environment.NewLine;
+where  (@Sea=-1 or FToSeaID=@Sea) and " + where+ " order by t1.FID desc " + Environment.NewLine;
 //不支持半角括号单独成行
 
 

@@ -259,7 +259,7 @@ namespace DorveLio.BLL
             }
             strsql += @"select distinct t1.FID,t1.FName,t1.FNumber,t1.FMax,t1.FBillerDate,t1.FModifierDate,t2.FName FToUserName,t3.FName FBillerIDName,t4.FName FModifierName,
             stuff((select ','+FName from t_User where FID in(select FUserID from crm_CustomerSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
-            ROW_NUMBER()over(order by t1.FID desc) num into #table 
+            DENSE_RANK()over(order by t1.FID desc) num into #table 
             from crm_CustomerSea t1 
             left join t_User t2 on t2.FID=t1.FToUser 
             left join t_User t3 on t3.FID=t1.FBillerID 
@@ -295,7 +295,7 @@ stuff((select ','+FName from t_User where FID in(select FUserID from crm_Custome
 stuff((select ','+convert(varchar,FID) from t_User where FID in(select FUserID from crm_CustomerSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUserNumber,
 stuff((select ','+FName from t_User where FID in(select FUserID from crm_CustomerSeaLeaguerUser where FID=t1.FID) for xml path('')),1,1,'') FLeaguerUser,
 stuff((select ','+convert(varchar,FID) from t_User where FID in(select FUserID from crm_CustomerSeaLeaguerUser where FID=t1.FID) for xml path('')),1,1,'') FLeaguerUserNumber,
-(select count(1) from crm_Customer where FToSeaID=FID) CustomerNum,
+(select count(1) from crm_Customer where FToSeaID=t1.FID) CustomerNum,
 t4.FName FModifierName,FGoAndGetRule,FGetRule,FMax,FClearRule1,FClearRule2,FReturnRule1,FReturnRule2,FTransferRule
 from crm_CustomerSea t1 
 left join t_User t2 on t1.FToUser=t2.FID

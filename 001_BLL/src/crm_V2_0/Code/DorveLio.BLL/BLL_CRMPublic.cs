@@ -245,12 +245,12 @@ namespace DorveLio.BLL
 		            and t2.FMax>0 --最大保有量需>0
 		            group by t2.FID
 	            ) tt
-	            inner join
+	            left join
 	            (
 		            select FToSeaID FSeaId ,COUNT(1) Qty 
 		            from " + table + " where FToUser=" + FToUserID.ToString() + @"
 		            group by FToSeaID
-	            ) t1 on tt.FID=t1.FSeaId and t1.Qty+tt.addQty>tt.FMax
+	            ) t1 on tt.FID=t1.FSeaId where isnull(t1.Qty,0)+tt.addQty>tt.FMax
             )xx FOR XML PATH('')), 1, 1, '')
             ";
 

@@ -142,7 +142,7 @@ namespace DorveLio.BLL
 
                 if (json["IsChange"] == null)
                 {
-                    if (json["cat_PCC"].ToString().Split(',').Length < 2)
+                    if (json["cat_PCC"].ToString().Split(',').Length < 3)
                     {
                         json["cat_PCC"] = "null,null,null";
                     }
