@@ -45,10 +45,9 @@ namespace DorveLio.Tests
         public void MiniProgramHandsOverCustomerLeadAndContactsOneByOne()
         {
             Records();
-            Sql("delete from crm_CustContact where FEntryID=@p0", k2);
             string text = (string)Json(Api.ReplaceCustomerToUser(c.ToString(), Owner, Other.ToString(), "false", "true", "false", "true", "false"))["Result"];
             Assert.EndsWith("客户负责人:更换成功，联系人负责人:更换成功，销售线索负责人:更换成功", text);
-            Assert.Equal(new object[] { Other, Other, Other }, Sql("select (select FToUser from crm_Customer),(select FToUser from crm_CustContact),(select FToUser from crm_SaleLead)").Rows[0].ItemArray);
+            Assert.Equal(new object[] { Other, Other, Other, Other }, Sql("select (select FToUser from crm_Customer),(select FToUser from crm_CustContact where FEntryID=@p0),(select FToUser from crm_CustContact where FEntryID=@p1),(select FToUser from crm_SaleLead)", k1, k2).Rows[0].ItemArray);
 
             Assert.Equal("操作成功", (string)Json(Api.ReplacSaleLeadToUser(l.ToString(), Other, Third.ToString(), "true", true))["Result"]);
             Assert.Equal("操作成功", (string)Json(Api.ReplacContactToUser(k1.ToString(), Other, Third.ToString(), "false", true))["Result"]);

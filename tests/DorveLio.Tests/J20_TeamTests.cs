@@ -20,6 +20,8 @@ namespace DorveLio.Tests
             Assert.Equal(new[] { "销售二:1", "销售三:1", "销售一:999" }, Array.ConvertAll(new[] { 0, 1, 2 }, i => rows[i]["FName"] + ":" + rows[i]["FPower"]));
             Assert.Equal(0, (int)Json(Api.QueryContactTeam(k.ToString()))["Result"]["Table"][0]["FPower"]);
             Assert.Equal(3, Soap.QuerySaleLeadTeam(l).Tables[1].Rows.Count);
+            Sql("insert into crm_SaleLeadTeam(FID,FUserID,FPower,FPlantArea,FBan) values(@p0,0,0,N'一厂',0)", l);
+            Assert.Contains("管理员,一厂", Rows(Soap.QuerySaleLeadTeam(l).Tables[1], "FRoleName", "FPlantArea"));   // the owner's row from the lead's team
             Assert.Equal("操作成功", (string)Json(Api.GiveTeamMeberJurisdiction(Other.ToString(), k.ToString(), "add", 54))["Result"]);
             Assert.Equal(1, (int)Json(Api.QueryTeamMember(k, 54))["Result"]["Table"][0]["FPower"]);
             Assert.Equal(new[] { "销售负责人", "技术支持", "商务助理" }, Col(Soap.GetTeamRoleData(), "name"));

@@ -86,6 +86,7 @@ namespace DorveLio.Tests
             Assert.Empty(List(53, 2, -9).Tables[1].Rows);
             Assert.Equal(new[] { 2 }, Crm.Ids(List(53, 1, -1, "[{\"Field\":\"quyu\",\"Compare\":\"in\",\"KeyWord\":\"2\"}]").Tables[1]));
             Assert.Equal(new[] { 1, 2, 3 }, Crm.Ids(List(53, 1, -1, "[{\"Field\":\"quyu\",\"Compare\":\"in\",\"KeyWord\":\"1\"}]").Tables[1]));
+            Assert.Equal(new[] { 1, 2, 3 }, Crm.Ids(List(53, 1, -1, "[{\"Field\":\"quyu\",\"Compare\":\"in\",\"KeyWord\":\"99\"}]").Tables[1]));   // a label with no pool
             Assert.Equal(new[] { 1, 2, 3 }, Crm.Ids(List(53, 1, -1, "[{\"Field\":\"FName\",\"Compare\":\"不为空\",\"KeyWord\":\"\"},{\"Field\":\"FID\",\"Compare\":\"in\",\"KeyWord\":\"\"}]").Tables[1]));
             Assert.Equal(new[] { 1 }, Crm.Ids(List(54, 2, -1).Tables[1], "FEntryID"));
             Assert.Equal(new[] { 1, 2 }, Crm.Ids(List(56, 3, -1).Tables[1]));

@@ -72,6 +72,8 @@ namespace DorveLio.Tests
             Assert.Equal(2, Soap.QueryOneSea(1006).Tables[0].Rows[0]["FCustQty"]);
             Assert.Equal(2, Soap.QueryOneSaleLeadSea(2001).Tables[0].Rows[0]["FLeadQty"]);
             Assert.Equal("2", Rows(Soap.QuerySaleLeadSeaList(-3, "", 1, 10, "", 2).Tables[1], "FLeadQty"));
+            Sql("insert into crm_SaleLeadSeaManageUser values(2001,4)");
+            Assert.Equal("2", Rows(Soap.QuerySaleLeadSeaList(-1, "", 1, 10, "", 2).Tables[1], "FLeadQty"));   // listed once with two managers
 
             Sql("update crm_CustomerSea set FMax=0 where FID=1006 insert into crm_CustomerTeam(FID,FUserID,FPower,FBan) values(1001,2,1,0)");
             Assert.Equal("操作成功", Res(Api.DistributionCustomer("1002", 4, 2)));

@@ -90,6 +90,7 @@ namespace DorveLio.Tests
             Assert.Equal("1006,1007,1008", Ids(manager.Tables[1]));
             Assert.Equal(0, Soap.GetSeaTreeData(59, 5, "Manage", false, false).Tables[0].Rows.Count);
             Assert.Equal("1006,1007,1008", Ids(Soap.GetSeaTreeData(59, 3, "Edit", false, false).Tables[0], "IsManagePower=1"));
+            Assert.Equal("1006,1007,1008", Ids(Soap.GetSeaTreeData(59, 3, "Leaguer", true, false).Tables[0], "IsLeaguerPower=1"));
             var admin = Json(Api.GetSeaTreeData(58, 1, "All", false, true))["Result"];
             Assert.Equal(2, ((Newtonsoft.Json.Linq.JArray)admin["Table1"]).Count);
             Assert.Equal("2002", (string)Json(Api.GetSeaTreeData_Receive(56, 3, "3003"))["Result"]["Table1"][0]["id"]);

@@ -260,8 +260,8 @@ namespace DorveLio.BLL
                 }
                 catch (Exception ex)
                 {
-                    Result.Add("添加联系人团队成员", ex.Message);
-                    Result.Add("添加销售线索团队成员", ex.Message);
+                    Result["添加联系人团队成员"] = ex.Message;
+                    Result["添加销售线索团队成员"] = ex.Message;
                 }
             }
             else

@@ -303,19 +303,22 @@ where FUserID=@FUserID  order by t1.FollowUserID desc --查询关注" + System.E
         {
             string strSql = @"
 begin transaction t_DeleteFollow 
-declare @IsFollowTableExistence int; 
+declare @IsFollowTableExistence int,@Error int=0; 
 --查询是否已关注该用户
 select @IsFollowTableExistence=count(1) from crm_Follow where FUserID=" + FUserID + " and FollowUserID=" + FollowUserID + @"  
 if @IsFollowTableExistence>0  
 begin
     delete from crm_Follow where FUserID='" + FUserID + "' and FollowUserID='" + FollowUserID + "' " + System.Environment.NewLine + @"  /*删除关注表记录*/  
+    set @Error=@@ERROR
     update crm_Fans set FollowNum=(select COUNT(1) from crm_Follow where FUserID=" + FUserID + ") where FUserID=" + FUserID + @" /*减少操作者关注的人数量一个*/  
+    set @Error=@Error+@@ERROR
     update crm_Fans set FansNum=(select COUNT(1) from crm_Follow where FollowUserID=" + FollowUserID + ") where FUserID=" + FollowUserID + @" /*减少被操作者粉丝数量一个*/  
+    set @Error=@Error+@@ERROR
     select 1
 end
 else
     select 1
-if @@ERROR!=0 
+if @Error!=0 
 	rollback transaction 
 else 
 	commit transaction t_DeleteFollow ";
@@ -325,26 +328,30 @@ else
         {
             string strSql = @"
 begin transaction t_AddFollow   
+declare @Error int=0
 --查询是否已关注该用户
 if ((select count(1) from crm_Follow where FUserID=@FUserID and FollowUserID=@FollowUserID)<1)  
 	begin  
         insert into crm_Follow(FUserID,FollowUserID) values(@FUserID,@FollowUserID) 
+        set @Error=@@ERROR
         --增加关注的人关注数量
         if((select COUNT(1) from crm_Fans where FUserID=@FUserID)>0)
             update crm_Fans set FollowNum=(select COUNT(1) from crm_Follow where FUserID=@FUserID) where FUserID=@FUserID
         else
             insert into crm_Fans(FUserID,FansNum,FollowNum) values(@FUserID,0,1)
+        set @Error=@Error+@@ERROR
         --增加被关注的人粉丝数量
 
         if((select COUNT(1) from crm_Fans where FUserID=@FollowUserID)>0)
             update crm_Fans set FansNum=(select COUNT(1) from crm_Follow where FollowUserID=@FollowUserID) where FUserID=@FollowUserID
         else
             insert into crm_Fans(FUserID,FansNum,FollowNum) values(@FollowUserID,1,0)
+        set @Error=@Error+@@ERROR
         select count(1) from crm_Follow where FUserID=@FUserID and FollowUserID=@FollowUserID   
     end  
 else 
     select count(1) from crm_Follow where FUserID=@FUserID and FollowUserID=@FollowUserID   
-if @@ERROR!=0  
+if @Error!=0  
 	rollback transaction  
 else   
 	commit transaction t_AddFollow 

@@ -380,7 +380,7 @@ select top " + Limit.ToString() + " * from #table tt where tt.num>" + (Page * Li
             sqlQuery += @"
             select distinct t1.FID,t1.FName,t1.FNumber,t1.FMax FLeadQty,t1.FBillerDate,t1.FModifierDate,t2.FName FToUserName,t3.FName FBillerIDName,t4.FName FModifierName,
             stuff((select ','+FName from t_User where FID in(select FUserID from crm_SaleLeadSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUser,
-            ROW_NUMBER()over(order by t1.FID desc) num into #table 
+            DENSE_RANK()over(order by t1.FID desc) num into #table 
             from crm_SaleLeadSea t1 
             left join t_User t2 on t2.FID=t1.FToUser 
             left join t_User t3 on t3.FID=t1.FBillerID 
@@ -413,7 +413,7 @@ select top " + Limit.ToString() + " * from #table tt where tt.num>" + (Page * Li
             stuff((select ','+convert(varchar,FID) from t_User where FID in(select FUserID from crm_SaleLeadSeaManageUser where FID=t1.FID) for xml path('')),1,1,'') FManageUserNumber,
             stuff((select ','+FName from t_User where FID in(select FUserID from crm_SaleLeadSeaLeaguerUser where FID=t1.FID) for xml path('')),1,1,'') FLeaguerUser,
             stuff((select ','+convert(varchar,FID) from t_User where FID in(select FUserID from crm_SaleLeadSeaLeaguerUser where FID=t1.FID) for xml path('')),1,1,'') FLeaguerUserNumber,
-            (select count(1) from crm_Customer where FToSeaID=FID) CustomerNum,(select FName from t_User where FID=t1.FModifierID) FModifierName,FGoAndGetRule,FGetRule,FMax,FClearRule1,FClearRule2,FReturnRule1,FReturnRule2,FTransferRule
+            (select count(1) from crm_SaleLead where FToSeaID=t1.FID) CustomerNum,(select FName from t_User where FID=t1.FModifierID) FModifierName,FGoAndGetRule,FGetRule,FMax,FClearRule1,FClearRule2,FReturnRule1,FReturnRule2,FTransferRule
             from crm_SaleLeadSea t1 where t1.FID=@LeadID order by t1.FID desc";
 
             SqlParameter[] paramArray ={

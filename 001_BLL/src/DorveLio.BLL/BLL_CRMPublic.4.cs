@@ -195,7 +195,7 @@ namespace DorveLio.BLL
                     ";
                 }
 
-                if (IsShowManageSuperior)
+                if (IsShowManageSuperior && (QueryType == "Manage" || QueryType == "All" || QueryType == "Edit"))
                 {
                     sql += @"
                     --管理员的本级及上级

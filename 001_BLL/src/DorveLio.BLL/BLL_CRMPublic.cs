@@ -255,7 +255,7 @@ namespace DorveLio.BLL
             from  crm_WorkCircle tt 
             left join t_User t2 on tt.FUserID=t2.FID 
             left join crm_User t3 on tt.FUserID=t3.FID 
-            where tt.FID in(select top " + limit + " FForwardID from #res2 where num>" + limit * pageindex + @")" + Environment.NewLine + @"
+            where tt.FID in(select top " + limit + " FForwardID from #res2 where num>" + limit * pageindex + @" order by num)" + Environment.NewLine + @"
             select count(1) from #res2 --条目数
             drop table #res2 
             drop table #table 
@@ -373,7 +373,7 @@ namespace DorveLio.BLL
                     left join crm_Customer t2 on t1.FServiceCustID=t2.FID 
                     left join crm_OrgStructure t3 on t2.FToDeptID=t3.FID 
                     left join crm_Customer t4 on t1.FReqCustID=t4.FID
-                    left join crm_OrgStructure t5 on t2.FToDeptID=t4.FID 
+                    left join crm_OrgStructure t5 on t4.FToDeptID=t5.FID 
                     ";
 
                 }

@@ -127,7 +127,7 @@ FProvince=@FProvince,FCity=@FCity,FCounty=@FCounty,FToSeaID=@FToSeaID,FIsDeal=@F
             }
             string sqlStr = @"
 begin tran 
-    declare @ExceedNumber int,@ToUserExistence int,@IsHaveSea int,@IsSeaNumber int,@FToSeaID int,@ReceiveCount int,@FMax int;          --1、超出个数 2、负责人是否存在 3、客户是否有所属公海池 4、用户是否公海池成员  5、客户所属公海id
+    declare @ExceedNumber int,@ToUserExistence int,@IsHaveSea int,@IsSeaNumber int,@FToSeaID int,@ReceiveCount int,@FMax int,@Error int=0;          --1、超出个数 2、负责人是否存在 3、客户是否有所属公海池 4、用户是否公海池成员  5、客户所属公海id
 
     select @FToSeaID=ISNULL(FToSeaID,0) from crm_Customer where FID=@Customer                                                      --查询该客户所属公海池id
 
@@ -148,12 +148,13 @@ begin tran
     else
 	begin  
     	update crm_Customer set FGetStatus=1,FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@FUserID,FGetTime=GETDATE() where FID=@Customer  
+        set @Error=@@ERROR
         if((select COUNT(1) from crm_Customer where FID=@Customer and FToUser=@FUserID)>0)
             select '领取成功' Result 
         else
             select '领取失败' Result 
     end 
-if @@ERROR!=0  
+if @Error!=0  
 	rollback tran 
 else   
 	commit tran 

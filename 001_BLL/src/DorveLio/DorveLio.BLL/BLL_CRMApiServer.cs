@@ -288,19 +288,26 @@ drop table #table ";
         {
             string sql = @"
             begin transaction DeleteOneWorkCircle 
-            declare @WorkCircleIsExistence int; 
+            declare @WorkCircleIsExistence int,@Error int=0; 
             delete from crm_WorkCircle where FID=@FWorkCircleID and FUserID=@FUserID   
+            set @Error=@@ERROR
             select @WorkCircleIsExistence=count(1) from crm_WorkCircle where FID=@FWorkCircleID  
             if @WorkCircleIsExistence<1
             begin 
             	delete from crm_WorkCircleComment where FWorkCircleID=@FWorkCircleID  
+            	set @Error=@Error+@@ERROR
                 delete from crm_Like where FWorkCircleID=@FWorkCircleID  
+            	set @Error=@Error+@@ERROR
             	delete from crm_Collection where FWorkCircleID=@FWorkCircleID  
+            	set @Error=@Error+@@ERROR
             	delete from crm_EnclosurePath where FWorkCircleID=@FWorkCircleID  
+            	set @Error=@Error+@@ERROR
             	delete from crm_ImagePath where FWorkCircleID=@FWorkCircleID  
+            	set @Error=@Error+@@ERROR
             	delete from crm_Message where FWorkCircleID=@FWorkCircleID  
+            	set @Error=@Error+@@ERROR
             end 
-            if @@ERROR!=0  
+            if @Error!=0  
             	rollback transaction  
             else   
             	commit transaction DeleteOneWorkCircle ";

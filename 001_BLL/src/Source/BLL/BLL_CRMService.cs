@@ -185,8 +185,9 @@ namespace DorveLio.BLL
                     string SqlStr = @"
                         begin tran 
                             delete from crm_SaleLead where FID in(" + LeadID + @") 
+                            declare @Error int=@@ERROR
                             delete from crm_SaleLeadTeam where FID in(" + LeadID + @") 
-                        if @@ERROR!=0  
+                        if @@ERROR+@Error!=0  
                         	begin
                         		select 0
                         		rollback tran 
@@ -264,7 +265,7 @@ namespace DorveLio.BLL
             {
                 string SqlQuery = @"
                 begin tran 
-                    declare  @AscriptionNumber int,@ExceedNumber int,@TimeLack int;;--1,用于获得已有负责人的线索，避免数据覆盖 2,超过个数 3,间隔时间是否超出 以下别名FCustQty:该线索池的限制人数量 , ReceiptNumber: 领取人在该线索池的已领取数量 , LeadNumber: 当次领取的所有线索在同一线索池的线索数量
+                    declare  @AscriptionNumber int,@ExceedNumber int,@TimeLack int,@Error int=0;;--1,用于获得已有负责人的线索，避免数据覆盖 2,超过个数 3,间隔时间是否超出 以下别名FCustQty:该线索池的限制人数量 , ReceiptNumber: 领取人在该线索池的已领取数量 , LeadNumber: 当次领取的所有线索在同一线索池的线索数量
                     if object_id('tempdb..#table') is not null Begin 
                     drop table #table 
                     End 
@@ -284,10 +285,11 @@ namespace DorveLio.BLL
     	                else 
 		                begin  
     		                update crm_SaleLead set FGetStatus=1,FGetTime=getdate(),FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in(" + LeadID + @")   
+                            set @Error=@@ERROR
                             select COUNT(1) num from crm_SaleLead where FID in(" + LeadID + @")   
     	                end 
                     drop table #table 
-                if @@ERROR!=0  
+                if @@ERROR+@Error!=0  
 	                rollback tran 
                 else   
 	                commit tran 
@@ -316,8 +318,9 @@ namespace DorveLio.BLL
                             update crm_SaleLead set  FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=" + FUserID.ToString()
                                       + @" where FID in(" + LeadID + @") and FToUser=" + Convert.ToInt32(FUserID).ToString()
                                       + @"  
+                            declare @Error int=@@ERROR
                             delete from crm_SaleLeadTeam where FID in(" + LeadID + @")
-                        if @@ERROR<>0  
+                        if @@ERROR+@Error<>0  
                         	begin
                         		select 0
                         		rollback tran 

@@ -190,9 +190,10 @@ where t1.FID=@ThirdManID
                     ar = SendMobilVerify(MobilePhone);
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 ar.Code = "error";
+                ar.Result = ex.Message;
             }
             return JsonHelper.ToJson(ar);
             

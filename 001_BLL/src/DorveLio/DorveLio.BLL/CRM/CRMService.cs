@@ -21,6 +21,7 @@ namespace DorveLio.BLL
         /// <returns></returns>
         public string ReplacSaleLeadToUser(string LeadID, int ActionUser, int FToUserID, string IsSaveTeam, bool JudgeJurisdiction)
         {
+            LeadID = LeadID?.Replace('，', ',');
             if (IsBanAndPower("crm_SaleLead", "crm_SaleLeadTeam", ActionUser, LeadID) == "OK")//判断操作者有无功能被“禁用”或无权限
             {
                 if (!TestIsInt(LeadID))
@@ -313,7 +314,7 @@ namespace DorveLio.BLL
                 insert into #table(FUserID,FName,FPower,FRoleName,FPlantArea,FDivision,FBan) 
 				select 0,t1.FName,999,'管理员',t3.FPlantArea,t3.FDivision,0 from t_User t1
 				left join crm_SaleLead t2 on t2.FToUser=t1.FID
-				left join crm_CustomerTeam t3 on t3.FID=t2.FID and t3.FUserID=0
+				left join crm_SaleLeadTeam t3 on t3.FID=t2.FID and t3.FUserID=0
 				where t2.FID=@Sale
 
                 select count(1) from #table

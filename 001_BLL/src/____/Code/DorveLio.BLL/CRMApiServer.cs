@@ -30,6 +30,8 @@ namespace DorveLio.BLL
                         FToSeaID += item["FToSeaID"]?.ToString() + ",";
                     }
 
+                    if (FToSeaID == "")
+                        return JsonHelper.ToJson(new ApiResult() { Code = "showMessage", Result = "参数异常" });
                     DataSet temp1 = QueryActionJurisdiction(FToSeaID.Substring(0, FToSeaID.Length - 1), ActionUser, "客户公海池");
                     if (temp1.Tables[0].Rows[0][0].ToString() == "true" || temp1.Tables[1].Rows[0][0].ToString() == "true" || temp1.Tables[2].Rows[0][0].ToString() == "true")
                     { 
@@ -117,17 +119,21 @@ if((select COUNT(1) from crm_CustomerTeam where FID=@CustomerID and FUserID=@Act
             string sql1 = @"
 begin tran 
     delete from crm_CustomerTeam where FID=@CustomerID and FUserID=@FUserID 
+    declare @Error int=@@ERROR
 
     if(select ISNULL(FClearRule1,0) from crm_Customer t1 left join crm_CustomerSea t2 on t1.FToSeaID=t2.FID where t1.FID=@CustomerID)=1 
         delete from crm_CustomerTeam where FID=@CustomerID
+    set @Error=@Error+@@ERROR
 
     update crm_Customer set FToUser = @FUserID,FModifierDate = GETDATE(),FModifierID = @ActionUser,FGetTime=GETDATE() where FID=@CustomerID and FToUser=@ActionUser 
+    set @Error=@Error+@@ERROR
 
     " + sql + @"    
+    set @Error=@Error+@@ERROR
      
     select COUNT(1) num from crm_Customer where FID=@CustomerID and FToUser=@FUserID   
 
-if @@ERROR!=0  
+if @Error!=0  
 	rollback tran 
 else   
 	commit tran ";
@@ -162,8 +168,8 @@ else
                         }
                         if(Contact.Length>0)
                         {
-                            string result1 = ReplacContactToUser(Contact.Substring(0,Contact.Length-1), ActionUser, FToUserID, IsSaveContactTeam, false);
-                            result.Result = result.Result?.ToString() + "，联系人负责人:" + (result1.IndexOf("操作成功") > 0 ? "更换成功" : "更换失败");
+                            string[] result1 = Contact.Substring(0,Contact.Length-1).Split(',').Select(id => ReplacContactToUser(id, ActionUser, FToUserID, IsSaveContactTeam, false)).ToArray();
+                            result.Result = result.Result?.ToString() + "，联系人负责人:" + (result1.All(r => r.IndexOf("操作成功") > 0) ? "更换成功" : "更换失败");
 
                         }
                         else

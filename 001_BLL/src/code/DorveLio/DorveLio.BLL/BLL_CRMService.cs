@@ -423,10 +423,10 @@ where t1.FID=@FID order by t1.FID desc ";
             if (TestIsInt(SeaID))
             {
                 string strsql = @"begin transaction t_DeleteCustomerSea " + Environment.NewLine;
-                strsql += @" delete from crm_CustomerSea where FID in(" + SeaID + @") " + Environment.NewLine;
-                strsql += @" delete from crm_CustomerSeaManageUser where FID in(" + SeaID + @") " + Environment.NewLine;
+                strsql += @" delete from crm_CustomerSea where FID in(" + SeaID + @") declare @Error int=@@ERROR " + Environment.NewLine;
+                strsql += @" delete from crm_CustomerSeaManageUser where FID in(" + SeaID + @") set @Error=@Error+@@ERROR " + Environment.NewLine;
                 strsql += @" update crm_Customer set FToSeaID=null where FToSeaID in(" + SeaID + @") " + Environment.NewLine;
-                strsql += @" if @@ERROR!=0   
+                strsql += @" if @@ERROR+@Error!=0   
                     rollback transaction  
                 else   
                     commit transaction t_DeleteCustomerSea ";
