@@ -86,6 +86,12 @@ namespace System.Data.SqlClient
 
         public void Rollback() { if (tranCount > 0) { tranCount = 0; Exec("ROLLBACK"); } }
 
+        /// <summary>Like SQL Server, a COMMIT or ROLLBACK statement with no open transaction is an error.</summary>
+        void InTransaction(string statement)
+        {
+            if (tranCount == 0) throw new DataException("The " + statement + " TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+        }
+
         // ---- entry points ----
 
         public Result Run(string text, IEnumerable<SqlParameter> ps)
@@ -197,11 +203,8 @@ namespace System.Data.SqlClient
                         proc.Parameters.Select(p => (p.Variable?.Name, Eval(p.ParameterValue, sc))).ToList(), sc.Result);
                     break;
                 case BeginTransactionStatement _: Begin(); break;
-                case CommitTransactionStatement _:
-                case RollbackTransactionStatement _:
-                    if (tranCount == 0) throw new DataException("The " + (st is CommitTransactionStatement ? "COMMIT" : "ROLLBACK") + " TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-                    if (st is CommitTransactionStatement) Commit(); else Rollback();
-                    break;
+                case CommitTransactionStatement _: InTransaction("COMMIT"); Commit(); break;
+                case RollbackTransactionStatement _: InTransaction("ROLLBACK"); Rollback(); break;
                 case PredicateSetStatement _: case PrintStatement _: break;
                 default: throw new NotSupportedException("T-SQL statement not supported by the SQLite stand-in: " + st.GetType().Name);
             }

@@ -248,7 +248,8 @@ namespace DorveLio.BLL
             }
             else if ("xcfwgdjlfaetable".Equals(bytheway))
             {
-                strSql = @"  select distinct 
+                strSql = @"declare @FCustomerName nvarchar(200)=(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)
+                  select distinct 
                 '' test,
 				 t1.FSubmitDate,case t1.FServiceType when 0 then '未跨区服务' else '跨区服务' end FServiceType,
 				 t22.FName technical,
@@ -261,14 +262,14 @@ namespace DorveLio.BLL
 				 left join crm_OperationLog bb on bb.fobjid=t1.fid and bb.fbillid=63 and bb.FOperType like '%技术负责人%'
                 left join t_User t22 on bb.FOperUserID=t22.FID           
                 where 1=1 
-				 and t2.FName=(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)
+				 and t2.FName=@FCustomerName
                      order by FSubmitDate desc;select count (1)  from crm_WorkServiceReq t1
                 left join crm_Customer t2 on t2.FID=t1.FReqCustID      
                  left join crm_WorkServicePlan t4 on t1.FID=t4.FWorkServiceID
 				 left join crm_OperationLog bb on bb.fobjid=t1.fid and bb.fbillid=63 and bb.FOperType like '%技术负责人%'
                 left join t_User t22 on bb.FOperUserID=t22.FID           
                 where 1=1 
-				 and t2.FName=(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) ";
+				 and t2.FName=@FCustomerName ";
             }
             else if ("shwxjltable".Equals(bytheway))
             {
@@ -281,7 +282,8 @@ namespace DorveLio.BLL
             }
             else if ("ddjltable".Equals(bytheway))
             {
-                strSql = @"select * from (
+                strSql = @"declare @FCustomerName nvarchar(200)=(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)
+                select * from (
             select year(c.FDate) years,'全部' months,'' people, count(b.FGoodsID) counts, sum(b.FQty) sums from 
             t_SEOrderEntryOrderType a 
             inner join t_SEOrderEntry b on a.FID=b.fid and a.FEntryUUID=b.FUUID
@@ -289,8 +291,8 @@ namespace DorveLio.BLL
             where
             a.FEntryTerminalCust is not null
             and len(a.FEntryTerminalCust)>1
-            and (a.FEntryTerminalCust like '%'+(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)+'%'
-            or (select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) like '%'+a.FEntryTerminalCust+'%')
+            and (a.FEntryTerminalCust like '%'+@FCustomerName+'%'
+            or @FCustomerName like '%'+a.FEntryTerminalCust+'%')
             and year(c.FDate)<>year(getdate())
             group by year(c.FDate)
             union all
@@ -301,8 +303,8 @@ namespace DorveLio.BLL
             where
             a.FEntryTerminalCust is not null
             and len(a.FEntryTerminalCust)>1
-            and (a.FEntryTerminalCust like '%'+(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)+'%'
-            or (select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) like '%'+a.FEntryTerminalCust+'%')
+            and (a.FEntryTerminalCust like '%'+@FCustomerName+'%'
+            or @FCustomerName like '%'+a.FEntryTerminalCust+'%')
             and year(c.FDate)=year(getdate())
             group by year(c.FDate),MONTH(c.FDate)
             ) abc order by years,months;select count (1) from (
@@ -313,8 +315,8 @@ namespace DorveLio.BLL
             where
             a.FEntryTerminalCust is not null
             and len(a.FEntryTerminalCust)>1
-            and (a.FEntryTerminalCust like '%'+(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)+'%'
-            or (select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) like '%'+a.FEntryTerminalCust+'%')
+            and (a.FEntryTerminalCust like '%'+@FCustomerName+'%'
+            or @FCustomerName like '%'+a.FEntryTerminalCust+'%')
             and year(c.FDate)<>year(getdate())
             group by year(c.FDate)
             union all
@@ -325,8 +327,8 @@ namespace DorveLio.BLL
             where
             a.FEntryTerminalCust is not null
             and len(a.FEntryTerminalCust)>1
-            and (a.FEntryTerminalCust like '%'+(select name from crm_bigcustomer_info where FCustomerID=@FCustomerID)+'%'
-            or (select name from crm_bigcustomer_info where FCustomerID=@FCustomerID) like '%'+a.FEntryTerminalCust+'%')
+            and (a.FEntryTerminalCust like '%'+@FCustomerName+'%'
+            or @FCustomerName like '%'+a.FEntryTerminalCust+'%')
             and year(c.FDate)=year(getdate())
             group by year(c.FDate),MONTH(c.FDate)
             ) abc";
