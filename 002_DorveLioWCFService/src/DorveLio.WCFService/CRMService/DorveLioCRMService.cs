@@ -167,7 +167,7 @@ namespace DorveLio.WCFService.CRMService
 
         public DataSet QueryOneCustomer(int CustomerID)
         {
-            return GetOneData(53, CustomerID);
+            return GetOneData((int)EnumBillKey.CRM_Customer, CustomerID);
         }
 
         public DataSet QueryAssistName(string[] Condition)
@@ -182,12 +182,12 @@ namespace DorveLio.WCFService.CRMService
 
         public DataSet QueryContactList(int FKuai, string Search, int Page, int Limit, string Filter, int CustomerID, int User)
         {
-            return GetListData(54, User, Page, Limit, FKuai, Search, "FEntryID", "desc");
+            return GetListData((int)EnumBillKey.CRM_CustContact, User, Page, Limit, FKuai, Search, "FEntryID", "desc");
         }
 
         public DataSet QueryOneContact(int FEntryID)
         {
-            return GetOneData(54, FEntryID);
+            return GetOneData((int)EnumBillKey.CRM_CustContact, FEntryID);
         }
 
         public string OperationOneContact(string _action, int ContactID, int FUserID, string Data)
@@ -212,7 +212,7 @@ namespace DorveLio.WCFService.CRMService
 
         public DataSet QueryOneSea(int SeaID)
         {
-            return GetOneData(59, SeaID);
+            return GetOneData((int)EnumBillKey.CRM_CustomerSea, SeaID);
         }
 
         public object OperationOneSea(string _action, int SeaID, int FUserID, string Data)
@@ -277,7 +277,7 @@ namespace DorveLio.WCFService.CRMService
 
         public DataSet QueryOneSaleLeadSea(int LeadID)
         {
-            return GetOneData(58, LeadID);
+            return GetOneData((int)EnumBillKey.CRM_SaleLeadSea, LeadID);
         }
 
         public string OperationOneSaleLeadSea(string _action, int LeadID, int FUserID, string Data)
@@ -292,12 +292,12 @@ namespace DorveLio.WCFService.CRMService
 
         public DataSet QuerySaleLeadList(int FKuai, string Search, int FUserID, int Page, int Limit, string Filter)
         {
-            return GetListData(56, FUserID, Page, Limit, FKuai, Search, "FID", "desc");
+            return GetListData((int)EnumBillKey.CRM_SaleLead, FUserID, Page, Limit, FKuai, Search, "FID", "desc");
         }
 
         public DataSet QueryOneSaleLead(int LeadID)
         {
-            return GetOneData(56, LeadID);
+            return GetOneData((int)EnumBillKey.CRM_SaleLead, LeadID);
         }
 
         public string OperationOneSaleLead(string _action, int LeadID, int FUserID, string Data, string FormPage)

@@ -136,8 +136,7 @@ namespace DorveLio.WCFService.api.crm
         /// <returns></returns>
         public string FollowUpRecord(int Page, string FUserID, string ID, string Type)
         {
-            string result = bll.FollowUpRecord(Page, FUserID, ID, Type);
-            return result;
+            return bll.FollowUpRecord(Page, FUserID, ID, Type);
         }
 
         /// <summary>
@@ -148,8 +147,7 @@ namespace DorveLio.WCFService.api.crm
         /// <returns></returns>
         public string QueryOneWorkCircle(int FWorkCircleID, int FUserID)
         {
-            string result = bll.QueryOneWorkCircle(FWorkCircleID, FUserID);
-            return result;
+            return bll.QueryOneWorkCircle(FWorkCircleID, FUserID);
         }
 
         /// <summary>
@@ -202,8 +200,7 @@ namespace DorveLio.WCFService.api.crm
         /// <returns></returns>
         public string Collection(int FWorkCircleID, int FUserID)
         {
-            string result = bll.Collection(FWorkCircleID, FUserID);
-            return result;
+            return bll.Collection(FWorkCircleID, FUserID);
         }
         /// <summary>
         /// 删除动态接口——单个
@@ -213,8 +210,7 @@ namespace DorveLio.WCFService.api.crm
         /// <returns></returns>
         public string DeleteOneWorkCircle(int FWorkCircleID, int FUserID)
         {
-            string result = bll.DeleteOneWorkCircle(FWorkCircleID, FUserID);
-            return result;
+            return bll.DeleteOneWorkCircle(FWorkCircleID, FUserID);
         }
         /// <summary>
         /// 删除动态--批量
@@ -257,8 +253,7 @@ namespace DorveLio.WCFService.api.crm
         /// <returns></returns>
         public string Forward(string Cont, string FShowObject, string FUserID, string FID, string AtUserID, int OpenType = 0)
         {
-            string result = bll.Forward(Cont, FShowObject, FUserID, FID, AtUserID, OpenType);
-            return result;
+            return bll.Forward(Cont, FShowObject, FUserID, FID, AtUserID, OpenType);
         }
         /// <summary>
         /// 点赞与取消点赞
@@ -268,8 +263,7 @@ namespace DorveLio.WCFService.api.crm
         /// <returns></returns>
         public string Fabulous(string FUserID, string FID)
         {
-            string result = bll.Fabulous(FUserID, FID);
-            return result;
+            return bll.Fabulous(FUserID, FID);
         }
         /// <summary>
         /// 评论与回复
@@ -418,8 +412,7 @@ namespace DorveLio.WCFService.api.crm
         /// <returns></returns>
         public string GetSelectData(string QueryTypeString, int FUserID)
         {
-            string result = bll.GetSelectData(QueryTypeString, FUserID);
-            return result;
+            return bll.GetSelectData(QueryTypeString, FUserID);
         }
         /// <summary>
         /// 获取地图数据
