@@ -51,9 +51,7 @@ namespace DorveLio.BLL
             }
             else if (_action == "修改")
             {
-                string IsBan = "";
-
-                IsBan = IsBanAndPower("crm_Customer", "crm_CustomerTeam", FUserID, CustomerID.ToString());
+                string IsBan = IsBanAndPower("crm_Customer", "crm_CustomerTeam", FUserID, CustomerID.ToString());
 
                 if (IsBan == "OK")
                 {

@@ -136,8 +136,8 @@ namespace DorveLio.BLL
             Dictionary<string, string> dict = new Dictionary<string, string>();
             if (TestIsInt(CustomerID))
             {
-                string sqlQuery2 = IsBanAndPower("crm_Customer", "crm_CustomerTeam", ActionUser, CustomerID.ToString());
-                if (sqlQuery2 == "OK")
+                string IsBan = IsBanAndPower("crm_Customer", "crm_CustomerTeam", ActionUser, CustomerID);
+                if (IsBan == "OK")
                 {
                     string addToTeamUser = "";
                     if (IsSaveTeam == "true")
@@ -246,7 +246,7 @@ namespace DorveLio.BLL
                 }
                 else
                 {
-                    dict.Add("提示", sqlQuery2);
+                    dict.Add("提示", IsBan);
                 }
             }
             return dict;
@@ -533,7 +533,7 @@ select top " + Limit.ToString() + " * from #table tt where tt.num>" + (Page * Li
             }
             catch (Exception e)
             {
-                return e.Message.ToString();
+                return e.Message;
             }
         }
         /// <summary>

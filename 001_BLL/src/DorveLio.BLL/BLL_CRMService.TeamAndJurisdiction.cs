@@ -94,7 +94,7 @@ namespace DorveLio.BLL
         {
             if (TestIsInt(Member) && TestIsInt(EntryID))
             {
-                string IsBanAndPower = this.IsBanAndPower("crm_CustContact", "crm_CustContactTeam", UserID, EntryID.ToString());
+                string IsBanAndPower = this.IsBanAndPower("crm_CustContact", "crm_CustContactTeam", UserID, EntryID);
                 if (IsBanAndPower == "OK")
                 {
                     string sql = string.Empty;
@@ -551,7 +551,7 @@ else
                 }
                 catch (Exception excep)
                 {
-                    return excep.Message.ToString();
+                    return excep.Message;
                 }
             }
             else
@@ -578,7 +578,7 @@ else
                 }
                 catch (Exception excep)
                 {
-                    return excep.Message.ToString();
+                    return excep.Message;
                 }
             }
             else
@@ -605,7 +605,7 @@ else
                 }
                 catch (Exception excep)
                 {
-                    return excep.Message.ToString();
+                    return excep.Message;
                 }
             }
             else
