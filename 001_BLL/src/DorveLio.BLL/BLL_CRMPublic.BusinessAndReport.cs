@@ -263,19 +263,19 @@ namespace DorveLio.BLL
                 sqlMap.Add(new object[] { Guid.NewGuid(), sql1 }, parameters1);
             }
             sqlMap.Add(new object[] { Guid.NewGuid(), "update crm_SaleLead set FCustomerID="+ds.Rows[0]["FID"].ToString()+" where FID in(" + FID + ")" }, null);
-            var sql2 = sqlHelper.ExecuteSqlTranParas(sqlMap);
-            if (sql2=="OK")
+            var result = sqlHelper.ExecuteSqlTranParas(sqlMap);
+            if (result=="OK")
             {
                 //销售线索操作日志
                 foreach (DataRow row in dt.Rows)
                 {
-                    OperationLog(56, row["FID"].ToString(), Convert.ToInt32(FUserID), "转换");
+                    OperationLog((int)EnumBillKey.CRM_SaleLead, row["FID"].ToString(), Convert.ToInt32(FUserID), "转换");
                     System.Threading.Thread.Sleep(50);
-                    OperationLog(54, sqlHelper.ExecuteScalar("select top 1 FEntryID from crm_CustContact where FSaleLeadID='"+ row["FID"].ToString() + "' ", null).ToString(), Convert.ToInt32(FUserID), "销售线索【" + row["FName"].ToString() + "】转换");
+                    OperationLog((int)EnumBillKey.CRM_CustContact, sqlHelper.ExecuteScalar("select top 1 FEntryID from crm_CustContact where FSaleLeadID='"+ row["FID"].ToString() + "' ", null).ToString(), Convert.ToInt32(FUserID), "销售线索【" + row["FName"].ToString() + "】转换");
 
                 }
             }
-            return sql2;
+            return result;
         }
 
         /// <summary>
@@ -321,12 +321,12 @@ namespace DorveLio.BLL
         {
             FFroms = FFroms == null ? "" : FFroms.Trim();
             EndDate += " 23:59:59";
-            SqlParameter[] pmars = new SqlParameter[]{
+            SqlParameter[] parameters = new SqlParameter[]{
                 new SqlParameter("@BeginDate",BeginDate),
                 new SqlParameter("@EndDate",EndDate),
                 new SqlParameter("@FFroms",FFroms),
             };
-            return sqlHelper.GetDataSet("SP_ClueSourceConversionAnalysisReport", pmars, CommandType.StoredProcedure);
+            return sqlHelper.GetDataSet("SP_ClueSourceConversionAnalysisReport", parameters, CommandType.StoredProcedure);
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace DorveLio.BLL
             int rel = sqlHelper.ExecuteNonQuery(sql, pms, CommandType.Text);
             if (rel>0)
             {
-                OperationLog(53, FCustID, Convert.ToInt32(FUserID), "变更商机");
+                OperationLog((int)EnumBillKey.CRM_Customer, FCustID, Convert.ToInt32(FUserID), "变更商机");
             }
             if (rel<=0)
             {
@@ -413,13 +413,13 @@ namespace DorveLio.BLL
         {
             FilterID = FilterID == null ? "" : FilterID.Trim();
             EndDate += " 23:59:59";
-            SqlParameter[] pmars = new SqlParameter[]{
+            SqlParameter[] parameters = new SqlParameter[]{
                 new SqlParameter("@FUserID",FUserID),
                 new SqlParameter("@BeginDate",BeginDate),
                 new SqlParameter("@EndDate",EndDate),
                 new SqlParameter("@FilterID",FilterID),
             };
-            return sqlHelper.GetDataSet("SP_AddCustDynamicReport", pmars, CommandType.StoredProcedure);
+            return sqlHelper.GetDataSet("SP_AddCustDynamicReport", parameters, CommandType.StoredProcedure);
         }
 
         /// <summary>
@@ -453,7 +453,7 @@ namespace DorveLio.BLL
             FSalesperson = FSalesperson == null ? "" : FSalesperson.Trim();
             FEmailOrgID = FEmailOrgID == null ? "" : FEmailOrgID.Trim();
 
-            SqlParameter[] pmars = new SqlParameter[]{
+            SqlParameter[] parameters = new SqlParameter[]{
                 new SqlParameter("@FUserID",FUserID),
                 new SqlParameter("@FEmailOrgID",FEmailOrgID),
                 new SqlParameter("@FCustomer",FCustomer),
@@ -461,7 +461,7 @@ namespace DorveLio.BLL
                 new SqlParameter("@FYear",FYear),
                 new SqlParameter("@DateFiled",DateFiled),
             };
-            return sqlHelper.GetDataSet("exec SP_DistributorSalesSummary @FUserID,@FEmailOrgID,@FCustomer,@FSalesperson,@FYear,@DateFiled", pmars, CommandType.Text);
+            return sqlHelper.GetDataSet("exec SP_DistributorSalesSummary @FUserID,@FEmailOrgID,@FCustomer,@FSalesperson,@FYear,@DateFiled", parameters, CommandType.Text);
         }
 
         /// <summary>
@@ -510,14 +510,14 @@ namespace DorveLio.BLL
         public DataSet NationalSalesStatistics(string FEmailOrgID, string FYear, string FSeries, int FUserID,string DateFiled= "FDate")
         {
             FEmailOrgID = FEmailOrgID == null ? "" : FEmailOrgID.Trim();
-            SqlParameter[] pmars = new SqlParameter[]{
+            SqlParameter[] parameters = new SqlParameter[]{
                 new SqlParameter("@FUserID",FUserID),
                 new SqlParameter("@FEmailOrgID",FEmailOrgID),
                 new SqlParameter("@FYear",FYear),
                 new SqlParameter("@FSeries",FSeries),
                 new SqlParameter("@DateFiled",DateFiled),
             };
-            return sqlHelper.GetDataSet("SP_NationalSalesStatistics ", pmars, CommandType.StoredProcedure);
+            return sqlHelper.GetDataSet("SP_NationalSalesStatistics ", parameters, CommandType.StoredProcedure);
         }
 
         /// <summary>
@@ -538,11 +538,11 @@ namespace DorveLio.BLL
 			left join crm_TeamRole t3 on t1.FTeamRole=t3.FID
             where t1.FID=@FID and t1.FUserID=@FUserID
             ";
-            SqlParameter[] pmars = new SqlParameter[]{
+            SqlParameter[] parameters = new SqlParameter[]{
                 new SqlParameter("@FID",FID),
                 new SqlParameter("@FUserID",FUserID),
             };
-            return sqlHelper.ExecuteQuery(sql, pmars, CommandType.Text);
+            return sqlHelper.ExecuteQuery(sql, parameters, CommandType.Text);
         }
 
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using DorveLio.Module;
 
 namespace DorveLio.BLL
 {
@@ -54,7 +55,7 @@ namespace DorveLio.BLL
             string ErrerMessage = sqlHelper.ExecuteSqlTranParas(m_Info);
             if (ErrerMessage == "OK" && InserLog)
             {
-                OperationLog(53, FCustID.ToString(), FUserID, "编辑产品使用情况");
+                OperationLog((int)EnumBillKey.CRM_Customer, FCustID.ToString(), FUserID, "编辑产品使用情况");
             }
             return ErrerMessage;
         }

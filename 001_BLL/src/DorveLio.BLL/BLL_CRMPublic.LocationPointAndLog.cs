@@ -240,7 +240,7 @@ namespace DorveLio.BLL
                 }
             }
 
-            string FBtnID1 = IsHaveButtomPower(FUserID, 53, "打卡点维护");
+            string FBtnID1 = IsHaveButtomPower(FUserID, (int)EnumBillKey.CRM_Customer, "打卡点维护");
             if (FBtnID1 != "OK")
             {
                 return FBtnID1;
@@ -287,7 +287,7 @@ namespace DorveLio.BLL
         /// </summary>
         public string RemoveLocationPoint(string FID, int FUserID, int FObjectID, int FBillID)
         {
-            string FBtnID1 = IsHaveButtomPower(FUserID, 53, "打卡点维护");
+            string FBtnID1 = IsHaveButtomPower(FUserID, (int)EnumBillKey.CRM_Customer, "打卡点维护");
             if (FBtnID1 != "OK")
             {
                 return FBtnID1;
@@ -337,7 +337,7 @@ namespace DorveLio.BLL
         /// </summary>
         public string BanLocationPoint(string Type, string FID, int FUserID, int FObjectID, int FBillID)
         {
-            string FBtnID1 = IsHaveButtomPower(FUserID, 53, "打卡点维护");
+            string FBtnID1 = IsHaveButtomPower(FUserID, (int)EnumBillKey.CRM_Customer, "打卡点维护");
             if (FBtnID1 != "OK")
             {
                 return FBtnID1;
@@ -612,17 +612,17 @@ namespace DorveLio.BLL
             string tj = "";
             switch (FBillID)
             {
-                case 53:
+                case (int)EnumBillKey.CRM_Customer:
                     tj = @"    
                     left join crm_Customer t4 on t1.FObjID=t4.FID
                     ";
                     break;
-                case 54:
+                case (int)EnumBillKey.CRM_CustContact:
                     tj = @"    
                     left join crm_CustContact t4 on t1.FObjID=t4.FEntryID
                     ";
                     break;
-                case 56:
+                case (int)EnumBillKey.CRM_SaleLead:
                     tj = @"    
                     left join crm_SaleLead t4 on t1.FObjID=t4.FID
                     ";

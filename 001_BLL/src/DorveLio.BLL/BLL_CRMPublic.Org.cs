@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using DorveLio.Module;
 
 namespace DorveLio.BLL
 {
@@ -102,8 +103,8 @@ namespace DorveLio.BLL
         public DataSet QueryRepeatData(int FBillID, int FUserID, int Page, int Limit, string Search)
         {
             SetBillTableName(FBillID);
-            string FIDField = FBillID == 54 ? "FEntryID" : "FID";
-            string FNameField = FBillID == 56 || FBillID == 57 ? "FCompanyName" : "FName";
+            string FIDField = FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID";
+            string FNameField = FBillID == (int)EnumBillKey.CRM_SaleLead || FBillID == 57 ? "FCompanyName" : "FName";
             string sql = @"
             select ROW_NUMBER()over(order by t1." + FNameField + ",t1." + FIDField + ") num,t1.* into #table from " + ViewTable + @" t1
             where isnull(t1.FBan,0)=0 and t1." + FNameField + " like @Search and t1." + FNameField + " in(select " + FNameField + " from " + Table + @"
@@ -121,9 +122,9 @@ namespace DorveLio.BLL
         {
             SetBillTableName(FBillID);
             string sql = @"
-            select ROW_NUMBER()over(order by t1." + (FBillID == 54 ? "FEntryID" : "FID") + " desc) num,t1.* into #table from " + ViewTable + @" t1
-            where t1.FName like @Search or t1.FMobilePhone like @Search or t1.FPhone like @Search or t1." + (FBillID == 54 ? "CustomerName" : "FNumber") + " like @Search"
-            + (FBillID == 56 || FBillID == 57 ? " or t1.FCompanyName like @Search" : "") + @"
+            select ROW_NUMBER()over(order by t1." + (FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID") + " desc) num,t1.* into #table from " + ViewTable + @" t1
+            where t1.FName like @Search or t1.FMobilePhone like @Search or t1.FPhone like @Search or t1." + (FBillID == (int)EnumBillKey.CRM_CustContact ? "CustomerName" : "FNumber") + " like @Search"
+            + (FBillID == (int)EnumBillKey.CRM_SaleLead || FBillID == 57 ? " or t1.FCompanyName like @Search" : "") + @"
             select count(1) [count] from #table
             select top " + Limit + " * from #table where num>" + (Page - 1) * Limit + @" order by num
             drop table #table";

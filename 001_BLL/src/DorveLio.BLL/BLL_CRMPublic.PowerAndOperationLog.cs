@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using DorveLio.Module;
 
 namespace DorveLio.BLL
 {
@@ -42,7 +43,7 @@ namespace DorveLio.BLL
 
             string sql = "";
 
-            string Fcolumn = FBillID == 54 ? "FEntryID" : "FID";
+            string Fcolumn = FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID";
             //获取是哪一级权限 1-个人 2-部门及下级 4-全局
             int FUserType = MaxPower(FUserID, FBillID, FType);
 
@@ -78,17 +79,17 @@ namespace DorveLio.BLL
             sql += Environment.NewLine;
 
             string FTableName = "";
-            if (FBillID == 53) //客户台账
+            if (FBillID == (int)EnumBillKey.CRM_Customer) //客户台账
             {
                 FTableName = "crm_CustomerTeam";
                 sql += Environment.NewLine + @"select 1 from crm_Customer where 1=1 and FID in(" + SafeIDList(FIDList) + ")";
             }
-            else if (FBillID == 54) //联系人台账
+            else if (FBillID == (int)EnumBillKey.CRM_CustContact) //联系人台账
             {
                 FTableName = "crm_CustContactTeam";
                 sql += Environment.NewLine + @"select 1 from crm_CustContact where 1=1 and FEntryID in(" + SafeIDList(FIDList) + ")";
             }
-            else if (FBillID == 56) //销售线索台账
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLead) //销售线索台账
             {
                 FTableName = "crm_SaleLeadTeam";
                 sql += Environment.NewLine + @"select 1 from crm_SaleLead where 1=1 and FID in(" + SafeIDList(FIDList) + ")";
@@ -126,7 +127,7 @@ namespace DorveLio.BLL
                 //针对台账移交 需加判断当前人是否有这些移交对象的公海的权限
                 if (FType == "FTransfer")
                 {
-                    if (FBillID != 54)
+                    if (FBillID != (int)EnumBillKey.CRM_CustContact)
                     {
                         SetBillTableName(FBillID);
                         //判断当前人是否有客户所属公海的管理权
@@ -255,7 +256,7 @@ namespace DorveLio.BLL
             ";
 
             DataSet ds = sqlHelper.GetDataSet(sql, null, CommandType.Text);
-            int FIDLength = FIDs.ToString().Split(',').Length;
+            int FIDLength = FIDs.Split(',').Length;
 
             string FName = ds.Tables[0].Rows[0][0].ToString();
             string NONameStr = ds.Tables[1].Rows[0][0].ToString();
@@ -363,7 +364,7 @@ namespace DorveLio.BLL
             ViewTable = "";
             //crm_Customer:客户表;crm_CustomerSeaLeaguerUser:客户公海成员表;crm_CustomerSea:客户公海表;crm_CustomerSeaManageUser:客户公海管理员表;view_crm_CustomerInfo:客户信息视图
             //客户  客户台账
-            if (FBillID == 53 || FBillID == 55)
+            if (FBillID == (int)EnumBillKey.CRM_Customer || FBillID == 55)
             {
                 Table = "crm_Customer";
                 LeaguerTable = "crm_CustomerSeaLeaguerUser";
@@ -373,14 +374,14 @@ namespace DorveLio.BLL
                 ViewTable = "view_crm_CustomerInfo";
             }
             //联系人
-            else if (FBillID == 54)
+            else if (FBillID == (int)EnumBillKey.CRM_CustContact)
             {
                 Table = "crm_CustContact";
                 TeamTable = "crm_CustContactTeam";
                 ViewTable = "view_crm_CustContact";
             }
             //销售线索    销售线索台账
-            else if (FBillID == 56 || FBillID == 57)
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLead || FBillID == 57)
             {
                 Table = "crm_SaleLead";
                 LeaguerTable = "crm_SaleLeadSeaLeaguerUser";
@@ -395,7 +396,7 @@ namespace DorveLio.BLL
                 Table = "crm_WorkServiceReq";
             }
             //销售线索公海
-            else if (FBillID == 58)
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLeadSea)
             {
                 Table = "crm_SaleLeadSea";
                 ViewTable = "view_crm_SaleLeadSea";
@@ -404,7 +405,7 @@ namespace DorveLio.BLL
                 ManageTable = "crm_SaleLeadSeaManageUser";
             }
             //客户公海
-            else if (FBillID == 59)
+            else if (FBillID == (int)EnumBillKey.CRM_CustomerSea)
             {
                 Table = "crm_CustomerSea";
                 ViewTable = "view_crm_CustomerSea";
@@ -445,7 +446,7 @@ namespace DorveLio.BLL
             try
             {
                 SetBillTableName(FBillID);
-                string cualumn1 = FBillID == 54 ? "FEntryID" : "FID";
+                string cualumn1 = FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID";
                 string cualumn2 = FBillID == 63 ? "FServiceNo" : "FName";
                 string sql = @"
                 insert into crm_OperationLog(FBillID,FObjID,FOperUserID,FOperType,FDate)
@@ -490,16 +491,16 @@ namespace DorveLio.BLL
         {
             string TableName = "";
             string column = "FID";
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 TableName = "crm_Customer";
             }
-            if (FBillID == 54)
+            if (FBillID == (int)EnumBillKey.CRM_CustContact)
             {
                 TableName = "crm_CustContact";
                 column = "FEntryID";
             }
-            if (FBillID == 56)
+            if (FBillID == (int)EnumBillKey.CRM_SaleLead)
             {
                 TableName = "crm_SaleLead";
             }

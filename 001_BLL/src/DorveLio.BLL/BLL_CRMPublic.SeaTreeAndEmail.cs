@@ -74,7 +74,7 @@ namespace DorveLio.BLL
             string ErrerMessage = sqlHelper.ExecuteSqlTranParas(m_Info);
             if (ErrerMessage == "OK" && InserLog)
             {
-                OperationLog(53, FID, FUserID, "编辑HMI使用情况分析");
+                OperationLog((int)EnumBillKey.CRM_Customer, FID, FUserID, "编辑HMI使用情况分析");
             }
 
             return ErrerMessage;
@@ -135,8 +135,7 @@ namespace DorveLio.BLL
                 m_Info.Add(new Object[] { Guid.NewGuid(), sql }, parms.ToArray());
             }
 
-            string ErrerMessage = sqlHelper.ExecuteSqlTranParas(m_Info);
-            return ErrerMessage;
+            return sqlHelper.ExecuteSqlTranParas(m_Info);
         }
 
 
@@ -544,7 +543,7 @@ namespace DorveLio.BLL
             param[0] = new SqlParameter("@FName", FName);
             if (sqlHelper.ExecuteScalar(sql, param) > 0)
             {
-                return "已存在同名" + (FBillID == 59 ? "公海" : "线索") + "池！";
+                return "已存在同名" + (FBillID == (int)EnumBillKey.CRM_CustomerSea ? "公海" : "线索") + "池！";
             }
 
             return "OK";
@@ -556,8 +555,7 @@ namespace DorveLio.BLL
         /// <returns></returns>
         public DataSet GetAutoEmailData()
         {
-            string sql = "";
-            sql = @"
+            string sql = @"
             select t1.*,t2.FUserID,t2.FUserEmail from t_SetSendEmail t1
             left join t_SetSendEmailUser t2 on t1.FID=t2.FID
             where t1.FIsStart=1

@@ -82,13 +82,13 @@ namespace DorveLio.BLL
                 }
             }
 
-            string sqlmssqlno = IsEdit ? @"
+            string sql = IsEdit ? @"
                 update crm_WorkServicePlan set FPlanContent=@FPlanContent,FStartDate=@FStartDate,FEndDate=@FEndDate,FStatus=@FStatus,FModifierID=@FUserID,FModifierDate=getdate() where FEntryID=@FID;
                 select @FID;" : @"
                 insert into crm_WorkServicePlan(FWorkServiceID,FPlanContent,FStartDate,FEndDate,FStatus,FBillerID,FBillerDate)
                 values(@FWorkServiceID,@FPlanContent,@FStartDate,@FEndDate,@FStatus,@FUserID,getdate());
                 SELECT SCOPE_IDENTITY();";
-            SqlParameter[] sqlmssqlnoparameter ={
+            SqlParameter[] parameters ={
                     new SqlParameter("@FID",FID),
                     new SqlParameter("@FWorkServiceID",WorkServiceID),
                     new SqlParameter("@FPlanContent",SqlNull(jo["FPlanContent"])),
@@ -113,7 +113,7 @@ namespace DorveLio.BLL
                 Dic.Add(new object[] { Guid.NewGuid(), "insert into crm_WorkServicePlan_Entry(FPlanID,FTechUserID) " + strValues }, values.ToArray());
             }
 
-            object result = sqlHelper.ActionSaveData(sqlmssqlno, sqlmssqlnoparameter, Dic);
+            object result = sqlHelper.ActionSaveData(sql, parameters, Dic);
             int id;
             if (int.TryParse(result.ToString(), out id) && id > 0)
             {
@@ -150,10 +150,10 @@ namespace DorveLio.BLL
             {
                 return "方案状态已更新，无法进行修改";
             }
-            string sqlmssqlno = "update crm_WorkServicePlan set FStatus=" + To + ",FModifierID=@FUserID,FModifierDate=getdate() where FEntryID in(" + FID + ")";
+            string sql = "update crm_WorkServicePlan set FStatus=" + To + ",FModifierID=@FUserID,FModifierDate=getdate() where FEntryID in(" + FID + ")";
             try
             {
-                if (sqlHelper.ExecuteNonQuery(sqlmssqlno, new SqlParameter[] { new SqlParameter("@FUserID", FUserID) }) > 0)
+                if (sqlHelper.ExecuteNonQuery(sql, new SqlParameter[] { new SqlParameter("@FUserID", FUserID) }) > 0)
                 {
                     OperationLog(63, FWorkServiceID, FUserID, OperType);
                     return "OK";
@@ -219,11 +219,11 @@ namespace DorveLio.BLL
             {
                 return "服务工单状态已更新，无法进行修改";
             }
-            string sqlmssqlno = @"
+            string sql = @"
             update crm_WorkServiceReq set FServiceMode=@Type,FCompany=isnull(@FCompany,FCompany) where FID=@FID";
             if (ServiceUser != "")
             {
-                sqlmssqlno += @"
+                sql += @"
             insert into crm_WorkServiceReq_User(FWorkServiceID,FUserID,FObjectID)
             select t2.FID,t1.FID,t2.FServiceCustID from t_User t1 inner join crm_WorkServiceReq t2 on t2.FID=@FID
             where t1.FID in(" + ServiceUser + @") and not exists(select 1 from crm_WorkServiceReq_User tw where tw.FWorkServiceID=t2.FID and tw.FUserID=t1.FID and tw.FObjectID=t2.FServiceCustID)
@@ -236,7 +236,7 @@ namespace DorveLio.BLL
                 new SqlParameter("@Type", Type),
                 new SqlParameter("@FCompany", SqlNull(ServiceCompany)),
             };
-            string sResult = sqlHelper.ExecuteSqlTranParas(new Dictionary<Object[], SqlParameter[]> { { new object[] { Guid.NewGuid(), sqlmssqlno }, paras } });
+            string sResult = sqlHelper.ExecuteSqlTranParas(new Dictionary<Object[], SqlParameter[]> { { new object[] { Guid.NewGuid(), sql }, paras } });
             if (sResult == "OK")
             {
                 OperationLog(63, FID.ToString(), FUserID, "服务类型:" + ServiceModeNames[Mode]);
@@ -277,7 +277,7 @@ namespace DorveLio.BLL
                     return res.Result.ToString();
                 }
             }
-            string sqlmssqlno = @"
+            string sql = @"
             if not exists(select 1 from crm_WorkServiceDispatch where FWorkServiceID=@FID)
             begin
                 insert into crm_WorkServiceDispatch(FWorkServiceID) values(@FID)
@@ -294,10 +294,10 @@ namespace DorveLio.BLL
             string[] arrlist = ImagePaths == null || ImagePaths == "null" ? new string[0] : ImagePaths.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < arrlist.Length; i++)
             {
-                sqlmssqlno += (i == 0 ? "insert into crm_WorkServiceImages(FWorkServiceID,FType,FUrl) select" : " union all select") + " @FID,@FType,@Images" + i;
+                sql += (i == 0 ? "insert into crm_WorkServiceImages(FWorkServiceID,FType,FUrl) select" : " union all select") + " @FID,@FType,@Images" + i;
                 values.Add(new SqlParameter("@Images" + i, arrlist[i]));
             }
-            string sResult = sqlHelper.ExecuteSqlTranParas(new Dictionary<Object[], SqlParameter[]> { { new object[] { Guid.NewGuid(), sqlmssqlno }, values.ToArray() } });
+            string sResult = sqlHelper.ExecuteSqlTranParas(new Dictionary<Object[], SqlParameter[]> { { new object[] { Guid.NewGuid(), sql }, values.ToArray() } });
             if (sResult != "OK")
             {
                 return sResult;
@@ -320,11 +320,11 @@ namespace DorveLio.BLL
             {
                 return "服务工单状态已更新，无法进行修改";
             }
-            string sqlmssqlno = @"
+            string sql = @"
             update crm_WorkServiceDispatch set " + p + "UserID=null," + p + "Date=null," + p + @"Content=null where FWorkServiceID=@FID
             delete from crm_WorkServiceImages where FWorkServiceID=@FID and FType=@FType";
             SqlParameter[] paras = { new SqlParameter("@FID", FID), new SqlParameter("@FType", Type + 1) };
-            string sResult = sqlHelper.ExecuteSqlTranParas(new Dictionary<Object[], SqlParameter[]> { { new object[] { Guid.NewGuid(), sqlmssqlno }, paras } });
+            string sResult = sqlHelper.ExecuteSqlTranParas(new Dictionary<Object[], SqlParameter[]> { { new object[] { Guid.NewGuid(), sql }, paras } });
             if (sResult == "OK")
             {
                 OperationLog(63, FID.ToString(), FUserID, Type == 1 ? "重置开始服务" : "重置结束服务");

@@ -43,8 +43,8 @@ namespace DorveLio.BLL
             SqlParameter[] parameters = { new SqlParameter("@FID", FUserID), new SqlParameter("@Content", Content), new SqlParameter("@Time", DateTime.Now)
             ,new SqlParameter("@FOpenType",OpenType),new SqlParameter("@FFromPort",FFromPort)
             ,new SqlParameter("@FType",FType==0?DBNull.Value:(object)FType)
-            ,new SqlParameter("@FVisitType",FVisitType==0?DBNull.Value:((object)FVisitType).ToString())    //活动记录来源，市场活动或联系人或客户
-            ,new SqlParameter("@FvisitObject",FvisitObject==0?DBNull.Value:((object)FvisitObject).ToString())    //活动记录关联的对象
+            ,new SqlParameter("@FVisitType",FVisitType==0?DBNull.Value:FVisitType.ToString())    //活动记录来源，市场活动或联系人或客户
+            ,new SqlParameter("@FvisitObject",FvisitObject==0?DBNull.Value:FvisitObject.ToString())    //活动记录关联的对象
             ,new SqlParameter("@FLongitude",FLongitude==null?DBNull.Value:(object)FLongitude)    //经度
             ,new SqlParameter("@FLatitude",FLatitude==null?DBNull.Value:(object)FLatitude)    //纬度
             ,new SqlParameter("@FAddress",choiceAddressTitle!=null?choiceAddressTitle=="插入位置"?DBNull.Value:(object)choiceAddressTitle:DBNull.Value)    //选择位置，微信选择插入位置，可选择【不显示位置】
@@ -56,7 +56,7 @@ namespace DorveLio.BLL
             {
                 SetBillTableName(FVisitType);
                 string strsql1 = @"
-                update " + Table + " set FLastFollowUpDate=getdate() where " + (FVisitType == 54 ? "FEntryID" : "FID") + "=" + FvisitObject.ToString() + @"
+                update " + Table + " set FLastFollowUpDate=getdate() where " + (FVisitType == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID") + "=" + FvisitObject.ToString() + @"
                 ";//动态传字段名，字符串后面需要加上空格
                 sqlList.Add(new object[] { Guid.NewGuid(), strsql1 }, null);
             }
@@ -394,7 +394,7 @@ namespace DorveLio.BLL
         public DataSet QueryTeamMember(int ID, int FBillID)
         {
             SetBillTableName(FBillID);
-            string strField = FBillID==54?"FEntryID":"FID";
+            string strField = FBillID==(int)EnumBillKey.CRM_CustContact?"FEntryID":"FID";
             string strSql = @"
             if object_id('tempdb..#team') is not null Begin 
             drop table #team 

@@ -159,7 +159,7 @@ namespace DorveLio.BLL
                     sql = sql + " where 1=1 ";
                     if (FvisitObject != 0)
                     {
-                        if (FVisitType == 53)
+                        if (FVisitType == (int)EnumBillKey.CRM_Customer)
                         {
                             sql = sql + " and (tt.FvisitObject=" + FvisitObject + "   or t14.FEntryID is not null )";
                         }
@@ -184,7 +184,7 @@ namespace DorveLio.BLL
 
                     if (FVisitType != 0)
                     {
-                        if (FVisitType == 53)
+                        if (FVisitType == (int)EnumBillKey.CRM_Customer)
                         {
                             sql = sql + " and (tt.FVisitType=" + FVisitType + "   or tt.FVisitType=54 )";
                         }
@@ -276,7 +276,7 @@ namespace DorveLio.BLL
         {
             bool IsAdmin = IsAdminRole(FUserID);
 
-            int[] arrFBillID = FBillID == 0 ? new int[] { 53, 54, 56,63 } : new int[] { FBillID };
+            int[] arrFBillID = FBillID == 0 ? new int[] { (int)EnumBillKey.CRM_Customer, (int)EnumBillKey.CRM_CustContact, (int)EnumBillKey.CRM_SaleLead,63 } : new int[] { FBillID };
             string strAll = @"
             if object_id('tempdb..#userRightOject') is not null Begin
             drop table #userRightOject
@@ -342,7 +342,7 @@ namespace DorveLio.BLL
                 string strBill = "";
                 string strWhere = "";
                 string person = "";
-                if (arrFBillID[i] == 53)
+                if (arrFBillID[i] == (int)EnumBillKey.CRM_Customer)
                 {
                     TeamTable = "crm_CustomerTeam";
                     strBill = strBill + Environment.NewLine + @" 
@@ -350,14 +350,14 @@ namespace DorveLio.BLL
                     left join crm_OrgStructure t2 on t1.FToDeptID=t2.FID ";
                     strWhere = IsGet ? " and FGetStatus=1 " : "";
                 }
-                else if (arrFBillID[i] == 54)
+                else if (arrFBillID[i] == (int)EnumBillKey.CRM_CustContact)
                 {
                     TeamTable = "crm_CustContactTeam";
                     strBill = strBill + Environment.NewLine + @" 
                     select t1.FEntryID FID,t1.FNumber,t2.FName FDeptName,t1.FName from crm_CustContact t1 
                     left join crm_OrgStructure t2 on t1.FToDeptID=t2.FID ";
                 }
-                else if (arrFBillID[i] == 56)
+                else if (arrFBillID[i] == (int)EnumBillKey.CRM_SaleLead)
                 {
                     TeamTable = "crm_SaleLeadTeam";
                     strBill = strBill + Environment.NewLine + @" 
@@ -379,7 +379,7 @@ namespace DorveLio.BLL
                 }
                 if (!IsAdmin)
                 {
-                    string userfid = arrFBillID[i] == 53 || arrFBillID[i] == 56 ? " t1.FID " : arrFBillID[i] == 54 ? " t1.FEntryID " : " t2.FID ";
+                    string userfid = arrFBillID[i] == (int)EnumBillKey.CRM_Customer || arrFBillID[i] == (int)EnumBillKey.CRM_SaleLead ? " t1.FID " : arrFBillID[i] == (int)EnumBillKey.CRM_CustContact ? " t1.FEntryID " : " t2.FID ";
                     if (power == 1)
                     {
                         person = " and ("+(arrFBillID[i] == 63 ? "t2" :"t1") + ".FToUser=" + FUserID + " or " + userfid + " in(select DISTINCT FID from " + TeamTable + " where FUserID=" + FUserID + " and FBan=0))";
