@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Data.SqlClient;
+using DorveLio.Module;
 
 namespace DorveLio.BLL
 {
@@ -13,7 +14,7 @@ namespace DorveLio.BLL
                                        int FID)
         {
             string sql = "";
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 #region 客户管理
                 if (_action == "新增") //新增
@@ -36,7 +37,7 @@ namespace DorveLio.BLL
 
                 #endregion
             }
-            else if (FBillID == 54)
+            else if (FBillID == (int)EnumBillKey.CRM_CustContact)
             {
 
                 #region 客户联系人
@@ -59,7 +60,7 @@ namespace DorveLio.BLL
                 #endregion
 
             }
-            else if (FBillID == 56)
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLead)
             {
                 #region 销售线索
                 if (_action == "新增") //新增
@@ -84,7 +85,7 @@ namespace DorveLio.BLL
 
         public static SqlParameter[] Parameter(int FBillID, int FUserID,Newtonsoft.Json.Linq.JObject json)
         {
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 #region 客户管理
                 SqlParameter[] _pra = {
@@ -136,7 +137,7 @@ namespace DorveLio.BLL
                 return _pra;
                 #endregion
             }
-            else if (FBillID == 54)
+            else if (FBillID == (int)EnumBillKey.CRM_CustContact)
             {
                 #region 客户联系人
 
@@ -189,9 +190,9 @@ namespace DorveLio.BLL
                                   new SqlParameter("@UserID", json["FToUserID"].ToString()),
                                   new SqlParameter("@FBillerID", FUserID),
                                   new SqlParameter("@Post", json["FPost"]!=null && json["FPost"].ToString()!="" ? (object)json["FPost"].ToString() : DBNull.Value),
-                                 new SqlParameter("@FSaleForm", json["FForm"]!=null&& json["FForm"].ToString()!="" ?(object)json["FForm"].ToString():(object)DBNull.Value),
-                                 new SqlParameter("@FPlantArea", json["FPlantArea"]!=null&& json["FPlantArea"].ToString()!="" ?(object)json["FPlantArea"].ToString():(object)DBNull.Value),
-                                 new SqlParameter("@FDivision", json["FDivision"]!=null&& json["FDivision"].ToString()!="" ?(object)json["FDivision"].ToString():(object)DBNull.Value),
+                                 new SqlParameter("@FSaleForm", json["FForm"]!=null&& json["FForm"].ToString()!="" ?(object)json["FForm"].ToString():DBNull.Value),
+                                 new SqlParameter("@FPlantArea", json["FPlantArea"]!=null&& json["FPlantArea"].ToString()!="" ?(object)json["FPlantArea"].ToString():DBNull.Value),
+                                 new SqlParameter("@FDivision", json["FDivision"]!=null&& json["FDivision"].ToString()!="" ?(object)json["FDivision"].ToString():DBNull.Value),
                                  new SqlParameter("@FSaleLeadID", json["FID"].ToString())
                                   };
                     return _pra;
@@ -200,7 +201,7 @@ namespace DorveLio.BLL
                 #endregion
 
             }
-            else if (FBillID == 56)
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLead)
             {
                 #region 销售线索
                 SqlParameter[] _pra = {

@@ -81,7 +81,7 @@ namespace DorveLio.BLL
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    return ex.Message.ToString().Trim();
+                    return ex.Message.Trim();
                 }
                 finally
                 {
@@ -161,20 +161,20 @@ namespace DorveLio.BLL
         //返回DataTable不带参数，支持SQL，存储过
         public DataTable ExecuteQuery(string cmdText, CommandType ct)
         {
-            DataTable dy1 = new DataTable();
+            DataTable dt = new DataTable();
             using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, conn))
             {
                 daa.SelectCommand.CommandType = ct;
-                da.Fill(dy1);
+                da.Fill(dt);
                 
             }
-            dy1.TableName = "DataTable1";
-            return dy1;
+            dt.TableName = "DataTable1";
+            return dt;
         }
         //返回DataTable带参数，支持SQL，存储过
         public DataTable ExecuteQuery(string cmdText, SqlParameter[] paras = null, CommandType ct = CommandType.Text)
         {
-            DataTable dy1 = new DataTable();
+            DataTable dt = new DataTable();
             using (SqlDataAdapter da = daa = new SqlDataAdapter(cmdText, conn))
             {
                 daa.SelectCommand.CommandType = ct;
@@ -182,11 +182,11 @@ namespace DorveLio.BLL
                 {
                     daa.SelectCommand.Parameters.AddRange(paras);
                 }
-                da.Fill(dy1);
+                da.Fill(dt);
 
             }
-            dy1.TableName = "DataTable1";
-            return dy1;
+            dt.TableName = "DataTable1";
+            return dt;
         }
 
         //返回DataSet
@@ -249,7 +249,7 @@ namespace DorveLio.BLL
                 {
                     for (int n = 0; n < SQLStringList.Count; n++)
                     {
-                        string strsql = SQLStringList[n].ToString();
+                        string strsql = SQLStringList[n];
                         if (strsql.Trim().Length > 1)
                         {
                             cmd.CommandText = strsql;
@@ -262,7 +262,7 @@ namespace DorveLio.BLL
                 catch (Exception ex)
                 {
                     tx.Rollback();
-                    return ex.Message.ToString().Trim();
+                    return ex.Message.Trim();
                 }
             }
             finally
@@ -294,7 +294,7 @@ namespace DorveLio.BLL
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    return ex.Message.ToString().Trim();
+                    return ex.Message.Trim();
                 }
                 finally
                 {
@@ -311,23 +311,23 @@ namespace DorveLio.BLL
             {
                 //准备command对象
                 SqlCommand com = new SqlCommand();
-                int ff = 0;
+                int count = 0;
                 try
                 {
                     foreach (var item in SQLStringList)
                     {
-                        string strsql = (string)item.Key[1];
+                        string strsql = item.Key[1];
                         SqlParameter[] sp = (SqlParameter[])item.Value;
                         PrepareCommand(com, this.GetConn(), trans, strsql, sp);
                         if (com.ExecuteNonQuery() > 0)
                         {
-                            ff++;
+                            count++;
                         }
                         com.Parameters.Clear();
                     }
                     trans.Commit();
                     
-                    return ff;
+                    return count;
 
                 }
                 catch (Exception ex)
@@ -389,7 +389,7 @@ namespace DorveLio.BLL
                     bulkCopy.DestinationTableName = TabelName;
                     for (int i = 0; i < dc.Count; i++)
                     {
-                        bulkCopy.ColumnMappings.Add(dc[i].ColumnName.ToString(), dc[i].ColumnName.ToString());
+                        bulkCopy.ColumnMappings.Add(dc[i].ColumnName, dc[i].ColumnName);
                     }
                     bulkCopy.WriteToServer(dt);
 
@@ -401,7 +401,7 @@ namespace DorveLio.BLL
             catch (Exception ex)
             {
                 this.OutConn();
-                return ex.Message.ToString();
+                return ex.Message;
             }
         }
 
@@ -419,7 +419,7 @@ namespace DorveLio.BLL
                     bulkCopy.DestinationTableName = TabelName;
                     for (int i = 0; i < dc.Count; i++)
                     {
-                        bulkCopy.ColumnMappings.Add(dc[i].ColumnName.ToString(), dc[i].ColumnName.ToString());
+                        bulkCopy.ColumnMappings.Add(dc[i].ColumnName, dc[i].ColumnName);
                     }
                     bulkCopy.WriteToServer(dt);
 
@@ -430,7 +430,7 @@ namespace DorveLio.BLL
             catch (Exception ex)
             {
                 this.OutConn();
-                return ex.Message.ToString();
+                return ex.Message;
             }
         }
         #endregion

@@ -93,11 +93,11 @@ namespace DorveLio.BLL._101CRM
                 cmd = "insert crm_RolePower(FID,FBillID,FQuery,FEdit,FDelete,FTransfer)values(@FID,@FBillID,@FQuery,@FEdit,@FDelete,@FTransfer)";
                 EntryData.Add(new object[] { Guid.NewGuid(), cmd }, new SqlParameter[] {
                     new SqlParameter("@FID", FID),
-                    new SqlParameter("@FBillID", (object)item.FBillID),
-                    new SqlParameter("@FQuery", (object)item.FQuery),
-                    new SqlParameter("@FEdit", (object)item.FEdit),
-                    new SqlParameter("@FDelete", (object)item.FDelete),
-                    new SqlParameter("@FTransfer", (object)item.FTransfer)
+                    new SqlParameter("@FBillID", item.FBillID),
+                    new SqlParameter("@FQuery", item.FQuery),
+                    new SqlParameter("@FEdit", item.FEdit),
+                    new SqlParameter("@FDelete", item.FDelete),
+                    new SqlParameter("@FTransfer", item.FTransfer)
                 });
             }
 
