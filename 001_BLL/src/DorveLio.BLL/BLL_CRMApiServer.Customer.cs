@@ -41,7 +41,7 @@ values(case when @FToUser is null then 0 else 1 end,@FType,@FDeptID,@FCompanyID,
                             return JsonHelper.ToJson(new ApiResult() { Code = "showMessage", Result = "数据传输异常" });
                     }
                 } else if (_action == "修改") {
-                    DataSet dsResult = QueryActionJurisdiction(CustomerID.ToString(), FUserID, "客户");
+                    DataSet dsResult = QueryActionJurisdiction(CustomerID, FUserID, "客户");
                     if (dsResult.Tables[0].Rows[0][0].ToString() == "true" || dsResult.Tables[1].Rows[0][0].ToString() == "true" || dsResult.Tables[2].Rows[0][0].ToString() == "true") {
                         switch (Convert.ToInt32(json["FType"].ToString())) {
                             case 1://代理

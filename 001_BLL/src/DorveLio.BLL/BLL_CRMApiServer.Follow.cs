@@ -109,7 +109,7 @@ else
             }
             catch (Exception ex)
             {
-                return  JsonHelper.ToJson(new ApiResult { Code = "showMessage", Result = ex.Message.ToString() });
+                return  JsonHelper.ToJson(new ApiResult { Code = "showMessage", Result = ex.Message });
             }
                 
 
@@ -154,7 +154,7 @@ else
             }
             catch (Exception ex)
             {
-                return  JsonHelper.ToJson(new ApiResult { Code = "showMessage", Result = ex.Message.ToString() });
+                return  JsonHelper.ToJson(new ApiResult { Code = "showMessage", Result = ex.Message });
             }
                 
         }

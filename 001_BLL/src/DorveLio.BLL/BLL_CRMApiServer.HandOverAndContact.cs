@@ -280,10 +280,9 @@ else
             {
                 return JsonHelper.ToJson(result);
             }
-            string sql = "";
 
         
-                sql = @"
+                string sql = @"
 delete from crm_CustContact where FEntryID=@FEntryID 
 delete from crm_CustContactTeam where FID=@FEntryID 
 ";

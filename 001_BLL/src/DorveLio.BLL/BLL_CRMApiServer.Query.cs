@@ -149,7 +149,7 @@ where t1.FID=@ThirdManID
                 return JsonHelper.ToJson(new ApiResult()
                 {
                     Code = "showMessage",
-                    Result = ex.Message.ToString()
+                    Result = ex.Message
                 });
             }
         }
@@ -223,8 +223,7 @@ where t1.FID=@ThirdManID
             {
                 Item += "\"" + QueryType[i] + "\":" + JsonHelper.ToJson(ds.Tables[i]) + ",";
             }
-            BLL_CRMPublic _bll = new BLL_CRMPublic();
-            Item += "\"SeaList\":" + ReplaceSeaColumnName(_bll.GetSeaGroup(59,FUserID)) + ",";
+            Item += "\"SeaList\":" + ReplaceSeaColumnName(new BLL_CRMPublic().GetSeaGroup((int)EnumBillKey.CRM_CustomerSea,FUserID)) + ",";
             
 
             strSql = @"
@@ -276,7 +275,7 @@ select FCodeID id,FName[name],FParentID parentid from t_Area where FParentID in(
             return JsonHelper.ToJson(new ApiResult()
             {
                 Code = "ok",
-                Result = _public.GetOneData(53, CustomerID)
+                Result = _public.GetOneData((int)EnumBillKey.CRM_Customer, CustomerID)
             });
         }
 
@@ -309,8 +308,8 @@ where  " + StrWhere + @"   order by t1.FID desc ";
 
         public string QuerySeaReceiveCount(int Sea,int FBillID,int FUserID)
         {
-            string TableName = FBillID == 53 ? "crm_Customer" : "crm_SaleLead"; 
-            string SeaTableName = FBillID == 53 ? "crm_CustomerSea" : "crm_SaleLeadSea"; 
+            string TableName = FBillID == (int)EnumBillKey.CRM_Customer ? "crm_Customer" : "crm_SaleLead"; 
+            string SeaTableName = FBillID == (int)EnumBillKey.CRM_Customer ? "crm_CustomerSea" : "crm_SaleLeadSea"; 
             string strSql = @"
 select ISNULL(t2.[count],0) [count],ISNULL(t1.FMax,0) FMax from " + SeaTableName + @" t1 
 left join (select COUNT(1) [count],FToSeaID from " + TableName + @" group by FToSeaID,FToUser having FToUser=@FUserID) t2 on t1.FID=t2.FToSeaID where t1.FID=@Sea 
@@ -347,7 +346,7 @@ select COUNT(1) SaleleadNum from crm_SaleLead where FID=(select FSaleLead from c
             return JsonHelper.ToJson(new ApiResult()
             {
                 Code = "ok",
-                Result = _public.GetOneData(54, FEntryID)
+                Result = _public.GetOneData((int)EnumBillKey.CRM_CustContact, FEntryID)
             });
         }
 
@@ -407,7 +406,7 @@ select COUNT(1) SaleleadNum from crm_SaleLead where FID=(select FSaleLead from c
                 return JsonHelper.ToJson(new ApiResult()
                 {
                     Code = "ok",
-                    Result = _public.GetListData(56, FUserID, Page, 10, qt, Search, OrderByText, Order)
+                    Result = _public.GetListData((int)EnumBillKey.CRM_SaleLead, FUserID, Page, 10, qt, Search, OrderByText, Order)
                 });
             }
             catch(Exception ex)
@@ -427,7 +426,7 @@ select COUNT(1) SaleleadNum from crm_SaleLead where FID=(select FSaleLead from c
                 return JsonHelper.ToJson(new ApiResult()
                 {
                     Code = "ok",
-                    Result = _public.GetOneData(56, LeadID)
+                    Result = _public.GetOneData((int)EnumBillKey.CRM_SaleLead, LeadID)
                 });
             }
             catch(Exception ex)
@@ -465,7 +464,7 @@ select COUNT(1) SaleleadNum from crm_SaleLead where FID=(select FSaleLead from c
 
             string Item = "";
             Item += "\"sex\":" + JsonHelper.ToJson(ds.Tables[0]) + ",";
-            Item += "\"salelead\":" + ReplaceSeaColumnName(_public.GetSeaGroup(58,FUserID)) + ",";
+            Item += "\"salelead\":" + ReplaceSeaColumnName(_public.GetSeaGroup((int)EnumBillKey.CRM_SaleLeadSea,FUserID)) + ",";
             Item += "\"1016\":" + JsonHelper.ToJson(ds.Tables[1]) + ",";
             Item += "\"1014\":" + JsonHelper.ToJson(ds.Tables[2]) + ",";
             Item += "\"1017\":" + JsonHelper.ToJson(ds.Tables[3]);
@@ -520,7 +519,7 @@ drop table #table
                 return JsonHelper.ToJson(new ApiResult()
                 {
                     Code = "showMessage",
-                    Result = ex.Message.ToString()
+                    Result = ex.Message
                 });
             }
         }
@@ -565,7 +564,7 @@ drop table #table
                 return JsonHelper.ToJson(new ApiResult()
                 {
                     Code = "showMessage",
-                    Result = ex.Message.ToString()
+                    Result = ex.Message
                 });
             }
         }
@@ -610,7 +609,7 @@ drop table #table
                 return JsonHelper.ToJson(new ApiResult()
                 {
                     Code = "showMessage",
-                    Result = ex.Message.ToString()
+                    Result = ex.Message
                 });
             }
         }
@@ -619,7 +618,7 @@ drop table #table
         {
             string strSql="";
             //执行或调整权限
-            string CrmTeamName=FBillID == 53 ? "crm_CustomerTeam" : FBillID == 54 ? "crm_CustContactTeam" : "crm_SaleLeadTeam";
+            string CrmTeamName=FBillID == (int)EnumBillKey.CRM_Customer ? "crm_CustomerTeam" : FBillID == (int)EnumBillKey.CRM_CustContact ? "crm_CustContactTeam" : "crm_SaleLeadTeam";
             if(Type=="add")
             {
                 strSql=@"update " + CrmTeamName + @" set FPower=1 where FUserID=@Member and FID=@FID ";

@@ -44,11 +44,11 @@ insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDep
             //部分情况为导入修改
             else if (_action == "修改")
             {
-                DataSet FormPageQuery_DS = QueryActionJurisdiction(LeadID.ToString(), FUserID, "销售线索");
+                DataSet Jurisdiction_DS = QueryActionJurisdiction(LeadID.ToString(), FUserID, "销售线索");
 
 
 
-                if (FormPageQuery_DS.Tables[0].Rows[0][0].ToString() == "true" || FormPageQuery_DS.Tables[1].Rows[0][0].ToString() == "true" || FormPageQuery_DS.Tables[2].Rows[0][0].ToString() == "true")
+                if (Jurisdiction_DS.Tables[0].Rows[0][0].ToString() == "true" || Jurisdiction_DS.Tables[1].Rows[0][0].ToString() == "true" || Jurisdiction_DS.Tables[2].Rows[0][0].ToString() == "true")
                 {
                     sql = "update crm_SaleLead set FDeptID=@FDeptID,FCompanyID=@FCompanyID,FNumber=@Number,FName=@Name,FSex=@Sex,FCompanyName=@CompanyName,FDeptName=@DeptName,FPost=@Post,FEquipment=@Equipment,FUseBrand=@UseBrand,\r\nFUseModel=@UseModel,FToSeaID=@Sea,FForm=@Form,FNote=@Note,FMobilePhone=@Mobile,FPhone=@Phone,FEmail=@Email,FAddress=@Address,FPostalCode=@Postal,FWebSite=@Url,FModifierID=@UserID,FModifierDate=@Time   \r\nwhere FID=@LeadID " + Environment.NewLine;
                 }
@@ -119,8 +119,8 @@ insert into crm_SaleLead(FDeptID,FCompanyID,FNumber,FName,FSex,FCompanyName,FDep
             if (TestIsInt(LeadID))
             {
 
-                DataSet FormPage_DB = QueryActionJurisdiction(LeadID, FUser, "销售线索");
-                if (FormPage_DB.Tables[0].Rows[0][0].ToString() == "true" || FormPage_DB.Tables[2].Rows[0][0].ToString() == "true")
+                DataSet Jurisdiction_DS = QueryActionJurisdiction(LeadID, FUser, "销售线索");
+                if (Jurisdiction_DS.Tables[0].Rows[0][0].ToString() == "true" || Jurisdiction_DS.Tables[2].Rows[0][0].ToString() == "true")
                 {
                     string sql = "delete from crm_SaleLead where FID in("+ LeadID + ") " + Environment.NewLine + "  delete from crm_SaleLeadTeam where FID in(" + LeadID + ") ";
 
@@ -168,9 +168,8 @@ where " + Where + "  order by t1.FID desc ";
             #endregion
 
 
-            DataSet SaleLeadSeaList_DS = sqlHelper.GetDataSet(sql, parm, CommandType.Text);
 
-            return JsonHelper.ToJson(new ApiResult() { Code = "ok", Result = SaleLeadSeaList_DS });
+            return JsonHelper.ToJson(new ApiResult() { Code = "ok", Result = sqlHelper.GetDataSet(sql, parm, CommandType.Text) });
         }
 
         //查询线索海下的线索列表
@@ -208,9 +207,8 @@ select ISNULL(t2.[count],0) [count],ISNULL(t1.FMax,0) FMax from crm_SaleLeadSea 
                 new SqlParameter("@FUserID",FUserID)
             };
 
-            DataSet SaleLeadSeaLeadList_DS = sqlHelper.GetDataSet(sql, parm, CommandType.Text);
 
-            return JsonHelper.ToJson(new ApiResult() { Code = "ok", Result = SaleLeadSeaLeadList_DS });
+            return JsonHelper.ToJson(new ApiResult() { Code = "ok", Result = sqlHelper.GetDataSet(sql, parm, CommandType.Text) });
 
 
 
@@ -267,8 +265,7 @@ else
 
                 try
                 {
-                    DataSet ReceiveSaleLeadResult_DS = sqlHelper.GetDataSet(sql, parm, CommandType.Text);
-                    return JsonHelper.ToJson(new ApiResult() { Code = "ok", Result = ReceiveSaleLeadResult_DS });
+                    return JsonHelper.ToJson(new ApiResult() { Code = "ok", Result = sqlHelper.GetDataSet(sql, parm, CommandType.Text) });
                 }
                 catch (Exception a)
                 {
@@ -333,10 +330,10 @@ update crm_SaleLead set FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=
             }
 
 
-            string P_Reiust = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FUserID);
-            if (P_Reiust != null)
+            string SeaCheckMessage = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FUserID);
+            if (SeaCheckMessage != null)
             {
-                return P_Reiust;
+                return SeaCheckMessage;
             }
             string sql = @"
 declare  @IsNotManageUser int,@TimeLack int,@ExceedNumber int;--1.进行操作的用户是不是管理员 2,用于获得已有负责人的线索，避免数据覆盖 3,超过个数 以下别名FMax:该线索池的限制人数量 , ReceiptNumber: 领取人在该线索池的已领取数量 , LeadNumber: 当次领取的所有线索在同一线索池的线索数量
@@ -345,14 +342,14 @@ drop table #table
 End 
     select distinct t1.FModifierDate,FToSeaID,t1.FID,t1.FName,t1.FToUser,t2.FName FToSeaName,(select nullif(FMax,0) from crm_SaleLeadSea where FID=t1.FToSeaID) FMax,(select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FToUser=@FUserID) ReceiptNumber,
     (select COUNT(1) from crm_SaleLead where FToSeaID=t1.FToSeaID and FID in(" + LeadID + ") ) LeadNumber,(select COUNT(1) from crm_SaleLeadSeaManageUser where FID=t1.FToSeaID and FUserID=@ActionUser) IsNotManageUser into #table from \r\n    crm_SaleLead t1 left join crm_SaleLeadSea t2 on t2.FID = t1.FToSeaID where t1.FID in(" + LeadID + ")\r\n\r\n    select @ExceedNumber = COUNT(1) from #table where LeadNumber+ReceiptNumber>FMax   \r\n	select @TimeLack=COUNT(1) from #table where DATEADD(SECOND,5,FModifierDate)>GETDATE()\r\n\r\n    if @ExceedNumber > 0\r\n        select distinct 'ExceedNumber' ErrorType,FToSeaName from #table where LeadNumber+ReceiptNumber>FMax --数量超出\r\n	else if @TimeLack>0 \r\n		select distinct 'TimeLack' ErrorType from #table  --时间不足\r\n	else \r\n\r\n    begin\r\n        if((select COUNT(1) from crm_SaleLeadTeam where FID in(" + LeadID + ") and FUserID=@FUserID)>0)  \r\n	        delete from crm_SaleLeadTeam where FID in(" + LeadID + ") and FUserID=@FUserID  \r\n        update crm_SaleLead set FGetStatus=1,FToUser=@FUserID,FModifierDate=GETDATE(),FModifierID=@ActionUser,FGetTime=GETDATE() where FID in(" + LeadID + ")  \r\n        select COUNT(1) num from crm_SaleLead where FID in(" + LeadID + ")   \r\n    end\r\ndrop table #table \r\n";
-            var paset = new SqlParameter[]{
+            var param = new SqlParameter[]{
                 new SqlParameter("@FUserID",FUserID),
                 new SqlParameter("@ActionUser",ActionUser),
                 
             };
 
 
-            string resut = sqlHelper.GetDataSet(sql, paset, CommandType.Text).Tables[0].Rows[0][0].ToString();
+            string resut = sqlHelper.GetDataSet(sql, param, CommandType.Text).Tables[0].Rows[0][0].ToString();
             try
             {
                 return JsonHelper.ToJson(new ApiResult() { Code = "ok", Result = (Convert.ToInt32(resut) > 0 ? "操作成功" : "操作失败") });
@@ -382,10 +379,10 @@ End
             }
 
 
-            string P_Reiust = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FToUserID);
-            if (P_Reiust != null)
+            string SeaCheckMessage = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FToUserID);
+            if (SeaCheckMessage != null)
             {
-                return P_Reiust;
+                return SeaCheckMessage;
             }
             string SeaID = "select FToSeaID from crm_SaleLead where FID in(" + LeadID + ") ";
             string seaid_str = string.Empty;
@@ -445,10 +442,10 @@ else
             }
 
 
-            string P_Reiust = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FToUserID);
-            if (P_Reiust != null)
+            string SeaCheckMessage = QuerySeaMemberAndCount("crm_SaleLead", LeadID, FToUserID);
+            if (SeaCheckMessage != null)
             {
-                return P_Reiust;
+                return SeaCheckMessage;
             }
 
 

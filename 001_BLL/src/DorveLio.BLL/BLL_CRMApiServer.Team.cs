@@ -38,7 +38,7 @@ namespace DorveLio.BLL
             }
             catch (Exception ex)
             {
-                return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = ex.Message.ToString() });
+                return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = ex.Message });
             }
         }
 
@@ -65,7 +65,7 @@ namespace DorveLio.BLL
             }
             catch (Exception ex)
             {
-                return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = ex.Message.ToString() });
+                return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = ex.Message });
             }
         }
 
@@ -92,7 +92,7 @@ namespace DorveLio.BLL
             }
             catch (Exception ex)
             {
-                return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = ex.Message.ToString() });
+                return JsonHelper.ToJson(new ApiResult() { Code = ApiResultCode.showMessage.ToString(), Result = ex.Message });
             }
         }
         #endregion
@@ -118,7 +118,7 @@ namespace DorveLio.BLL
             if (TestIsInt(Member) && IsIdList(Member) && IsIdList(CustomerID))
             {
                 //判断操作权限   功能负责人/客户负责人/客户当前用户/负责人权限
-                DataSet DS = QueryActionJurisdiction(CustomerID.ToString(), Convert.ToInt32(ActionUser), "客户");
+                DataSet DS = QueryActionJurisdiction(CustomerID, Convert.ToInt32(ActionUser), "客户");
                 if (DS.Tables[0].Rows[0][0].ToString() == "true" || (DS.Tables[1].Rows[0][0].ToString() == "true" || DS.Tables[2].Rows[0][0].ToString() == "true"))
                 {
                     string sql = "";
@@ -227,7 +227,7 @@ namespace DorveLio.BLL
             if (TestIsInt(Member) && IsIdList(Member) && IsIdList(EntryID))
             {
                 //判断操作权限   功能负责人/联系人负责人/联系人当前用户/负责人权限
-                DataSet DS = QueryActionJurisdiction(EntryID.ToString(), Convert.ToInt32(ActionUser), "联系人");
+                DataSet DS = QueryActionJurisdiction(EntryID, ActionUser, "联系人");
                 if (DS.Tables[0].Rows[0][0].ToString() == "true" || (DS.Tables[1].Rows[0][0].ToString() == "true" || DS.Tables[2].Rows[0][0].ToString() == "true") || JudgeJurisdiction == false)
                 {
                     //拼接添加团队成员语句
@@ -561,8 +561,7 @@ select '1' ErrorType
 ";
                 SqlParameter[] parameters = { new SqlParameter("@Sale", Sale), new SqlParameter("@UserID", UserID) };
 
-                DataSet dsResult = sqlHelper.GetDataSet(sql, parameters);
-                string Result = dsResult.Tables[0].Rows[0][0].ToString();
+                string Result = sqlHelper.GetDataSet(sql, parameters).Tables[0].Rows[0][0].ToString();
 
                 try
                 {
@@ -688,7 +687,7 @@ drop table #table ";
                 return false;
             string sql = "select count(1) from " + TableName + " where " + (TableName == "crm_CustContact" ? "FEntryID" : "FID") + "=@ID and FBan=1";
             SqlParameter[] parameters = { new SqlParameter("@ID", ID) };
-            if (Convert.ToInt32(sqlHelper.ExecuteScalar(sql, parameters)) > 0)
+            if (sqlHelper.ExecuteScalar(sql, parameters) > 0)
             {
                 return true;
             }

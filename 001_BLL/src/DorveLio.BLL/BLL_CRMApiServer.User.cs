@@ -255,9 +255,8 @@ where t1.FBan=0 and (t1.FMobilePhone=@account or t1.FEmail=@account or t1.FNumbe
         /// <returns></returns>
         public int BindingInfo(int FID, string Phone)
         {
-            string sql = string.Empty;
 
-            sql = "update t_User set FMobilePhone=@Phone where FID=@FID  ";
+            string sql = "update t_User set FMobilePhone=@Phone where FID=@FID  ";
             SqlParameter[] param = new SqlParameter[] { new SqlParameter("@Phone", Phone == "" ? System.DBNull.Value : (Object)Phone),
                     new SqlParameter("@FID", FID)};
             return sqlHelper.ExecuteNonQuery(sql, param, CommandType.Text);
@@ -586,7 +585,7 @@ else
             }
             catch (Exception ex)
             {
-                return JsonHelper.ToJson(new ApiResult { Code = "showMessage", Result = ex.Message.ToString() });
+                return JsonHelper.ToJson(new ApiResult { Code = "showMessage", Result = ex.Message });
             }
         }
         /// <summary>

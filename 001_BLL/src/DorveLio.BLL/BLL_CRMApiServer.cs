@@ -341,9 +341,8 @@ drop table #table ";
 insert into crm_WorkCircle(FUserID,FContent,FType,FVisitType,FvisitObject,FAddress,FLongitude,FLatitude,FDateTime,FLikeNum,FForwardNum,FIsForward,FFromPort,FOpenType) 
 values(@FID,@Content,@FType,@FVisitType,@FvisitObject,@FAddress,@FLongitude,@FLatitude,@Time,0,0,0,'微信小程序',@FOpenType);
 SELECT SCOPE_IDENTITY(); " + Environment.NewLine;
-            SqlParameter[] param = null;
 
-            param = new SqlParameter[]{
+            SqlParameter[] param = new SqlParameter[]{
                             new SqlParameter("@FID",FUserID),
                             new SqlParameter("@Content",Cont),
                             new SqlParameter("@Time",DateTime.Now),
@@ -384,7 +383,7 @@ SELECT SCOPE_IDENTITY(); " + Environment.NewLine;
             }
             catch (Exception ex)
             {
-                return JsonHelper.ToJson(new ApiResult() { Code = "showMessage", Result = ex.Message.ToString() });
+                return JsonHelper.ToJson(new ApiResult() { Code = "showMessage", Result = ex.Message });
             }
 
         }
@@ -433,7 +432,7 @@ SELECT SCOPE_IDENTITY(); " + Environment.NewLine;
             return JsonHelper.ToJson(new ApiResult()
             {
                 Code = "ok",
-                Result = _public.GetListData(53, FUserID, Page, 10, queryCodes, Search, OrderByText, Order)
+                Result = _public.GetListData((int)EnumBillKey.CRM_Customer, FUserID, Page, 10, queryCodes, Search, OrderByText, Order)
             });
         }
 
