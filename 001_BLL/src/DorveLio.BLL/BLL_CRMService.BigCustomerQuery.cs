@@ -367,8 +367,7 @@ namespace DorveLio.BLL
 
         public DataSet QueryCustOrg(string CustomerID)
         {
-            string strSql = "";
-            strSql = @"select * from crm_BigCustContactOrg";
+            string strSql = @"select * from crm_BigCustContactOrg";
             return sqlHelper.GetDataSet(strSql, null, CommandType.Text);
         }
 

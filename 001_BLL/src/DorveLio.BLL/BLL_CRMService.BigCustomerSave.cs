@@ -54,17 +54,17 @@ namespace DorveLio.BLL
         {
             if ("add".Equals(operate))
             {
-                JObject strostr = (JObject)JsonConvert.DeserializeObject(JsonData);
+                JObject formJson = (JObject)JsonConvert.DeserializeObject(JsonData);
                 SqlParameter[] parameterss = 
                 { 
                    new SqlParameter("@FCustomerID",FBigCustomerID),    
-                     new SqlParameter("@name",strostr["struname"].ToString()),
-                    new SqlParameter("@topstruid", strostr["topstruid"].ToString()),
-                   new SqlParameter("@topstrutype", Convert.ToInt32(strostr["topstrutype"].ToString()))   
+                     new SqlParameter("@name",formJson["struname"].ToString()),
+                    new SqlParameter("@topstruid", formJson["topstruid"].ToString()),
+                   new SqlParameter("@topstrutype", Convert.ToInt32(formJson["topstrutype"].ToString()))   
                   
                 }; string sqlst = "select count(1) from crm_bigcustomer_Structure  where status=0 and panel=@topstruid and type=@topstrutype and name=@name and FCustomerID=@FCustomerID";
-                var iou = sqlHelper.ExecuteScalar(sqlst, parameterss);
-                if (iou > 0)
+                var sameNameCount = sqlHelper.ExecuteScalar(sqlst, parameterss);
+                if (sameNameCount > 0)
                 {
                     return "系统已维护相同的节点名称";
                 }
@@ -75,19 +75,19 @@ namespace DorveLio.BLL
                     SqlParameter[] parameters = 
                 { 
                    new SqlParameter("@FCustomerID",FBigCustomerID),    
-                     new SqlParameter("@name",strostr["struname"].ToString()),
-                    new SqlParameter("@strudescribe", strostr["strudescribe"].ToString()),
-                    new SqlParameter("@topstrulevels", Convert.ToInt32(strostr["topstrulevels"].ToString())),
-                   new SqlParameter("@topstruid", strostr["topstruid"].ToString()),
-                   new SqlParameter("@topstrutype", Convert.ToInt32(strostr["topstrutype"].ToString())),
+                     new SqlParameter("@name",formJson["struname"].ToString()),
+                    new SqlParameter("@strudescribe", formJson["strudescribe"].ToString()),
+                    new SqlParameter("@topstrulevels", Convert.ToInt32(formJson["topstrulevels"].ToString())),
+                   new SqlParameter("@topstruid", formJson["topstruid"].ToString()),
+                   new SqlParameter("@topstrutype", Convert.ToInt32(formJson["topstrutype"].ToString())),
                     new SqlParameter("@FUserID",FUserID) 
                 }; string sqlstr = @" INSERT INTO crm_bigcustomer_Structure
                 (FCustomerID,name,name_s,describe,levels,panel,type,createuser)
                  VALUES
                        (@FCustomerID,@name,@name,@strudescribe,@topstrulevels+1,@topstruid,@topstrutype,@FUserID)";
 
-                    int opu = sqlHelper.ExecuteNonQuery(sqlstr, parameters, CommandType.Text);
-                    if (opu <= 0)
+                    int rowsAffected = sqlHelper.ExecuteNonQuery(sqlstr, parameters, CommandType.Text);
+                    if (rowsAffected <= 0)
                     {
                         return "操作失败";
                     }
@@ -101,28 +101,28 @@ namespace DorveLio.BLL
             }
             else if ("edit".Equals(operate))
             {
-                JObject strostr = (JObject)JsonConvert.DeserializeObject(JsonData);
+                JObject formJson = (JObject)JsonConvert.DeserializeObject(JsonData);
                 SqlParameter[] parameterss = 
                 { 
                    new SqlParameter("@FCustomerID",FBigCustomerID),    
-                     new SqlParameter("@name",strostr["struname"].ToString()),
-                    new SqlParameter("@topstruid", strostr["topstruid"].ToString()),
-                   new SqlParameter("@topstrutype", Convert.ToInt32(strostr["topstrutype"].ToString()))   
+                     new SqlParameter("@name",formJson["struname"].ToString()),
+                    new SqlParameter("@topstruid", formJson["topstruid"].ToString()),
+                   new SqlParameter("@topstrutype", Convert.ToInt32(formJson["topstrutype"].ToString()))   
                   
                 }; string sqlst = @"select count(1) from crm_bigcustomer_Structure  where status=0 
                   and panel in (select panel from crm_bigcustomer_Structure where uuid =@topstruid) 
                   and type=@topstrutype and name=@name and FCustomerID=@FCustomerID and uuid<>@topstruid";
-                var iou = sqlHelper.ExecuteScalar(sqlst, parameterss);
-                if (iou > 0)
+                var sameNameCount = sqlHelper.ExecuteScalar(sqlst, parameterss);
+                if (sameNameCount > 0)
                 {
                     return "系统已维护相同的节点名称";
                 }
                 else
                 {
                     SqlParameter[] parameters = { 
-                     new SqlParameter("@name",strostr["struname"].ToString()),
-                    new SqlParameter("@strudescribe", strostr["strudescribe"].ToString()),                  
-                   new SqlParameter("@topstruid", strostr["topstruid"].ToString()),            
+                     new SqlParameter("@name",formJson["struname"].ToString()),
+                    new SqlParameter("@strudescribe", formJson["strudescribe"].ToString()),                  
+                   new SqlParameter("@topstruid", formJson["topstruid"].ToString()),            
                     new SqlParameter("@FUserID",FUserID) 
                 }; string sqlstr = @" UPDATE crm_bigcustomer_Structure
                            SET name = @name
@@ -132,8 +132,8 @@ namespace DorveLio.BLL
 	                         ,updatetime=getdate() 
                          WHERE uuid= @topstruid";
 
-                    int opu = sqlHelper.ExecuteNonQuery(sqlstr, parameters, CommandType.Text);
-                    if (opu <= 0)
+                    int rowsAffected = sqlHelper.ExecuteNonQuery(sqlstr, parameters, CommandType.Text);
+                    if (rowsAffected <= 0)
                     {
                         return "操作失败";
                     }
@@ -147,15 +147,15 @@ namespace DorveLio.BLL
             }
             else if ("addzjt".Equals(operate))
             {
-                JObject strostr = (JObject)JsonConvert.DeserializeObject(JsonData);
+                JObject formJson = (JObject)JsonConvert.DeserializeObject(JsonData);
                 SqlParameter[] parameterss = 
                 { 
                    new SqlParameter("@FCustomerID",FBigCustomerID),    
-                     new SqlParameter("@struid",strostr["struid"].ToString()),
-                    new SqlParameter("@topstruid", strostr["topstruid"].ToString())
+                     new SqlParameter("@struid",formJson["struid"].ToString()),
+                    new SqlParameter("@topstruid", formJson["topstruid"].ToString())
                 }; string sqlst = "select count(1) from crm_bigcustomer_Structure  where status=0 and panel=@topstruid and type=1 and name=@struid and FCustomerID=@FCustomerID";
-                var iou = sqlHelper.ExecuteScalar(sqlst, parameterss);
-                if (iou > 0)
+                var sameNameCount = sqlHelper.ExecuteScalar(sqlst, parameterss);
+                if (sameNameCount > 0)
                 {
                     return "系统已维护相同的节点名称";
                 }
@@ -164,19 +164,19 @@ namespace DorveLio.BLL
                     SqlParameter[] parameters = 
                 { 
                    new SqlParameter("@FCustomerID",FBigCustomerID),    
-                     new SqlParameter("@name",strostr["struid"].ToString()),
-                    new SqlParameter("@name_s",strostr["struid"].ToString()),
-                    new SqlParameter("@topstrulevels", Convert.ToInt32(strostr["topstrulevels"].ToString())),
-                   new SqlParameter("@topstruid", strostr["topstruid"].ToString()),
-                   new SqlParameter("@topstrutype", Convert.ToInt32(strostr["topstrutype"].ToString())),
+                     new SqlParameter("@name",formJson["struid"].ToString()),
+                    new SqlParameter("@name_s",formJson["struid"].ToString()),
+                    new SqlParameter("@topstrulevels", Convert.ToInt32(formJson["topstrulevels"].ToString())),
+                   new SqlParameter("@topstruid", formJson["topstruid"].ToString()),
+                   new SqlParameter("@topstrutype", Convert.ToInt32(formJson["topstrutype"].ToString())),
                     new SqlParameter("@FUserID",FUserID) 
                 }; string sqlstr = @" INSERT INTO crm_bigcustomer_Structure
                 (FCustomerID,name,name_s,levels,panel,type,createuser)
                  VALUES
                        (@FCustomerID,@name,@name_s,@topstrulevels+1,@topstruid,@topstrutype,@FUserID)";
 
-                    int opu = sqlHelper.ExecuteNonQuery(sqlstr, parameters, CommandType.Text);
-                    if (opu <= 0)
+                    int rowsAffected = sqlHelper.ExecuteNonQuery(sqlstr, parameters, CommandType.Text);
+                    if (rowsAffected <= 0)
                     {
                         return "操作失败";
                     }
@@ -190,27 +190,27 @@ namespace DorveLio.BLL
             }
             else if ("editzjt".Equals(operate))
             {
-                JObject strostr = (JObject)JsonConvert.DeserializeObject(JsonData);
+                JObject formJson = (JObject)JsonConvert.DeserializeObject(JsonData);
                 SqlParameter[] parameterss = 
                 { 
                    new SqlParameter("@FCustomerID",FBigCustomerID),    
-                     new SqlParameter("@name",strostr["struid"].ToString()),
-                    new SqlParameter("@topstruid", strostr["topstruid"].ToString()),
-                   new SqlParameter("@topstrutype", Convert.ToInt32(strostr["topstrutype"].ToString()))   
+                     new SqlParameter("@name",formJson["struid"].ToString()),
+                    new SqlParameter("@topstruid", formJson["topstruid"].ToString()),
+                   new SqlParameter("@topstrutype", Convert.ToInt32(formJson["topstrutype"].ToString()))   
                   
                 }; string sqlst = @"select count(1) from crm_bigcustomer_Structure  where status=0 
                                and panel in (select panel from crm_bigcustomer_Structure where uuid =@topstruid) 
                                and type=@topstrutype and name=@name and FCustomerID=@FCustomerID";
-                var iou = sqlHelper.ExecuteScalar(sqlst, parameterss);
-                if (iou > 0)
+                var sameNameCount = sqlHelper.ExecuteScalar(sqlst, parameterss);
+                if (sameNameCount > 0)
                 {
                     return "系统已维护相同的节点名称";
                 }
                 else
                 {
                     SqlParameter[] parameters = { 
-                     new SqlParameter("@name",strostr["struid"].ToString()),                  
-                   new SqlParameter("@topstruid", strostr["topstruid"].ToString()),            
+                     new SqlParameter("@name",formJson["struid"].ToString()),                  
+                   new SqlParameter("@topstruid", formJson["topstruid"].ToString()),            
                     new SqlParameter("@FUserID",FUserID) 
                 }; string sqlstr = @" UPDATE crm_bigcustomer_Structure
                                         SET name = @name
@@ -219,8 +219,8 @@ namespace DorveLio.BLL
              	                         ,updatetime=getdate() 
                                       WHERE uuid= @topstruid";
 
-                    int opu = sqlHelper.ExecuteNonQuery(sqlstr, parameters, CommandType.Text);
-                    if (opu <= 0)
+                    int rowsAffected = sqlHelper.ExecuteNonQuery(sqlstr, parameters, CommandType.Text);
+                    if (rowsAffected <= 0)
                     {
                         return "操作失败";
                     }
@@ -237,9 +237,9 @@ namespace DorveLio.BLL
             }
             else if ("peopleandpower".Equals(operate))
             {
-                JObject strostr = (JObject)JsonConvert.DeserializeObject(JsonData);
-                string[] alertpowerstr = strostr["alertpower3"].ToString().Split(',');
-                string[] selectpowerstr = strostr["selectpower3"].ToString().Split(',');
+                JObject formJson = (JObject)JsonConvert.DeserializeObject(JsonData);
+                string[] alertpowerstr = formJson["alertpower3"].ToString().Split(',');
+                string[] selectpowerstr = formJson["selectpower3"].ToString().Split(',');
                 Dictionary<Object[], SqlParameter[]> SqlList = new Dictionary<Object[], SqlParameter[]>();
 
                 string mystr = "";
@@ -261,8 +261,8 @@ namespace DorveLio.BLL
 
                     }
                     paraList.Add(new SqlParameter("@FCustomerID" + i.ToString(), FBigCustomerID));
-                    paraList.Add(new SqlParameter("@usercode" + i.ToString(), strostr["usercode"].ToString()));
-                    paraList.Add(new SqlParameter("@username" + i.ToString(), SqlNull(strostr["username"]) == DBNull.Value ? SqlNull(strostr["username"]) : SqlNull(strostr["username"])));
+                    paraList.Add(new SqlParameter("@usercode" + i.ToString(), formJson["usercode"].ToString()));
+                    paraList.Add(new SqlParameter("@username" + i.ToString(), SqlNull(formJson["username"]) == DBNull.Value ? SqlNull(formJson["username"]) : SqlNull(formJson["username"])));
                     paraList.Add(new SqlParameter("@haverole" + i.ToString(), alertpowerstr[i].Replace("\"", "")));
                     paraList.Add(new SqlParameter("@powers" + i.ToString(), "修改"));
                     paraList.Add(new SqlParameter("@createuser" + i.ToString(), FUserID));
@@ -287,8 +287,8 @@ namespace DorveLio.BLL
                     }
 
                     paraList.Add(new SqlParameter("@FCustomerID" + i.ToString(), FBigCustomerID));
-                    paraList.Add(new SqlParameter("@usercode" + i.ToString(), strostr["usercode"].ToString()));
-                    paraList.Add(new SqlParameter("@username" + i.ToString(), SqlNull(strostr["username"]) == DBNull.Value ? SqlNull(strostr["username"]) : SqlNull(strostr["username"])));
+                    paraList.Add(new SqlParameter("@usercode" + i.ToString(), formJson["usercode"].ToString()));
+                    paraList.Add(new SqlParameter("@username" + i.ToString(), SqlNull(formJson["username"]) == DBNull.Value ? SqlNull(formJson["username"]) : SqlNull(formJson["username"])));
                     paraList.Add(new SqlParameter("@haverole" + i.ToString(), selectpowerstr[i - 100].Replace("\"", "")));
                     paraList.Add(new SqlParameter("@powers" + i.ToString(), "查看"));
                     paraList.Add(new SqlParameter("@createuser" + i.ToString(), FUserID));

@@ -492,7 +492,7 @@ new System.Data.SqlClient.SqlParameter("@remark", jch["remark"]!=null?jch["remar
                 new System.Data.SqlClient.SqlParameter("@uuid",  key),
                     };
                 string sql2 = string.Format(@"select count(1) from crm_bigcustomer_info where uuid=@uuid and manager=@updateuser ");
-                if (Convert.ToInt32(sqlHelper.ExecuteScalar(sql2, para)) < 1 && Convert.ToInt32(sqlHelper.ExecuteScalar(sql0, param0)) < 1)
+                if (sqlHelper.ExecuteScalar(sql2, para) < 1 && sqlHelper.ExecuteScalar(sql0, param0) < 1)
                 {
                     return "你不是该资料的负责人，无权更改资料状态";
                 }
@@ -500,7 +500,7 @@ new System.Data.SqlClient.SqlParameter("@remark", jch["remark"]!=null?jch["remar
                 {
                     string sql1 = string.Format(@"select top 1 uuid_show,manager_name,organization_name from crm_bigcustomer_info where name in(select name from crm_bigcustomer_info where uuid=@uuid)  and status=0 and uuid<>@uuid ");
                     System.Data.DataSet ds = sqlHelper.GetDataSet(sql1, para1, System.Data.CommandType.Text);
-                    if (Convert.ToInt32(ds.Tables[0].Rows.Count) > 0)
+                    if (ds.Tables[0].Rows.Count > 0)
                     {
                         return "该同名资料已存在\n 资料编号:" + ds.Tables[0].Rows[0][0].ToString() + "\n 负责人:" + ds.Tables[0].Rows[0][1].ToString() + "\n 管理机构:" + ds.Tables[0].Rows[0][2].ToString();
 
@@ -541,7 +541,7 @@ new System.Data.SqlClient.SqlParameter("@remark", jch["remark"]!=null?jch["remar
                     };
                 string sql1 = string.Format(@"select count(1) from crm_bigcustomer_info where uuid=@uuid and manager=@updateuser ");
 
-                if (Convert.ToInt32(sqlHelper.ExecuteScalar(sql1, para)) < 1 && Convert.ToInt32(sqlHelper.ExecuteScalar(sql0, param0)) < 1)
+                if (sqlHelper.ExecuteScalar(sql1, para) < 1 && sqlHelper.ExecuteScalar(sql0, param0) < 1)
                 {
                     return "你不是该资料的负责人，无权更改资料状态";
                 }
@@ -1237,7 +1237,7 @@ new System.Data.SqlClient.SqlParameter("@group_uuid", key),
                 new System.Data.SqlClient.SqlParameter("@uuid",  key),
                     };
                 string sql1 = string.Format(@"select count(1) from crm_bigcustomer_Structure  where panel=@uuid and status=0");
-                if (Convert.ToInt32(sqlHelper.ExecuteScalar(sql1, para1)) > 0)
+                if (sqlHelper.ExecuteScalar(sql1, para1) > 0)
                 {
                     return "拥有子元素的结点不可以删除";
                 }
@@ -1269,7 +1269,7 @@ new System.Data.SqlClient.SqlParameter("@group_uuid", key),
                 new System.Data.SqlClient.SqlParameter("@uuid",  key),
                     };
                 string sql1 = string.Format(@"select count(1) from crm_bigcustomer_Structure  where panel=@uuid and status=0");
-                if (Convert.ToInt32(sqlHelper.ExecuteScalar(sql1, para1)) > 0)
+                if (sqlHelper.ExecuteScalar(sql1, para1) > 0)
                 {
                     return "拥有子元素的结点不可以删除";
                 }

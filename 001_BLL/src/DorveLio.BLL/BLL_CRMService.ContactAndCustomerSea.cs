@@ -109,7 +109,7 @@ namespace DorveLio.BLL
             string strsql = "";
             if (TestIsInt(ContactID))
             {
-                string Isok = IsBanAndPower("crm_CustContact", "crm_CustContactTeam", FUserID, ContactID.ToString());
+                string Isok = IsBanAndPower("crm_CustContact", "crm_CustContactTeam", FUserID, ContactID);
                 if (Isok == "OK")
                 {
                     strsql = @"delete from crm_CustContact where FEntryID in(" + ContactID + @") " + Environment.NewLine +
@@ -412,7 +412,7 @@ where t1.FID=@FID order by t1.FID desc ";
             }
             catch (Exception msg)
             {
-                return msg.Message.ToString();
+                return msg.Message;
             }
         }
         #endregion
@@ -521,7 +521,7 @@ where t1.FID=@FID order by t1.FID desc ";
             {
                 return "参数异常";
             }
-            string Isok = IsBanAndPower("crm_Customer", "crm_CustomerTeam", FUserID, CustomerID.ToString());
+            string Isok = IsBanAndPower("crm_Customer", "crm_CustomerTeam", FUserID, CustomerID);
             if (Isok == "OK")
             {
                 string strsql = @"update crm_Customer set FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in(" + CustomerID + @") and FToUser=@FUserID  " + Environment.NewLine +

@@ -206,7 +206,7 @@ namespace DorveLio.BLL
                     }
                     catch (Exception ex)
                     {
-                        result = ex.Message.ToString();
+                        result = ex.Message;
                     }
                 }
                 else
@@ -310,13 +310,13 @@ namespace DorveLio.BLL
             string result = "";
             if (TestIsInt(LeadID))
             {
-                string IsBan = IsBanAndPower("crm_SaleLead", "crm_SaleLeadTeam", FUserID, LeadID.ToString());
+                string IsBan = IsBanAndPower("crm_SaleLead", "crm_SaleLeadTeam", FUserID, LeadID);
                 if (IsBan == "OK")
                 {
                     string SqlQuery = @"
                         begin tran 
                             update crm_SaleLead set  FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=" + FUserID.ToString()
-                                      + @" where FID in(" + LeadID + @") and FToUser=" + Convert.ToInt32(FUserID).ToString()
+                                      + @" where FID in(" + LeadID + @") and FToUser=" + FUserID.ToString()
                                       + @"  
                             declare @Error int=@@ERROR
                             delete from crm_SaleLeadTeam where FID in(" + LeadID + @")
@@ -342,7 +342,7 @@ namespace DorveLio.BLL
                     }
                     catch (Exception ex)
                     {
-                        result = ex.Message.ToString();
+                        result = ex.Message;
                     }
                 }
                 else
