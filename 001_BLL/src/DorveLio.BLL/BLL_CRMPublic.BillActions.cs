@@ -33,11 +33,11 @@ namespace DorveLio.BLL
             }
             else if (FBillID == Convert.ToInt32(EnumBillKey.CRM_CustomerSea))
             {
-                SetBillTableName(53);
+                SetBillTableName((int)EnumBillKey.CRM_Customer);
             }
             else
             {
-                SetBillTableName(56);
+                SetBillTableName((int)EnumBillKey.CRM_SaleLead);
             }
 
             //线索公海、客户公海(本级及下级)树形列表,检查是否有客户，有就不能删除
@@ -82,54 +82,54 @@ namespace DorveLio.BLL
 
             if (FBillID == Convert.ToInt32(EnumBillKey.CRM_Customer))
             {
-                sql = $"delete crm_Customer where FID in({FIDs.ToString()})";
+                sql = $"delete crm_Customer where FID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $"delete crm_CustomerTeam where FID in({FIDs.ToString()})";
+                sql = $"delete crm_CustomerTeam where FID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $"delete crm_CustContactTeam where FID in(select FEntryID from crm_CustContact where FID in({FIDs.ToString()}))";
+                sql = $"delete crm_CustContactTeam where FID in(select FEntryID from crm_CustContact where FID in({FIDs}))";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $"delete crm_CustContact where FID in({FIDs.ToString()})";
+                sql = $"delete crm_CustContact where FID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $"delete crm_CustProductUsage where FCustID in({FIDs.ToString()})";
+                sql = $"delete crm_CustProductUsage where FCustID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
 
-                sql = $"update crm_SaleLead set FCustomerID=null where FCustomerID in({FIDs.ToString()})";
+                sql = $"update crm_SaleLead set FCustomerID=null where FCustomerID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
             }
             else if (FBillID == Convert.ToInt32(EnumBillKey.CRM_CustContact))
             {
-                sql = $"delete crm_CustContact where FEntryID in({FIDs.ToString()})";
+                sql = $"delete crm_CustContact where FEntryID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $"delete crm_CustContactTeam where FID in({FIDs.ToString()})";
+                sql = $"delete crm_CustContactTeam where FID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
             }
             else if (FBillID == Convert.ToInt32(EnumBillKey.CRM_SaleLead))
             {
-                sql = $"delete crm_SaleLead where FID in({FIDs.ToString()})";
+                sql = $"delete crm_SaleLead where FID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $"delete crm_SaleLeadTeam where FID in({FIDs.ToString()})";
+                sql = $"delete crm_SaleLeadTeam where FID in({FIDs})";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
             }
             else if (FBillID == Convert.ToInt32(EnumBillKey.CRM_SaleLeadSea))
             {
-                sql = $" delete from crm_SaleLeadSea where FID in({FIDs.ToString()}) ";
+                sql = $" delete from crm_SaleLeadSea where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $" delete from crm_SaleLeadSeaManageUser where FID in({FIDs.ToString()}) ";
+                sql = $" delete from crm_SaleLeadSeaManageUser where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $" delete from crm_SaleLeadSeaLeaguerUser where FID in({FIDs.ToString()}) ";
+                sql = $" delete from crm_SaleLeadSeaLeaguerUser where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $" update crm_SaleLead set FToSeaID=null where FToSeaID in({FIDs.ToString()}) ";
+                sql = $" update crm_SaleLead set FToSeaID=null where FToSeaID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
             }
             else if (FBillID == Convert.ToInt32(EnumBillKey.CRM_CustomerSea))
             {
-                sql = $" delete from crm_CustomerSea where FID in({FIDs.ToString()}) ";
+                sql = $" delete from crm_CustomerSea where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $" delete from crm_CustomerSeaManageUser where FID in({FIDs.ToString()}) ";
+                sql = $" delete from crm_CustomerSeaManageUser where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $" delete from crm_CustomerSeaLeaguerUser where FID in({FIDs.ToString()}) ";
+                sql = $" delete from crm_CustomerSeaLeaguerUser where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $" update crm_Customer set FToSeaID=null where FToSeaID in({FIDs.ToString()}) ";
+                sql = $" update crm_Customer set FToSeaID=null where FToSeaID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
             }
             else
@@ -140,7 +140,7 @@ namespace DorveLio.BLL
                 if object_id('tempdb..#cid') is not null Begin 
                 drop table #cid 
                 End 
-                select FID into #cid from crm_WorkCircle where FVisitType={((FBillID==Convert.ToInt32(EnumBillKey.CRM_SaleLead))?"0":((FBillID==Convert.ToInt32(EnumBillKey.CRM_Customer))?"1":"-1"))} and FvisitObject in({FIDs.ToString()}) 
+                select FID into #cid from crm_WorkCircle where FVisitType={((FBillID==Convert.ToInt32(EnumBillKey.CRM_SaleLead))?"0":((FBillID==Convert.ToInt32(EnumBillKey.CRM_Customer))?"1":"-1"))} and FvisitObject in({FIDs}) 
             	delete from crm_WorkCircle where FID in(select FID from #cid)
                 delete from crm_WorkCircleComment where FWorkCircleID in (select FID from #cid) 
                 delete from crm_Like where FWorkCircleID in (select FID from #cid)   
@@ -169,7 +169,7 @@ namespace DorveLio.BLL
             JObject obj = (JObject)JsonConvert.DeserializeObject(JsonData);
             string status = IsBanStatus(FBillID, FIDs.ToString());
             if (status != "OK") return status;
-            status = Is_QEDT_PowerStatus(FBillID, FUserID, "FTransfer", FIDs.ToString());
+            status = Is_QEDT_PowerStatus(FBillID, FUserID, "FTransfer", FIDs);
             if (status != "OK") return status;
             int FToUser = Convert.ToInt32(obj["FToUserID"].ToString());
             SetBillTableName(FBillID);
@@ -205,11 +205,11 @@ namespace DorveLio.BLL
                 sql = $@"
                     delete t1 from crm_CustomerTeam t1
                     left join crm_Customer t2 on t1.FID=t2.FID
-                    where t2.FID in({FIDs.ToString()}) {((IsEmptyTeam) ? "" : "and t1.FUserID=" + FToUser.ToString())}";
+                    where t2.FID in({FIDs}) {((IsEmptyTeam) ? "" : "and t1.FUserID=" + FToUser.ToString())}";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
                 if (IsSaveTeam)
                 {
-                    sql = $"insert into crm_CustomerTeam(FID,FUserID,FPower)select FID,FToUser,0 from crm_Customer where FID in({FIDs.ToString()}) and FToUser<>{ FToUser.ToString()}";
+                    sql = $"insert into crm_CustomerTeam(FID,FUserID,FPower)select FID,FToUser,0 from crm_Customer where FID in({FIDs}) and FToUser<>{ FToUser.ToString()}";
                     listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
                 }
                 if (IsContainContact)
@@ -218,7 +218,7 @@ namespace DorveLio.BLL
                         delete t1 from crm_CustContactTeam t1
                         left join crm_CustContact t2 on t1.FID=t2.FEntryID 
                         left join crm_Customer t3 on t2.FID=t3.FID
-                        where t3.FID in({FIDs.ToString()}){( (IsEmptyTeam) ? "" : " and t1.FUserID=" + FToUser.ToString())}";
+                        where t3.FID in({FIDs}){( (IsEmptyTeam) ? "" : " and t1.FUserID=" + FToUser.ToString())}";
                     listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
 
                     if (IsSaveContactTeam)
@@ -226,7 +226,7 @@ namespace DorveLio.BLL
                         sql = $@"
                         insert into crm_CustContactTeam(FID,FUserID,FPower)
                         select tt.FEntryID,tt.FToUser,0 from crm_CustContact tt
-                        left join crm_Customer t1 on tt.FID=t1.FID where t1.FID in({FIDs.ToString()}) and tt.FToUser<>{ FToUser.ToString()}";
+                        left join crm_Customer t1 on tt.FID=t1.FID where t1.FID in({FIDs}) and tt.FToUser<>{ FToUser.ToString()}";
                         listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
                     }
                 }
@@ -237,7 +237,7 @@ namespace DorveLio.BLL
                         delete t1 from crm_SaleLeadTeam t1
                         left join crm_SaleLead t2 on t1.FID=t2.FID 
                         left join crm_Customer t3 on t2.FID=t3.FSaleLead 
-                        where t3.FID in({FIDs.ToString()}){( (IsEmptyTeam) ? "" : " and t1.FUserID=" + FToUser.ToString())}";
+                        where t3.FID in({FIDs}){( (IsEmptyTeam) ? "" : " and t1.FUserID=" + FToUser.ToString())}";
                     listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
 
                     if (IsSaveSaleLeadTeam)
@@ -245,7 +245,7 @@ namespace DorveLio.BLL
                         sql = $@"
                         insert into crm_SaleLeadTeam(FID,FUserID,FPower)
                         select tt.FID,tt.FToUser,0 from crm_SaleLead tt
-                        left join crm_Customer t1 on tt.FID=t1.FSaleLead where t1.FID in({FIDs.ToString()}) and tt.FToUser<>{ FToUser.ToString()}";
+                        left join crm_Customer t1 on tt.FID=t1.FSaleLead where t1.FID in({FIDs}) and tt.FToUser<>{ FToUser.ToString()}";
                         listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
                     }
                 }
@@ -257,11 +257,11 @@ namespace DorveLio.BLL
                 sql = $@"
                 delete t1 from {TeamTable} t1
                 left join {Table} t2 on t1.FID=t2.{KeyName}
-                where t2.{KeyName} in({FIDs.ToString()}){((IsEmptyTeam) ? "" : " and t1.FUserID=" + FToUser.ToString())}";
+                where t2.{KeyName} in({FIDs}){((IsEmptyTeam) ? "" : " and t1.FUserID=" + FToUser.ToString())}";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
                 if (IsSaveTeam)
                 {
-                    sql = $"insert into {((FBillID == Convert.ToInt32(EnumBillKey.CRM_CustContact)) ? "crm_CustContactTeam" : "crm_SaleLeadTeam")}(FID,FUserID,FPower)select {KeyName},FToUser,0 from {((FBillID == Convert.ToInt32(EnumBillKey.CRM_CustContact)) ? "crm_CustContact" : "crm_SaleLead")} where {KeyName} in({FIDs.ToString()}) and FToUser<>{ FToUser.ToString()}";
+                    sql = $"insert into {((FBillID == Convert.ToInt32(EnumBillKey.CRM_CustContact)) ? "crm_CustContactTeam" : "crm_SaleLeadTeam")}(FID,FUserID,FPower)select {KeyName},FToUser,0 from {((FBillID == Convert.ToInt32(EnumBillKey.CRM_CustContact)) ? "crm_CustContact" : "crm_SaleLead")} where {KeyName} in({FIDs}) and FToUser<>{ FToUser.ToString()}";
                     listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
                 }
             }
@@ -301,20 +301,20 @@ namespace DorveLio.BLL
                 
             if (FBillID == Convert.ToInt32(EnumBillKey.CRM_Customer))
             {
-                sql = $"update crm_Customer set FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in({FIDs.ToString()})";
+                sql = $"update crm_Customer set FReturn=@Reason,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in({FIDs})";
                 SqlParameter[] paramsSql1 = { new SqlParameter("@Reason", Reason), new SqlParameter("@FUserID", FUserID) };
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, paramsSql1);
-                sql = $"delete from crm_CustomerTeam where FID in({FIDs.ToString()}) ";
+                sql = $"delete from crm_CustomerTeam where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
-                sql = $"update crm_CustContact set FToUser=null where FID in({FIDs.ToString()}) ";
+                sql = $"update crm_CustContact set FToUser=null where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
             }
             else if (FBillID == Convert.ToInt32(EnumBillKey.CRM_SaleLead))
             {
-                sql = $"update crm_SaleLead set FReturn=@Reason,FReturnIdentification=@FReturnIdentification,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in({FIDs.ToString()})";
+                sql = $"update crm_SaleLead set FReturn=@Reason,FReturnIdentification=@FReturnIdentification,FToUser=null,FGetStatus=0,FModifierDate=GETDATE(),FModifierID=@FUserID where FID in({FIDs})";
                 SqlParameter[] paramsSql1 = { new SqlParameter("@Reason", Reason), new SqlParameter("@FUserID", FUserID), new SqlParameter("@FReturnIdentification", FReturnIdentification) };
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, paramsSql1);
-                sql = $"delete from crm_SaleLeadTeam where FID in({FIDs.ToString()}) ";
+                sql = $"delete from crm_SaleLeadTeam where FID in({FIDs}) ";
                 listSql.Add(new object[] { Guid.NewGuid(), sql }, null);
             }
             else

@@ -32,7 +32,7 @@ namespace DorveLio.BLL
             string msg;
             if (_action == "新增" || _action == "修改")//公用方法都是这两个方法，其他操作要另外添加
             {
-                if (FBillID == 53 || FBillID == 54 || FBillID == 56)
+                if (FBillID == (int)EnumBillKey.CRM_Customer || FBillID == (int)EnumBillKey.CRM_CustContact || FBillID == (int)EnumBillKey.CRM_SaleLead)
                 {
                     msg = Save(FBillID, _action, JsonData, Convert.ToInt32(FIDs), FUserID);
                 }
@@ -156,17 +156,17 @@ namespace DorveLio.BLL
             SetBillTableName(FBillID);
             JObject obj = (JObject)JsonConvert.DeserializeObject(JsonData);
             string TextData = "";
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 TextData = obj["name"] + (obj["node"] == null ? "" : obj["node"].ToString()) + (obj["mobile"] == null ? "" : obj["mobile"].ToString()) + (obj["phone"] == null ? "" : obj["phone"].ToString()) + (obj["fax"] == null ? "" : obj["fax"].ToString()) +
                     (obj["email"] == null ? "" : obj["email"].ToString()) + (obj["address"] == null ? "" : obj["address"].ToString()) + (obj["url"] == null ? "" : obj["url"].ToString());
             }
-            else if (FBillID == 54)
+            else if (FBillID == (int)EnumBillKey.CRM_CustContact)
             {
                 TextData = obj["name"] + (obj["node"] == null ? "" : obj["node"].ToString()) + (obj["mobile"] == null ? "" : obj["mobile"].ToString()) + (obj["phone"] == null ? "" : obj["phone"].ToString()) + (obj["email"] == null ? "" : obj["email"].ToString()) +
                     (obj["address"] == null ? "" : obj["address"].ToString()) + (obj["Postal"] == null ? "" : obj["Postal"].ToString());
             }
-            else if (FBillID == 56)
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLead)
             {
                 TextData = obj["name"] + (obj["node"] == null ? "" : obj["node"].ToString()) + (obj["mobile"] == null ? "" : obj["mobile"].ToString()) + (obj["phone"] == null ? "" : obj["phone"].ToString()) + (obj["email"] == null ? "" : obj["email"].ToString()) +
                     (obj["address"] == null ? "" : obj["address"].ToString()) + (obj["Postal"] == null ? "" : obj["Postal"].ToString());
@@ -177,7 +177,7 @@ namespace DorveLio.BLL
             {
                 return result.Result.ToString();
             }
-            if (_action != "修改" && FBillID == 53)
+            if (_action != "修改" && FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 string errorMsg = QueryCustomerNameOrAddress(obj, "customer");
                 switch (errorMsg)
@@ -188,7 +188,7 @@ namespace DorveLio.BLL
                         return "已存在相同地址的客户";
                 }
             }
-            if (_action != "修改" && FBillID == 56)
+            if (_action != "修改" && FBillID == (int)EnumBillKey.CRM_SaleLead)
             {
                 //如果存在相同客户名称，则转为新增联系人
                 string sql = " select count(1) from crm_SaleLead where FMobilePhone=@FMobilePhone and FCompanyName=@FCompanyName ";
@@ -222,7 +222,7 @@ namespace DorveLio.BLL
                 }
             }
             string sqlMain = BLL_CRMAssist.Sql(FBillID, _action, FID);
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 keyValuePairs.Add(new object[] { Guid.NewGuid(), "delete from crm_CustomerBinding where FID={0}" }, null);
 
@@ -257,7 +257,7 @@ namespace DorveLio.BLL
                     });
                 }
             }
-            if (FBillID == 53 || FBillID == 56)
+            if (FBillID == (int)EnumBillKey.CRM_Customer || FBillID == (int)EnumBillKey.CRM_SaleLead)
             {
                 string business = obj["Business"] == null ? "" : obj["Business"].ToString();
                 if (business != "")
@@ -314,7 +314,7 @@ namespace DorveLio.BLL
                 if (Convert.ToInt64(msg) > 0)
                 {
                     OperationLog(FBillID, msg.ToString(), FUserID, _action);
-                    if (FBillID == 53)
+                    if (FBillID == (int)EnumBillKey.CRM_Customer)
                     {
                         if (_action == "新增")
                         {
@@ -385,7 +385,7 @@ namespace DorveLio.BLL
             int id = 0;
             if (int.TryParse(result.ToString(), out id))
             {
-                OperationLog(54, id.ToString(), FUserID, "新增线索存在同名客户，转新增联系人");
+                OperationLog((int)EnumBillKey.CRM_CustContact, id.ToString(), FUserID, "新增线索存在同名客户，转新增联系人");
                 return "AddContactOK";
             }
             else
@@ -428,13 +428,13 @@ namespace DorveLio.BLL
             string tableMain = "";
             string tableSeaManage = "";
             string tableSeaLeaguer = "";
-            if (FBillID == 58)
+            if (FBillID == (int)EnumBillKey.CRM_SaleLeadSea)
             {
                 tableMain = "crm_SaleLeadSea";
                 tableSeaManage = "crm_SaleLeadSeaManageUser";
                 tableSeaLeaguer = "crm_SaleLeadSeaLeaguerUser";
             }
-            else if (FBillID == 59)
+            else if (FBillID == (int)EnumBillKey.CRM_CustomerSea)
             {
                 tableMain = "crm_CustomerSea";
                 tableSeaManage = "crm_CustomerSeaManageUser";

@@ -1,5 +1,6 @@
 using DorveLio.Common;
 using DorveLio.Help;
+using DorveLio.Module;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -33,15 +34,15 @@ namespace DorveLio.BLL
             DataSet dataSet=null;
             switch (FBillId)
             {
-                case 53://客户
-                case 54://联系人
-                case 56://线索
+                case (int)EnumBillKey.CRM_Customer://客户
+                case (int)EnumBillKey.CRM_CustContact://联系人
+                case (int)EnumBillKey.CRM_SaleLead://线索
                     dataSet = GetNoSeaListData(FBillId, FUserID, FPage, FLimit, FSolutionSeaGroupID, FKeyWordJson, FOrderField, FAscDesc, _IsAdminRole);
                     break;
                 case 55://公共客户
                 case 57://公共线索
-                case 58://线索公海管理
-                case 59://客户公海管理
+                case (int)EnumBillKey.CRM_SaleLeadSea://线索公海管理
+                case (int)EnumBillKey.CRM_CustomerSea://客户公海管理
                     dataSet = GetSeaListData(FBillId, FUserID, FPage, FLimit, FSolutionSeaGroupID, FKeyWordJson, FOrderField, FAscDesc, _IsAdminRole);
                     break;
             }
@@ -113,7 +114,7 @@ namespace DorveLio.BLL
                 for (int i = 0; i < Json.Count; i++)
                 {
                     #region 标签
-                    if (FBillId == 53)
+                    if (FBillId == (int)EnumBillKey.CRM_Customer)
                     {
                         if (Json[i]["Field"].ToString() == "quyu" || Json[i]["Field"].ToString() == "shengji" || Json[i]["Field"].ToString() == "diqu")
                         {
@@ -169,19 +170,19 @@ namespace DorveLio.BLL
             #region 构造语句
             newSql = "";
             string GetStatusWhere = "";
-            if (FBillId == 53)
+            if (FBillId == (int)EnumBillKey.CRM_Customer)
             {
                 BillFieldTable = "crm_CustomerTeam";
                 newSql += Environment.NewLine + "select FID,FNumber,FName,FType,FTypeText,FToUserName,FToSeaName,FDeptName,FUsageLevelText,FRelationStatusText,FPhone,FProvinceText,FCityText,FCountyText,FAddress,FTradeText,FFormText,FBillerName,FBillerDate,FBan,FLongitude,FLatitude,FAgentLevelText,FLastFollowUpDate,isnull(FBusinessID,0) FBusinessID,isnull(FBusinessOpportunityID,0) FBusinessOpportunityID,isnull(FBusinessOpportunityContactID,0) FBusinessOpportunityContactID,FBusinessOpportunityName,FBusinessOpportunityContactName  \r\n                from view_crm_CustomerInfo t1 ";
                 GetStatusWhere = " and FGetStatus=1 ";
             }
-            else if (FBillId == 54)
+            else if (FBillId == (int)EnumBillKey.CRM_CustContact)
             {
                 BillFieldTable = "crm_CustContactTeam";
                 FIDFieldName = "FEntryID";
                 newSql += Environment.NewLine + "select * from view_crm_CustContact t1";
             }
-            else if (FBillId == 56)
+            else if (FBillId == (int)EnumBillKey.CRM_SaleLead)
             {
                 BillFieldTable = "crm_SaleLeadTeam";
                 newSql += Environment.NewLine + "select * from view_crm_SaleLead t1 ";
@@ -233,7 +234,7 @@ namespace DorveLio.BLL
                 FGetRule = "and 1=2";
             }
             newSql = newSql + " where 1=1 " + FGetRule + GetStatusWhere + " and (" + NewWhere + ")";
-            if (FBillId==56)
+            if (FBillId==(int)EnumBillKey.CRM_SaleLead)
             {
                 newSql += " and isnull(FCustomerID,0)=0 ";
             }
@@ -387,8 +388,7 @@ namespace DorveLio.BLL
             select isnull(MAX(" + Type + @"),1) from crm_RolePower tt
             inner join crm_RoleUser t1 on tt.FID=t1.FRoleID
             where t1.FUserID=" + FUserID.ToString() + " and tt.FBillID=" + FBillID.ToString();
-            int MaxPower = sqlHelper.ExecuteScalar(sql, null);
-            return MaxPower;
+            return sqlHelper.ExecuteScalar(sql, null);
         }
         #endregion
 
@@ -511,7 +511,7 @@ namespace DorveLio.BLL
                     or (FToSeaID in(select FID from #seaLeaguer)and FGoAndGetRule=0))--公海成员 and 分配领取规则=0" + Environment.NewLine;
                 }
             }
-             else if (FBillId == 59)
+             else if (FBillId == (int)EnumBillKey.CRM_CustomerSea)
             {
                 if (FSeaGroupID == -2)
                 {
@@ -520,7 +520,7 @@ namespace DorveLio.BLL
                 }
                 newSql = @"select * from view_crm_CustomerSea t1 where " + newWhere;
             }
-            else if (FBillId == 58)
+            else if (FBillId == (int)EnumBillKey.CRM_SaleLeadSea)
             {
                 if (FSeaGroupID == -2)
                 {
@@ -530,8 +530,7 @@ namespace DorveLio.BLL
                 newSql = @"select * from view_crm_SaleLeadSea t1 where " + newWhere;
             }
 
-            string ReturnSql = "";
-            ReturnSql = @"select ROW_NUMBER()over(order by " + FOrderField + " " + FAscDesc + @") num,* into #table from 
+            string ReturnSql = @"select ROW_NUMBER()over(order by " + FOrderField + " " + FAscDesc + @") num,* into #table from 
                 (" + newSql + @")t0 where 1=1 " + FGetRule;
             ReturnSql = ReturnSql + " select count(1) [count] from #table " + Environment.NewLine;
             ReturnSql = ReturnSql + " select top " + FLimit.ToString() + " * from #table where num>" + (FPage * FLimit).ToString() + " order by num" + Environment.NewLine;
@@ -576,7 +575,7 @@ namespace DorveLio.BLL
                     FieldStr.Append(dr["FieldName"]?.ToString()+",");
                 }
             }
-            string newSql = " select " + FieldStr.ToString() + " from " + ViewTable + " where " + (FBillID == 54 ? "FEntryID" : "FID") + " in (" + FIDs + ") ";
+            string newSql = " select " + FieldStr.ToString() + " from " + ViewTable + " where " + (FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID") + " in (" + FIDs + ") ";
             DataSet ds = sqlHelper.GetDataSet(newSql, null, CommandType.Text);
             dtBillField.TableName = "Table1";
             ds.Tables.Add(dtBillField);
@@ -597,7 +596,7 @@ namespace DorveLio.BLL
             {
                 return "参数错误";
             }
-            string IsBan = IsBanStatus(FBillID, FIDs.ToString());
+            string IsBan = IsBanStatus(FBillID, FIDs);
             if (IsBan != "OK")
             {
                 return IsBan;
@@ -615,8 +614,8 @@ namespace DorveLio.BLL
             insert into crm_OperationLog(FBillID,FObjID,FOperUserID,FOperType,FDate)
             select " + FBillID.ToString() + "," + main_id + "," + FUserID.ToString() + ",'合并（'+stuff((" + Environment.NewLine
                 + @"(
-	            select ','+t1.FName+'-'+CONVERT(varchar(10),t1." + (FBillID == 54 ? "FEntryID" : "FID") + @") from " + Table + @" t1
-	            where " + (FBillID == 54 ? "FEntryID" : "FID") + " in(" + FIDs + @")
+	            select ','+t1.FName+'-'+CONVERT(varchar(10),t1." + (FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID") + @") from " + Table + @" t1
+	            where " + (FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID") + " in(" + FIDs + @")
 	            for xml path('')
             )),1,1,'')+'）'," + Environment.NewLine
                 + @"getdate()
@@ -639,7 +638,7 @@ namespace DorveLio.BLL
             drop table #team
             ";
             SqlParametersList.Add(new object[] { Guid.NewGuid(), newSql }, null);
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 newSql = @"
                 if object_id('tempdb..#bind1') is not null Begin
@@ -679,7 +678,7 @@ namespace DorveLio.BLL
             }
             //删除合并的项，以及把合并的项更新
             List<string> ListFID = FIDs.Split(',').ToList();
-            ListFID.Remove(main_id.ToString());
+            ListFID.Remove(main_id);
             FIDs = string.Join(",", ListFID);
             DataTable dtBillField = GetMergeBillField(FBillID);
             string cusName = "";
@@ -705,14 +704,14 @@ namespace DorveLio.BLL
                     }
                 }
             }
-            newSql = @" update " + Table + " set " + newSql + " where " + (FBillID == 54 ? "FEntryID" : "FID") + "=" + main_id;
+            newSql = @" update " + Table + " set " + newSql + " where " + (FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID") + "=" + main_id;
             SqlParametersList.Add(new object[] { Guid.NewGuid(), newSql }, cols.ToArray());
             //转跟进记录关联修改
             newSql = @"update crm_WorkCircle set FvisitObject=" + main_id + " where FVisitType=" + FBillID.ToString() + @" and FvisitObject in(" + FIDs + @")";
             SqlParametersList.Add(new object[] { Guid.NewGuid(), newSql }, null);
             newSql = @"update crm_LocationPoint set FObject=" + main_id + " where FBillID=" + FBillID.ToString() + @" and FObject in(" + FIDs + @")";
             SqlParametersList.Add(new object[] { Guid.NewGuid(), newSql }, null);
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 newSql = @"update crm_CustContact set FID=" + main_id + @" where FID in(" + FIDs + @")";
                 SqlParametersList.Add(new object[] { Guid.NewGuid(), newSql }, null);
@@ -722,7 +721,7 @@ namespace DorveLio.BLL
                 SqlParametersList.Add(new object[] { Guid.NewGuid(), newSql }, new SqlParameter[] { new SqlParameter("@FServiceCustName", cusName) });
             }
             //删除合并的项
-            newSql = @"delete from " + Table + " where " + (FBillID == 54 ? "FEntryID" : "FID") + @" in(" + FIDs + @")";
+            newSql = @"delete from " + Table + " where " + (FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID") + @" in(" + FIDs + @")";
             SqlParametersList.Add(new object[] { Guid.NewGuid(), newSql }, null);
             return sqlHelper.ExecuteSqlTranParas(SqlParametersList);
         }
@@ -737,7 +736,7 @@ namespace DorveLio.BLL
         public DataSet GetOneData(int FBillID, int FID)
         {
             string sql = "select 1";
-            if (FBillID == 53)//客户
+            if (FBillID == (int)EnumBillKey.CRM_Customer)//客户
             {
                 sql = @"select t1.*,t2.FName FBanerName
                 from view_crm_CustomerInfo t1
@@ -747,17 +746,17 @@ namespace DorveLio.BLL
                 select * from crm_HMIAnalysis where FID= " + FID.ToString() + @"
                 ";
             }
-            else if (FBillID == 54)//联系人
+            else if (FBillID == (int)EnumBillKey.CRM_CustContact)//联系人
             {
                 sql = @"select * from view_crm_CustContact
                 where FEntryID= " + FID.ToString();
             }
-            else if (FBillID == 56)//线索
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLead)//线索
             {
                 sql = @"select * from view_crm_SaleLead
                 where FID= " + FID.ToString();
             }
-            else if (FBillID == 58)//线索公海
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLeadSea)//线索公海
             {
                 sql = @"select t1.FID,t1.FName,t1.FNumber,t1.FMax FLeadQty,t1.FBillerDate,t1.FModifierDate,t1.FParentID,t5.FName FParentName,
                 t2.FName FToUserName,t3.FName FBillerIDName,t4.FName FModifierName,t1.FReturnRule3,
@@ -774,7 +773,7 @@ namespace DorveLio.BLL
                 left join crm_SaleLeadSea t5 on t1.FParentID=t5.FID
                 where t1.FID=" + FID.ToString();
             }
-            else if (FBillID == 59)//客户公海
+            else if (FBillID == (int)EnumBillKey.CRM_CustomerSea)//客户公海
             {
                 sql = @"select t1.FID,t1.FName,t1.FNumber,t1.FMax FCustQty,t1.FBillerDate,t1.FModifierDate,t1.FParentID,t5.FName FParentName,
                 t2.FName FToUserName,t3.FName FBillerIDName,t4.FName FModifierName,t1.FReturnRule3,
@@ -800,11 +799,11 @@ namespace DorveLio.BLL
         public DataSet GetSeaGroup(int FBillID, int FUserID)
         {
             bool _IsAdminRole = IsAdminRole(FUserID);
-            string sql = "select FID,FName from " + (FBillID == 59 ? "crm_CustomerSea" : "crm_SaleLeadSea");
+            string sql = "select FID,FName from " + (FBillID == (int)EnumBillKey.CRM_CustomerSea ? "crm_CustomerSea" : "crm_SaleLeadSea");
             if (!_IsAdminRole)
             {
-                sql = sql + " where FID in(select FID from " + (FBillID == 59 ? "crm_CustomerSeaManageUser" : "crm_SaleLeadSeaManageUser") + " where FUserID=" + FUserID.ToString() + @") 
-                or FID in(select FID from " + (FBillID == 59 ? "crm_CustomerSeaLeaguerUser" : "crm_SaleLeadSeaLeaguerUser") + " where FUserID=" + FUserID.ToString() + ")";
+                sql = sql + " where FID in(select FID from " + (FBillID == (int)EnumBillKey.CRM_CustomerSea ? "crm_CustomerSeaManageUser" : "crm_SaleLeadSeaManageUser") + " where FUserID=" + FUserID.ToString() + @") 
+                or FID in(select FID from " + (FBillID == (int)EnumBillKey.CRM_CustomerSea ? "crm_CustomerSeaLeaguerUser" : "crm_SaleLeadSeaLeaguerUser") + " where FUserID=" + FUserID.ToString() + ")";
             }
             return sqlHelper.GetDataSet(sql, null, CommandType.Text);
         }

@@ -23,7 +23,7 @@ namespace DorveLio.BLL
         public string TransformationSaleLead(string Data, int FUserID, string FID,string _action="转换")
         {
             FID = NormalizeIdList(FID);
-            SetBillTableName(53);
+            SetBillTableName((int)EnumBillKey.CRM_Customer);
             JObject jobj = (JObject)JsonConvert.DeserializeObject(Data);
             string msg = QueryCustomerNameOrAddress(jobj, "customer");
             switch (msg)
@@ -76,7 +76,7 @@ namespace DorveLio.BLL
                 insert into crm_TransformationLog(FSaleLeadID,FBillID,FObjID,FUserID,FNote,FDate) 
                 values(@FSaleLeadID,54,@FContactID,@FBillerID,@Node,getdate())                
                 ";
-                        SQL_EntryList.Add(new object[] { Guid.NewGuid(), sql }, BLL_CRMAssist.Parameter(54, FUserID, (JObject)ary[i]).ToArray());
+                        SQL_EntryList.Add(new object[] { Guid.NewGuid(), sql }, BLL_CRMAssist.Parameter((int)EnumBillKey.CRM_CustContact, FUserID, (JObject)ary[i]));
                     }
                     //线索进入转换日志
                     SQL_EntryList.Add(new object[] { Guid.NewGuid(), "update crm_SaleLead set FCustomerID={0} where FID in(" + FID + ")" }, null);
@@ -96,7 +96,7 @@ namespace DorveLio.BLL
             values(@FRelationStatus,1,GETDATE(),@FType,@FToDeptID,@FDeptID,@FCompanyID,@FNumber,@FName,@BillerUserID,getdate(),@FToUser,@FUsageLevel,@FTrade,@FForm,@FNote,@FMobilePhone,@FPhone,@FFax,@FEmail,@FWebsite,@FAddress,@FProvince,@FCity,@FCounty,@FToSeaID,@FIsDeal,@FLatitude,@FLongitude,@FMapLocation,@FAgentLevel,@FMainProducts,@FAgentBrand,@FMarketAc,@FHMI,@FPLC,@FVFD,@FIsExact,@FDealerReferences,@FBusinessID,0,@FStepping,@FDriver,@FSensor,@FAnnualUsageJson);
             SELECT SCOPE_IDENTITY();
             ";
-                    List<SqlParameter> list = BLL_CRMAssist.Parameter(53, Convert.ToInt32(jobj["FToUser"].ToString()), jobj).ToList();
+                    List<SqlParameter> list = BLL_CRMAssist.Parameter((int)EnumBillKey.CRM_Customer, Convert.ToInt32(jobj["FToUser"].ToString()), jobj).ToList();
                     list.Add(new SqlParameter("@BillerUserID", FUserID));
                     list.Add(new SqlParameter("@FBusinessID", SqlNull(jobj["FBusinessID"])));
                     string FBusinessInfo = jobj["Business"] == null ? "" : jobj["Business"].ToString();
@@ -167,15 +167,15 @@ namespace DorveLio.BLL
                             for (int i = 0; i < ary.Count; i++)
                             {
                                 //操作日志
-                                OperationLog(56, ary[i]["FID"].ToString(), FUserID, _action);
+                                OperationLog((int)EnumBillKey.CRM_SaleLead, ary[i]["FID"].ToString(), FUserID, _action);
                                 //联系人转换日志
-                                OperationLog(54, sqlHelper.ExecuteScalar("select top 1 FEntryID from crm_CustContact where FID="+newFID1+" and FName=@FName order by FEntryID desc", new SqlParameter[] { new SqlParameter("@FName", ary[i]["FName"].ToString()) }).ToString(), FUserID, "销售线索【" + ary[i]["FName"].ToString() + "】" + _action);
+                                OperationLog((int)EnumBillKey.CRM_CustContact, sqlHelper.ExecuteScalar("select top 1 FEntryID from crm_CustContact where FID="+newFID1+" and FName=@FName order by FEntryID desc", new SqlParameter[] { new SqlParameter("@FName", ary[i]["FName"].ToString()) }).ToString(), FUserID, "销售线索【" + ary[i]["FName"].ToString() + "】" + _action);
                                 FCustomerName += (FCustomerName==""?"":",") + ary[i]["FName"].ToString();
                             }
                             //线索转换日志
-                            OperationLog(53, newFID1.ToString(), FUserID, "销售线索【" + FCustomerName + "】" + _action);
-                            string[] arr = ((JObject)jobj)["cat_PCC"].ToString().Split(',');
-                            InsertDefaultPoint(Convert.ToInt32(newFID1), 53, ((JObject)jobj)["address"].ToString(), arr[0], arr[1], arr[2]);
+                            OperationLog((int)EnumBillKey.CRM_Customer, newFID1.ToString(), FUserID, "销售线索【" + FCustomerName + "】" + _action);
+                            string[] arr = jobj["cat_PCC"].ToString().Split(',');
+                            InsertDefaultPoint(Convert.ToInt32(newFID1), (int)EnumBillKey.CRM_Customer, jobj["address"].ToString(), arr[0], arr[1], arr[2]);
                             return "OK";
                         }
                         else
@@ -206,11 +206,11 @@ namespace DorveLio.BLL
             FIDs = NormalizeIdList(FIDs);
             SetBillTableName(FBillID);//设置相应table
             JObject jsonObj = (JObject)JsonConvert.DeserializeObject(JsonData);
-            int ids = FIDs.ToString().Split(',').Length;//判断是单条领取还是批量领取
+            int ids = FIDs.Split(',').Length;//判断是单条领取还是批量领取
             string sql = @"
-            select 1 from " + Table + " where FBan=1 and FID in(" + FIDs.ToString() + ") --判断作废"
+            select 1 from " + Table + " where FBan=1 and FID in(" + FIDs + ") --判断作废"
             + @"
-            select 1 from " + Table + " where FGetStatus=1 and FID in(" + FIDs.ToString() + ") --判断是否有已经领取"
+            select 1 from " + Table + " where FGetStatus=1 and FID in(" + FIDs + ") --判断是否有已经领取"
             +
             @"
             
@@ -222,7 +222,7 @@ namespace DorveLio.BLL
                 SELECT U.FID,U.FParentID   
                 FROM " + SeaTable + @" U INNER JOIN T ON U.FID=T.FParentID
             )
-            select 1 from " + Table + " where FToSeaID in(select FID from T)  and (FID in(" + FIDs.ToString() + "))--判断成员权限"
+            select 1 from " + Table + " where FToSeaID in(select FID from T)  and (FID in(" + FIDs + "))--判断成员权限"
             +
             @"
             select FName=STUFF((SELECT '、'+FName FROM
@@ -234,7 +234,7 @@ namespace DorveLio.BLL
 		            select FToSeaID,max(t2.FMax)FMax,max(t2.FName)FName,COUNT(1) as addQty 
 		            from " + Table + @" tt
 		            left join " + SeaTable + @" t2 on tt.FToSeaID=t2.FID
-		            where tt.FID in(" + FIDs.ToString() + @")
+		            where tt.FID in(" + FIDs + @")
 		            and t2.FMax>0 --最大保有量需>0
 		            group by FToSeaID
 	            ) tt
@@ -254,7 +254,7 @@ namespace DorveLio.BLL
 			select FName=STUFF((SELECT '、'+FName FROM
             (
                 select t2.FName from crm_OperationLog t1
-                left join " + Table + " t2 on t1.FBillID=" + (FBillID == 59 ? 53 : (FBillID == 58 ? 56 : FBillID)) + @" and t1.FObjID=t2.FID
+                left join " + Table + " t2 on t1.FBillID=" + (FBillID == (int)EnumBillKey.CRM_CustomerSea ? (int)EnumBillKey.CRM_Customer : (FBillID == (int)EnumBillKey.CRM_SaleLeadSea ? (int)EnumBillKey.CRM_SaleLead : FBillID)) + @" and t1.FObjID=t2.FID
                 left join " + SeaTable + @" t3 on t2.FToSeaID=t3.FID 
                 where t1.FOperType like '%领取%' and t1.FObjID in(" + FIDs + @") and t3.FGetRule!=0 and dateadd(day,t3.FGetRule,t1.FDate)>GETDATE()
             )xx FOR XML PATH('')), 1, 1, '')
@@ -282,9 +282,9 @@ namespace DorveLio.BLL
             {
                 if (ids == 1)
                 {
-                    return "你无当前" + (FBillID == 53 ? "公海" : "线索") + "池成员权限！";
+                    return "你无当前" + (FBillID == (int)EnumBillKey.CRM_Customer ? "公海" : "线索") + "池成员权限！";
                 }
-                return "包含无权限的" + (FBillID == 53 ? "公海" : "线索") + "池数据，领取失败！";
+                return "包含无权限的" + (FBillID == (int)EnumBillKey.CRM_Customer ? "公海" : "线索") + "池数据，领取失败！";
             }
             //判断最大保有量
             string FName = ds.Tables[3].Rows[0][0].ToString();
@@ -294,20 +294,20 @@ namespace DorveLio.BLL
                 {
                     return FName + "，超出最大保有量，<br/>领取失败！";
                 }
-                return "以下" + (FBillID == 53 ? "公海" : "线索") + "池超出最大保有量：<br/>" + FName;
+                return "以下" + (FBillID == (int)EnumBillKey.CRM_Customer ? "公海" : "线索") + "池超出最大保有量：<br/>" + FName;
             }
             if (ds.Tables[4].Rows.Count > 1)//判断批量的时候是否跨公海
             {
-                return "只能批量领取同一" + (FBillID == 53 ? "公海" : "线索") + "池的" + (FBillID == 53 ? "客户！" : "线索！");
+                return "只能批量领取同一" + (FBillID == (int)EnumBillKey.CRM_Customer ? "公海" : "线索") + "池的" + (FBillID == (int)EnumBillKey.CRM_Customer ? "客户！" : "线索！");
             }
-            string accepted = ds.Tables[5].Rows[0][0].ToString();//领取时间不在所属公海领取规则内，领取失败！
-            if (accepted != "")
+            string recentlyReceived = ds.Tables[5].Rows[0][0].ToString();//领取时间不在所属公海领取规则内，领取失败！
+            if (recentlyReceived != "")
             {
                 if (ids == 1)
                 {
-                    return accepted + "，领取时间不在所属" + (FBillID == 53 ? "公海" : "线索") + "领取规则内，领取失败！";
+                    return recentlyReceived + "，领取时间不在所属" + (FBillID == (int)EnumBillKey.CRM_Customer ? "公海" : "线索") + "领取规则内，领取失败！";
                 }
-                return "以下" + (FBillID == 53 ? "客户" : "线索") + "领取时间不在所属" + (FBillID == 53 ? "公海" : "线索") + "池领取规则内：" + accepted;
+                return "以下" + (FBillID == (int)EnumBillKey.CRM_Customer ? "客户" : "线索") + "领取时间不在所属" + (FBillID == (int)EnumBillKey.CRM_Customer ? "公海" : "线索") + "池领取规则内：" + recentlyReceived;
             }
             int FToSeaID = jsonObj["FToSeaID"] == null ? 0 : (jsonObj["FToSeaID"].ToString() == "" ? 0 : Convert.ToInt32(jsonObj["FToSeaID"].ToString()));
             return UpdateToUser(FBillID, FUserID, FIDs, new Dictionary<object[], SqlParameter[]>(), FDeptID, FToDeptID, "", 0, FToSeaID);
@@ -333,17 +333,16 @@ namespace DorveLio.BLL
             {
                 SQL_EntryList = new Dictionary<object[], SqlParameter[]>();
             }
-            string sql = "";
-            sql = @"
-                update t1 set " + (FBillID == 54 ? "" : "t1.FGetStatus=1,") + "FGetTime=getdate(),FLastFollowUpDate=getdate(),FToUser=" + FUserID + ",t1.FDeptID=" + FDeptID + ",t1.FToDeptID=" + FToDeptID + @",t1.FCompanyID=t4.FID" + (FToSeaID == 0 ? "" : (",t1.FToSeaID=" + FToSeaID)) + @"
+            string sql = @"
+                update t1 set " + (FBillID == (int)EnumBillKey.CRM_CustContact ? "" : "t1.FGetStatus=1,") + "FGetTime=getdate(),FLastFollowUpDate=getdate(),FToUser=" + FUserID + ",t1.FDeptID=" + FDeptID + ",t1.FToDeptID=" + FToDeptID + @",t1.FCompanyID=t4.FID" + (FToSeaID == 0 ? "" : (",t1.FToSeaID=" + FToSeaID)) + @"
                 from " + Table + @" t1
                 --outer apply(select top 1 * from crm_OrgStructureEntry where FUserID=" + FUserID + " and FID=" + FToDeptID + @") t2 
                 left join crm_OrgStructure t3 on t3.FID=" + FToDeptID + @"--t2.FID
                 left join crm_OrgStructure t4 on t3.FCreateOrgID=t4.FCreateOrgID and t4.FParentID=0
-                where t1." + (FBillID == 54 ? "FEntryID" : "FID") + " in(" + FIDs.ToString() + @")
+                where t1." + (FBillID == (int)EnumBillKey.CRM_CustContact ? "FEntryID" : "FID") + " in(" + FIDs + @")
                 ";
             SQL_EntryList.Add(new object[] { Guid.NewGuid(), sql }, null);
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 sql = @"
                 update t1 set FGetTime=getdate(),FLastFollowUpDate=getdate(),FToUser=" + FUserID + ",FDeptID=" + FDeptID + ",t1.FToDeptID=" + FToDeptID + @",t1.FCompanyID=t4.FID
@@ -351,7 +350,7 @@ namespace DorveLio.BLL
                 --outer apply(select top 1 * from crm_OrgStructureEntry where FUserID=" + FUserID + " and FID=" + FToDeptID + @") t2 
                 left join crm_OrgStructure t3 on t3.FID=" + FToDeptID + @"--t2.FID
                 left join crm_OrgStructure t4 on t3.FCreateOrgID=t4.FCreateOrgID and t4.FParentID=0
-                where t1.FID in(" + FIDs.ToString() + @")
+                where t1.FID in(" + FIDs + @")
                 ";
                 SQL_EntryList.Add(new object[] { Guid.NewGuid(), sql }, null);
             }
@@ -431,13 +430,13 @@ namespace DorveLio.BLL
             SetBillTableName(FBillID);
             JObject jsonObj = (JObject)JsonConvert.DeserializeObject(JsonData);
             int FToSeaID = Convert.ToInt32(jsonObj["FToSeaID"].ToString());//分组
-            string sql = Sea_IsBanAndPower(Table, ManageTable, FUserID, FIDs.ToString());
+            string sql = Sea_IsBanAndPower(Table, ManageTable, FUserID, FIDs);
             if (sql == "OK")
             {
-                sql = "select 1 from " + Table + " where FGetStatus=1 and FID in(" + FIDs.ToString() + ") --判断是否有已经领取";
+                sql = "select 1 from " + Table + " where FGetStatus=1 and FID in(" + FIDs + ") --判断是否有已经领取";
                 if (sqlHelper.GetDataSet(sql, null).Tables[0].Rows.Count > 0)
                 {
-                    if (FIDs.ToString().Split(',').Length == 1)
+                    if (FIDs.Split(',').Length == 1)
                     {
                         return "数据已被领取，改变分组失败！";
                     }
@@ -445,7 +444,7 @@ namespace DorveLio.BLL
                 }
 
                 Dictionary<object[], SqlParameter[]> SQL_EntryList = new Dictionary<object[], SqlParameter[]>();
-                sql = "update " + (FBillID == 53 ? "crm_Customer" : "crm_SaleLead") + " set FToSeaID=" + FToSeaID + " where FID in(" + FIDs + ")";
+                sql = "update " + (FBillID == (int)EnumBillKey.CRM_Customer ? "crm_Customer" : "crm_SaleLead") + " set FToSeaID=" + FToSeaID + " where FID in(" + FIDs + ")";
                 SQL_EntryList.Add(new object[] { Guid.NewGuid(), sql }, null);
                 return sqlHelper.ExecuteSqlTranParas(SQL_EntryList);
             }
@@ -466,7 +465,7 @@ namespace DorveLio.BLL
         private string Sea_Delete(int FBillID, int FUserID, string FIDs, string JsonData)
         {
             FIDs = NormalizeIdList(FIDs);
-            if (FBillID == 53)
+            if (FBillID == (int)EnumBillKey.CRM_Customer)
             {
                 string sql = "select count(1) from crm_WorkServiceReq where FServiceCustID in(" + FIDs + ") or FReqCustID in(" + FIDs + ")";
                 if (sqlHelper.ExecuteScalar(sql, null) > 0)
@@ -486,7 +485,7 @@ namespace DorveLio.BLL
             {
                 Dictionary<object[], SqlParameter[]> SQL_EntryList = new Dictionary<object[], SqlParameter[]>();
                 string sql = "";
-                if (FBillID == 53)
+                if (FBillID == (int)EnumBillKey.CRM_Customer)
                 {
                     sql = "delete crm_Customer where FID in(" + FIDs + ")";
                     SQL_EntryList.Add(new object[] { Guid.NewGuid(), sql }, null);
@@ -497,7 +496,7 @@ namespace DorveLio.BLL
                     sql = "delete crm_CustContact where FID in(" + FIDs + ")";
                     SQL_EntryList.Add(new object[] { Guid.NewGuid(), sql }, null);
                 }
-                else if (FBillID == 56)
+                else if (FBillID == (int)EnumBillKey.CRM_SaleLead)
                 {
                     sql = "delete crm_SaleLead where FID in(" + FIDs + ")";
                     SQL_EntryList.Add(new object[] { Guid.NewGuid(), sql }, null);
@@ -570,23 +569,23 @@ namespace DorveLio.BLL
         public string IsBanStatus(int FBillID, string FIDs)
         {
             string tableName = "";
-            if (FBillID == 53 || FBillID == 55)
+            if (FBillID == (int)EnumBillKey.CRM_Customer || FBillID == 55)
             {
                 tableName = "crm_Customer";
             }
-            else if (FBillID == 56 || FBillID == 57)
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLead || FBillID == 57)
             {
                 tableName = "crm_SaleLead";
             }
-            else if (FBillID == 54)
+            else if (FBillID == (int)EnumBillKey.CRM_CustContact)
             {
                 tableName = "crm_CustContact";
             }
-            else if (FBillID == 58)
+            else if (FBillID == (int)EnumBillKey.CRM_SaleLeadSea)
             {
                 return "OK";//线索关闭线索无是否作废，
             }
-            else if (FBillID == 59)
+            else if (FBillID == (int)EnumBillKey.CRM_CustomerSea)
             {
                 return "OK";//线索置为无效线索自己校验了
             }

@@ -282,7 +282,7 @@ namespace DorveLio.BLL
                 return "只能删除提交状态的工单";
             }
 
-            OperationLog(63, FID.ToString(), FUserID, "删除");
+            OperationLog(63, FID, FUserID, "删除");
 
             Dictionary<Object[], SqlParameter[]> Dic = new Dictionary<Object[], SqlParameter[]>();
             string sqlmssqlno = "delete from crm_WorkServiceImages where FWorkServiceID in(" + FID + ")";
@@ -303,7 +303,7 @@ namespace DorveLio.BLL
             string sResult = sqlHelper.ExecuteSqlTranParas(Dic);
             if (sResult != "OK")
             {
-                DeleteOperationLog(63, FID.ToString(), FUserID, "删除");
+                DeleteOperationLog(63, FID, FUserID, "删除");
             }
             return sResult;
         }
@@ -324,7 +324,7 @@ namespace DorveLio.BLL
                 return "参数错误";
             }
 
-            if (!GetWorkServerStatic(FID.ToString(), "4 or FServiceStatus=5"))
+            if (!GetWorkServerStatic(FID, "4 or FServiceStatus=5"))
             {
                 return "服务工单状态已更新，无法进行修改";
             }
@@ -335,7 +335,7 @@ namespace DorveLio.BLL
             {
                 if (sqlHelper.ExecuteNonQuery(sqlmssqlno, CommandType.Text) > 0)
                 {
-                    OperationLog(63, FID.ToString(), FUserID, "结单");
+                    OperationLog(63, FID, FUserID, "结单");
                     return "OK";
                 }
                 return "操作失败";

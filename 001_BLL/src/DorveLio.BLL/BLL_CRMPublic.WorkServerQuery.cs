@@ -1,4 +1,5 @@
 using DorveLio.Help;
+using DorveLio.Module;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -24,7 +25,7 @@ namespace DorveLio.BLL
         /// <returns></returns>
         public DataSet GetNotServerCustomer(int FUserID, int FPage, int FLimit, int FSolutionID, string FKeyWord, string FOrderField, string FAscDesc, int FID)
         {
-            int power = MaxPower(FUserID, 53, "FQuery");
+            int power = MaxPower(FUserID, (int)EnumBillKey.CRM_Customer, "FQuery");
 
             bool IsAdmin = IsAdminRole(FUserID);
 
@@ -258,7 +259,7 @@ namespace DorveLio.BLL
                     return new DataSet();
             }
 
-            string byRightOject = GetUserRightOjectID(FUserID, 53, false);
+            string byRightOject = GetUserRightOjectID(FUserID, (int)EnumBillKey.CRM_Customer, false);
             //技术总监负责的分公司
             string byTecDirector = GetTecDirectorCompany(FUserID, "FTecDirector");
 
@@ -396,7 +397,7 @@ namespace DorveLio.BLL
         public DataSet GetCustomerList(int FUserID, string QueryPlatform, int Page, string Search, long ApplyID, long CustID = 0)
         {
             Page--;
-            string byRightOject = GetUserRightOjectID(FUserID, 53, true);
+            string byRightOject = GetUserRightOjectID(FUserID, (int)EnumBillKey.CRM_Customer, true);
             Search = Search == null ? "" : Search.Trim();
 
             byRightOject += @"
