@@ -33,7 +33,7 @@ namespace DorveLio.BLL
             //获取当前日期生成的服务编号
             string  FServiceNo = GetSP_WorkServerNo(DateTime.Now.ToString("yyyyMMdd"));
 
-            string sqlmssqlno = @"
+            string sql = @"
                 insert into crm_WorkServiceReq(FServiceType,FServiceNo,FServiceSrc,FServiceStatus,FSubmitDate,FReqCustID,FSubmit,FHMIBrand,FHMISupplier,FPLCBrand,FPLCSupplier,FPluralisticBrand,FpluralisticSupplier,FProblemDes,FServiceCustID,FServiceCustName,FContacts,FDept,FTelPhonoe,FDate,FAddress,FCompany,FFromCompany,FPost,FPlantArea,FDivision,FProject)
                 values(@FServiceType,@FServiceNo,888,3,getdate(),@FReqCustID,@FSubmit,@FHMIBrand,@FHMISupplier,@FPLCBrand,@FPLCSupplier,@FPluralisticBrand,@FpluralisticSupplier,@FProblemDes,@FServiceCustID,@FServiceCustName,@FContacts,@FDept,@FTelPhonoe,@FDate,@FAddress,@FCompany,@FFromCompany,@FPost,@FPlantArea,@FDivision,@FProject);
                 SELECT SCOPE_IDENTITY(); " + Environment.NewLine;
@@ -45,7 +45,7 @@ namespace DorveLio.BLL
                 {
                     return "服务工单状态已更新，无法进行修改";
                 }
-                sqlmssqlno = @"
+                sql = @"
                 update crm_WorkServiceReq set FReqCustID=@FReqCustID,FServiceType=@FServiceType,FHMIBrand=@FHMIBrand,FHMISupplier=@FHMISupplier,FPLCBrand=@FPLCBrand,FPLCSupplier=@FPLCSupplier,FPluralisticBrand=@FPluralisticBrand,FPost=@FPost,FPlantArea=@FPlantArea,FDivision=@FDivision,FProject=@FProject
                 ,FpluralisticSupplier=@FpluralisticSupplier,FProblemDes=@FProblemDes,FServiceCustID=@FServiceCustID,FServiceCustName=@FServiceCustName,FContacts=@FContacts,FDept=@FDept,FTelPhonoe=@FTelPhonoe,FDate=@FDate,FAddress=@FAddress,FCompany=@FCompany
                 where FID=@FID ;
@@ -62,7 +62,7 @@ namespace DorveLio.BLL
                 Dic.Add(new object[] { Guid.NewGuid(), "delete from crm_WorkServiceReq_User where FWorkServiceID={0}" }, null);
             }
 
-            SqlParameter[] sqlmssqlnoparameter ={
+            SqlParameter[] parameters ={
                     new SqlParameter("@FID",FID),
                     new SqlParameter("@FServiceType",jo["FServiceType"].ToString()),
                     new SqlParameter("@FServiceNo",FServiceNo),
@@ -90,7 +90,7 @@ namespace DorveLio.BLL
                     new SqlParameter("@FProject",jo["FProject"]!= null?(jo["FProject"].ToString()!=""?jo["FProject"].ToString():(object)DBNull.Value):(object)DBNull.Value),
                 };
 
-            string sqlmssqlno2 = @"
+            string sql2 = @"
             insert into crm_WorkServiceReq_User(FWorkServiceID,FUserID,FObjectID)
             select {0},t1.FID,@FReqCustID from t_User t1
             left join crm_OrgStructureEntry t2 on t1.FID=t2.FUserID and (t2.FExeDirector=1 or t2.FTecDirector=1)
@@ -106,11 +106,11 @@ namespace DorveLio.BLL
             left join crm_WorkServiceReq t5 on t5.FCompany=t4.FID
             where t5.FID={0}
             ";
-            SqlParameter[] sqlmssqlno2parameter ={
+            SqlParameter[] parameters2 ={
                     new SqlParameter("@FReqCustID",jo["FReqCustID"].ToString()),
                     new SqlParameter("@FServiceCustID",jo["FServiceCustID"].ToString()),
                 };
-            Dic.Add(new object[] { Guid.NewGuid(), sqlmssqlno2 }, sqlmssqlno2parameter);
+            Dic.Add(new object[] { Guid.NewGuid(), sql2 }, parameters2);
           
             ImagePaths = ImagePaths==null?"":ImagePaths; 
             if (ImagePaths.Length > 0 && ImagePaths!="null")
@@ -232,7 +232,7 @@ namespace DorveLio.BLL
                     return res.Result.ToString();
                 }
             }
-            object result = sqlHelper.ActionSaveData(sqlmssqlno, sqlmssqlnoparameter, Dic);
+            object result = sqlHelper.ActionSaveData(sql, parameters, Dic);
             try
             {
                 if (Convert.ToInt32(result)>0)
@@ -285,20 +285,20 @@ namespace DorveLio.BLL
             OperationLog(63, FID, FUserID, "删除");
 
             Dictionary<Object[], SqlParameter[]> Dic = new Dictionary<Object[], SqlParameter[]>();
-            string sqlmssqlno = "delete from crm_WorkServiceImages where FWorkServiceID in(" + FID + ")";
-            Dic.Add(new object[] { Guid.NewGuid(), sqlmssqlno}, null);
-            sqlmssqlno = "delete from crm_WorkServicePlan_Entry where FPlanID in(select FEntryID from crm_WorkServicePlan where FWorkServiceID in(" + FID + "))";
-            Dic.Add(new object[] { Guid.NewGuid(), sqlmssqlno }, null);
-            sqlmssqlno = "delete from crm_WorkServicePlan where FWorkServiceID in(" + FID + ")";
-            Dic.Add(new object[] { Guid.NewGuid(), sqlmssqlno }, null);
-            sqlmssqlno = "delete from crm_WorkServiceDispatch where FWorkServiceID in(" + FID + ")";
-            Dic.Add(new object[] { Guid.NewGuid(), sqlmssqlno }, null);
-            sqlmssqlno = "delete from crm_WorkServiceReq_Entry where FWorkServiceID in(" + FID + ")";
-            Dic.Add(new object[] { Guid.NewGuid(), sqlmssqlno }, null);
-            sqlmssqlno = "delete from crm_WorkServiceReq_User where FWorkServiceID in(" + FID + ")";
-            Dic.Add(new object[] { Guid.NewGuid(), sqlmssqlno }, null);
-            sqlmssqlno = "delete from crm_WorkServiceReq where FID in("+ FID + ")";
-            Dic.Add(new object[] { Guid.NewGuid(), sqlmssqlno }, null);
+            string sql = "delete from crm_WorkServiceImages where FWorkServiceID in(" + FID + ")";
+            Dic.Add(new object[] { Guid.NewGuid(), sql}, null);
+            sql = "delete from crm_WorkServicePlan_Entry where FPlanID in(select FEntryID from crm_WorkServicePlan where FWorkServiceID in(" + FID + "))";
+            Dic.Add(new object[] { Guid.NewGuid(), sql }, null);
+            sql = "delete from crm_WorkServicePlan where FWorkServiceID in(" + FID + ")";
+            Dic.Add(new object[] { Guid.NewGuid(), sql }, null);
+            sql = "delete from crm_WorkServiceDispatch where FWorkServiceID in(" + FID + ")";
+            Dic.Add(new object[] { Guid.NewGuid(), sql }, null);
+            sql = "delete from crm_WorkServiceReq_Entry where FWorkServiceID in(" + FID + ")";
+            Dic.Add(new object[] { Guid.NewGuid(), sql }, null);
+            sql = "delete from crm_WorkServiceReq_User where FWorkServiceID in(" + FID + ")";
+            Dic.Add(new object[] { Guid.NewGuid(), sql }, null);
+            sql = "delete from crm_WorkServiceReq where FID in("+ FID + ")";
+            Dic.Add(new object[] { Guid.NewGuid(), sql }, null);
 
             string sResult = sqlHelper.ExecuteSqlTranParas(Dic);
             if (sResult != "OK")
@@ -328,12 +328,12 @@ namespace DorveLio.BLL
             {
                 return "服务工单状态已更新，无法进行修改";
             }
-            string sqlmssqlno = @"
+            string sql = @"
             update crm_WorkServiceReq set FServiceStatus=9,FStatementDate='"+DateTime.Now.ToString()+"' where FID in ("+FID+@")
             ";
             try
             {
-                if (sqlHelper.ExecuteNonQuery(sqlmssqlno, CommandType.Text) > 0)
+                if (sqlHelper.ExecuteNonQuery(sql, CommandType.Text) > 0)
                 {
                     OperationLog(63, FID, FUserID, "结单");
                     return "OK";
@@ -367,11 +367,11 @@ namespace DorveLio.BLL
                 return "服务工单状态已更新，无法进行修改";
             }
 
-            string sqlmssqlno = @"
+            string sql = @"
             update crm_WorkServiceReq set FServiceStatus="+ Status + @" where FID="+FID;
             try
             {
-                if (sqlHelper.ExecuteNonQuery(sqlmssqlno, CommandType.Text) > 0)
+                if (sqlHelper.ExecuteNonQuery(sql, CommandType.Text) > 0)
                 {
                     OperationLog(63, FID.ToString(), FUserID, Type);
                     return "OK";
