@@ -132,8 +132,7 @@ namespace DorveLio.BLL
                     }
                     else
                     {
-                        string and = CompareActionText(Json[i]["Field"].ToString(), Json[i]["Compare"].ToString(), Json[i]["KeyWord"].ToString());
-                        str = and == "" ? str : str + Environment.NewLine + " and " + and;
+                        str = AppendCondition(str, CompareActionText(Json[i]["Field"].ToString(), Json[i]["Compare"].ToString(), Json[i]["KeyWord"].ToString()));
                     }
                 }
                 #region 标签的查询
@@ -255,6 +254,14 @@ namespace DorveLio.BLL
             #endregion
         }
         #region 转换为搜索SQL的条件
+
+        /// <summary>
+        /// 在已有条件后以 and 拼接一个条件（条件为空时不拼接）
+        /// </summary>
+        private static string AppendCondition(string Where, string Condition)
+        {
+            return Condition == "" ? Where : Where + Environment.NewLine + " and " + Condition;
+        }
 
         private string CompareActionText( string _Field, string _FCompare, string KeyWord)
         {
@@ -440,8 +447,7 @@ namespace DorveLio.BLL
                     }
                     else
                     {
-                        string and = CompareActionText(Json[i]["Field"].ToString(), Json[i]["Compare"].ToString(), Json[i]["KeyWord"].ToString());
-                        Wherestr = and == "" ? Wherestr : Wherestr + Environment.NewLine + " and " + and;
+                        Wherestr = AppendCondition(Wherestr, CompareActionText(Json[i]["Field"].ToString(), Json[i]["Compare"].ToString(), Json[i]["KeyWord"].ToString()));
                     }
                 }
                 #endregion

@@ -83,10 +83,7 @@ namespace DorveLio.BLL
                         if (byQuery2 == "")
                             byQuery2 = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
                         else
-                        {
-                            string and = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
-                            byQuery2 += and == "" ? "" : Environment.NewLine + " and " + and;
-                        }
+                            byQuery2 = AppendCondition(byQuery2, CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString()));
                     }
                     AndLJWHQuery = byQuery2 == "" ? AndLJWHQuery : "(" + byQuery2 + ")";
                 }
@@ -189,10 +186,7 @@ namespace DorveLio.BLL
                         if (byQuery2 == "")
                             byQuery2 = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
                         else
-                        {
-                            string and = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
-                            byQuery2 += and == "" ? "" : Environment.NewLine + " and " + and;
-                        }
+                            byQuery2 = AppendCondition(byQuery2, CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString()));
                     }
                     AndLJWHQuery = byQuery2 == "" ? AndLJWHQuery : "(" + byQuery2 + ")";
                 }
@@ -297,10 +291,7 @@ namespace DorveLio.BLL
                     if (byQuery2 == "")
                         byQuery2 = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
                     else
-                    {
-                        string and = CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString());
-                        byQuery2 += and == "" ? "" : Environment.NewLine + " and " + and;
-                    }
+                        byQuery2 = AppendCondition(byQuery2, CompareActionText(byFields[i]["Field"].ToString(), byFields[i]["Compare"].ToString(), byFields[i]["KeyWord"].ToString()));
                 }
                 SQLStr = byQuery2 == "" ? "" : " and (" + byQuery2 + ")";
             }

@@ -210,8 +210,7 @@ namespace DorveLio.BLL
                     }
                     else
                     {
-                        string and = CompareActionText(jsonRet[i]["Field"].ToString(), jsonRet[i]["Compare"].ToString(), jsonRet[i]["KeyWord"].ToString());
-                        strWhere = and == "" ? strWhere : strWhere + Environment.NewLine + " and " + and;
+                        strWhere = AppendCondition(strWhere, CompareActionText(jsonRet[i]["Field"].ToString(), jsonRet[i]["Compare"].ToString(), jsonRet[i]["KeyWord"].ToString()));
                     }
                 }
 
