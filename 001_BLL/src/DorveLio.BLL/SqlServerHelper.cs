@@ -395,13 +395,15 @@ namespace DorveLio.BLL
 
                     
                 }
-                this.OutConn();
                 return "OK";
             }
             catch (Exception ex)
             {
-                this.OutConn();
                 return ex.Message;
+            }
+            finally
+            {
+                this.OutConn();
             }
         }
 
@@ -424,13 +426,15 @@ namespace DorveLio.BLL
                     bulkCopy.WriteToServer(dt);
 
                 }
-                this.OutConn();
                 return "OK";
             }
             catch (Exception ex)
             {
-                this.OutConn();
                 return ex.Message;
+            }
+            finally
+            {
+                this.OutConn();
             }
         }
         #endregion
