@@ -1234,8 +1234,8 @@ namespace DorveLio.WCFService.api.crm
                             int n = fileInfo.IndexOf("filename", StringComparison.CurrentCultureIgnoreCase);
                             string originalName = fileInfo.Substring(n + 9).Replace("\"", "");
                             filename += originalName.Substring(originalName.LastIndexOf(".") + 1);
-                            if (!System.Text.RegularExpressions.Regex.IsMatch(filename, @"\.(jpg|jpeg|png|gif|bmp|webp)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
-                                return DorveLio.Help.JsonHelper.ToJson(new DorveLio.Module.ApiResult() { Code = "showMessage", Result = "只能上传图片文件" });
+                            if (!IsImageFile(filename))
+                                return JsonHelper.ToJson(new ApiResult() { Code = "showMessage", Result = "只能上传图片文件" });
                         }
                         while (fileInfo != null)
                         {
@@ -1306,8 +1306,8 @@ namespace DorveLio.WCFService.api.crm
                             int nameIndex = headerLine.IndexOf("filename", StringComparison.CurrentCultureIgnoreCase);
                             string uploadedName = headerLine.Substring(nameIndex + 9).Replace("\"", "");
                             imageName += uploadedName.Substring(uploadedName.LastIndexOf(".") + 1);
-                            if (!System.Text.RegularExpressions.Regex.IsMatch(imageName, @"\.(jpg|jpeg|png|gif|bmp|webp)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
-                                return DorveLio.Help.JsonHelper.ToJson(new DorveLio.Module.ApiResult() { Code = "showMessage", Result = "只能上传图片文件" });
+                            if (!IsImageFile(imageName))
+                                return JsonHelper.ToJson(new ApiResult() { Code = "showMessage", Result = "只能上传图片文件" });
                         }
                         while (headerLine != null)
                         {
@@ -1337,6 +1337,13 @@ namespace DorveLio.WCFService.api.crm
                     Result = ex.Message
                 });
             }
+        }
+        /// <summary>
+        /// 是否图片文件（jpg、jpeg、png、gif、bmp、webp）
+        /// </summary>
+        static bool IsImageFile(string fileName)
+        {
+            return System.Text.RegularExpressions.Regex.IsMatch(fileName, @"\.(jpg|jpeg|png|gif|bmp|webp)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
         #endregion
 
